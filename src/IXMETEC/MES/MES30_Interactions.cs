@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace IXMETEC.MES 
+{
+	/// <summary>
+	/// Has no members, so it adds no behaviour.
+	/// </summary>
+	public class MES30_Interactions : MonoBehaviour
+    {
+    }
+}
