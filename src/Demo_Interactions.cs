@@ -1,11 +1,7 @@
 #region
 
 using System;
-using Veldador.Contents;
 using Veldador.Player;
-using Cysharp.Threading.Tasks;
-using Main;
-using Platform;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

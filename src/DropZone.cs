@@ -1,11 +1,9 @@
 #region
 
-using Veldador.Behaviours;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using EasingFunction = Veldador.Behaviours.EasingFunction;
 
 using static IXMETEC.Tools.Utilities;
 

@@ -4,8 +4,7 @@
 
 using System.Collections;
 using System.Collections.Generic;
-using Veldador.Behaviours;
-using Veldador.Modele.Game;
+using static Veldador.Modele.Game;
 using Veldador.MiniGame;
 using TMPro;
 

@@ -5,8 +5,7 @@
 using System;
 using System.Collections.Generic;
 
-using Veldador.Modele.Game;
-using Veldador.Modele.Game.Models;
+using static Veldador.Modele.Game;
 
 using TMPro;
 

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Veldador.Config;
-using Veldador.Npcs;
 using Veldador.Player;
-using Veldador.Save;
-using DG.Tweening;
 using IXMETEC.Places;
 using IXMETEC.Services;
 using IXMETEC.Tools;
@@ -88,9 +85,9 @@ namespace IXMETEC
 				// scene.
 				Destroy(StartingPoint);
 			}
-			if (Veldador.Config.VeldadorConfig.CurrentJob == JobName.Lambda)
+			if (Veldador.Config.VeldadorConfig.CurrentJob == Veldador.Config.VeldadorConfig.Job.Gardien)
 			{
-				// When the job is Lambda, the panel reference must be assigned or this line
+				// When the job is Gardien, the panel reference must be assigned or this line
 				// throws.
 				Destroy(RSOfficeInteractivePanel.gameObject);
 			}

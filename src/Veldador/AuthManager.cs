@@ -505,7 +505,7 @@ namespace Veldador
             {
                 // PlayerPrefs.GetString returns "" for missing keys, so Sentry events then carry
                 // empty user fields instead of failing.
-                scope.User = new User()
+                scope.User = new SentryUser()
                 {
                     Email = PlayerPrefs.GetString("user.email"),
                     Id = PlayerPrefs.GetString("user.id"),

@@ -95,7 +95,7 @@ namespace Veldador
         /// <param name="additiveScenes">When false, every loaded scene not listed for the given place is unloaded.<br></br>
         ///                              When true, only the scenes of the current place are unloaded,<br></br>
         ///                              the other loaded scenes stay displayed behind the given place.</param>
-        public static Promise GoToPlace(PlaceName place, bool additiveScenes)
+        public static Promise GoToPlace(PlaceName place, bool additiveScenes = false)
         {
             // Resolves after the scenes are loaded and unloaded and ChangePlace has fired.
             var promise = new Promise();

@@ -84,7 +84,7 @@ namespace Veldador
 			Instance = this;
 		}
 
-		public async void Show(VeldadorMedia media, Action onClose)
+		public async void Show(VeldadorMedia media, Action onClose = null)
 		{
 			//Need to wait the response
 			await Subtitles(media.SubtitlesFullPath, () => (float)Player.time);

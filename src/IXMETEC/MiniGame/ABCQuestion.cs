@@ -1,4 +1,4 @@
-using Veldador.Modele.Game;
+using static Veldador.Modele.Game;
 using Veldador.UI;
 using System;
 using TMPro;

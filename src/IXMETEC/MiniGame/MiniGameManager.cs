@@ -1,9 +1,7 @@
-using Veldador.Db;
 using Veldador.Player;
 using IXMETEC.MiniGame;
 using DragDrop;
 using UnityEngine;
-using AzureDB.GameAPI;
 using Veldador.Games;
 using Veldador.Modele;
 using IXMETEC;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using IXMETEC.MiniGame;
 using IXMETEC.Module;
 using IXMETEC.Tools.Signal;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SocialPlatforms.Impl;
@@ -13,9 +12,7 @@ using UnityEngine.UI;
 using IXMETEC.UI;
 using UnityEngine.UI.Extensions;
 using Veldador.Modele;
-using AzureDB.GameAPI;
 using IXMETEC.Audio;
-using Veldador.Serialization;
 
 namespace IXMETEC.MiniGame
 {
@@ -211,11 +208,11 @@ namespace IXMETEC.MiniGame
 
                             if (count != 1)
                             {
-                                notification = NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, string.Format("Il reste {0} éléments à ", count) + t, null);
+                                notification = NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, string.Format("Il reste {0} éléments à ", count) + t);
                             }
                             else
                             {
-                                notification = NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Il reste un élément à " + t, null);
+                                notification = NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Il reste un élément à " + t);
                             }
 
                             lastClickedNotif = notification;
@@ -235,7 +232,7 @@ namespace IXMETEC.MiniGame
         /// </summary>
         private void End()
         {
-            NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Bravo ! Vous avez réussi le safari photo !", null);
+            NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Bravo ! Vous avez réussi le safari photo !");
 
             UI.Phone.Instance?.Hide();
             if (m_OnEnd != null)

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Veldador.Player;
 using IXMETEC.Tools.Signal;
-using UI;
-using UI.DragDrop;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;

@@ -1,7 +1,6 @@
 namespace IXMETEC.Module
 {
     using UnityEngine;
-    using IXMETEC.Networking;
     using UnityEngine.UI;
 
     public class DRP : MonoBehaviour

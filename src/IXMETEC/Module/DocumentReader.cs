@@ -1,9 +1,8 @@
 using IXMETEC.Tools;
 using Veldador;
 using Veldador.Modele;
-using Veldador.Modele.Game;
+using static Veldador.Modele.Game;
 using Veldador.Player;
-using Cysharp.Threading.Tasks;
 using Paroxe.PdfRenderer;
 using System;
 using System.Collections;

@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Veldador;
 using Veldador.Modele;
-using Veldador.Screen;
-using Veldador.VideoPlayer;
 using TMPro;
 using IXMETEC.Module;
 using IXMETEC.Tools;

@@ -1,9 +1,7 @@
 namespace IXMETEC.Module
 {
     using UnityEngine;
-    using IXMETEC.Networking;
     using UnityEngine.UI;
-    using Corrosion;
     using TMPro;
 
     public class Revision : MonoBehaviour

@@ -136,7 +136,7 @@ namespace IXMETEC.Places
             SignalManager.SendSignal("Loge_" + panel.ToString() + "_Activate");
         }
 
-        public static void ActivatePanels(Panel[] panels)
+        public static void ActivatePanels(params Panel[] panels)
         {
             for(int i = 0; i < panels.Length; i++)
             {
@@ -149,7 +149,7 @@ namespace IXMETEC.Places
             SignalManager.SendSignal("Loge_" + panel.ToString() + "_Deactivate");
         }
 
-        public static void DeactivatePanels(Panel[] panels)
+        public static void DeactivatePanels(params Panel[] panels)
         {
             for (int i = 0; i < panels.Length; i++)
             {

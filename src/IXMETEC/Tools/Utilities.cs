@@ -130,7 +130,7 @@ namespace IXMETEC.Tools
         /// instead of vanishing, and "a\nb" matches "a b". Only the listed lowercase accents fold:
         /// "Été" matches "ete" only when lower is true.
         /// </summary>
-        public static string NormalizeStringForComparison(string str, bool lower = false)
+        public static string NormalizeStringForComparison(this string str, bool lower = false)
         {
             if (lower)
             {

@@ -19,6 +19,7 @@ namespace IXMETEC.UI
 
         private static CGU CurrentlyDisplayed;
         private static GameObject Prefab;
+        public const string CGU_ID = "CGU_Veldador_SOLLADEX";
 
         #endregion
 

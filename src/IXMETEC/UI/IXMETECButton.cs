@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using IXMETEC.Manager;
 
 namespace IXMETEC.UI
 {

@@ -1,9 +1,7 @@
 using System;
-using Veldador.Gauges;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Veldador.Gauges.Operations;
 using Veldador.Modele;
 using Veldador.Tools;
 using TMPro;

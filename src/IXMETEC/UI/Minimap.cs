@@ -7,7 +7,7 @@ using TMPro;
 using IXMETEC.Module;
 using IXMETEC.Tools.Signal;
 using IXMETEC.Tools;
-using static Parameters;
+using static IXMETEC.Parameters;
 using System;
 
 namespace IXMETEC.UI {

@@ -299,7 +299,7 @@ namespace IXMETEC.UI
             return VisioCall.DisplayButtons(labels);
         }
 
-        public void ShowVisioMessage(string uri, String json)
+        public void ShowVisioMessage(string uri = null, String json = null)
         {
             showScreen(PhoneScreen.VISIO);
             visioMessageScreen.Play(uri, json);

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using Veldador.Modele;
-using Veldador.Utilitaires.Requete;
 using IXMETEC.Audio;
 using IXMETEC.Module;
-using IXMETEC.Module.Notification;
-using IXMETEC.Screens;
+using static IXMETEC.Module.Notification;
 using IXMETEC.Tools;
 using IXMETEC.UI.Toaster;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Veldador.Declaration.Module;
 using System.Collections.Generic;
 using TMPro;
 using IXMETEC.Media;

@@ -261,7 +261,7 @@ namespace Veldador.Games
                     str = str.Insert(_inputField.caretPosition, _caret);
                     btstr = string.Format(_linkTemplateEdit, str);
                 }
-                string[] text = newtext.Split(new string[] { "<mark>_____</mark>"}, 2);
+                string[] text = newtext.Split(new string[] { "<mark>_____</mark>"}, 2, System.StringSplitOptions.None);
                 if (text.Length == 2)
                 {
                     newtext = text[0] + $"<link=\"{i}\">{btstr}</link>" + text[1];
@@ -304,7 +304,7 @@ namespace Veldador.Games
             string[] text;
             if (index == 0)
             {
-                text = GameData.Questions[0].Text.Split(new string[] { "<mark>_____</mark>"}, 2);
+                text = GameData.Questions[0].Text.Split(new string[] { "<mark>_____</mark>"}, 2, System.StringSplitOptions.None);
                 if (text.Length == 2)
                 {
                     text[0] += $"<link=\"{index}\">{btstr}</link>";
@@ -312,7 +312,7 @@ namespace Veldador.Games
             }
             else
             {
-                text = _bodyText.text.Split(new string[] { "<mark>_____</mark>" }, 2);
+                text = _bodyText.text.Split(new string[] { "<mark>_____</mark>" }, 2, System.StringSplitOptions.None);
                 if (text.Length == 2)
                 {
                     text[0] += $"<link=\"{index}\">{btstr}</link>";

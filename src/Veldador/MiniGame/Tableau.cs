@@ -14,7 +14,6 @@ using IXMETEC.Module;
 using IXMETEC.Tools;
 
 using Veldador.Player;
-using Veldador.Observer.Modele;
 using Veldador.UI;
 
 namespace Veldador.MiniGame

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 
 namespace Veldador.MiniGame
 {

@@ -2,15 +2,12 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using IXMETEC.System;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 using Veldador.Tools;
-using DG.Tweening;
-using IXMETEC.Assessment;
 
 namespace Veldador.MiniGame
 {

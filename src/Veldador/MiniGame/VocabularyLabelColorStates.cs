@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using IXMETEC.Assessment;
 using System;
 
 namespace Veldador.MiniGame

@@ -7,7 +7,6 @@ using System.Collections;
 
 using IXMETEC.UI;
 using IXMETEC.Tools;
-using DG.Tweening;
 using IXMETEC.Services;
 using IXMETEC.UI.Toaster;
 using System;

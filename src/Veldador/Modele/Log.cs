@@ -5,7 +5,7 @@ using RSG;
 using Veldador.Web.GQL;
 using GraphQlClient.Core;
 using IXMETEC.Module;
-using IXMETEC.Module.Notification;
+using static IXMETEC.Module.Notification;
 using Veldador.Runner;
 using Veldador.Screens;
 using Proyecto26;
@@ -27,7 +27,7 @@ namespace Veldador.Modele
     /// Raw field written as a GraphQL object literal with unquoted keys, for example
     /// {scenario_id:"S",sequence_id:"Q"}.
     /// </summary>
-    [GraphQL("data", @operator: "insert|update", raw: true)]
+    [GraphQL("data", "insert|update", true)]
     public string _data;
 
 

@@ -69,7 +69,7 @@ namespace Veldador.Places
             await Instance.DoorsAnimation.Close();
         }
 
-        public static async Task OpenDoors(bool open)
+        public static async Task OpenDoors(bool open = true)
         {
             if (Instance == null) return;
             await Instance.OpenDoorsSelf(open);

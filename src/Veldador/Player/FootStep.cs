@@ -14,7 +14,7 @@ namespace Veldador.Player
         [SerializeField]
         public AudioClip FootStepOutside;
 
-        private AudioClip CurrentClip => Veldador.Map.PlaceManager.IsOutside ? FootStepOutside : FootStepInside;
+        private AudioClip CurrentClip => Veldador.PlaceManager.IsOutside ? FootStepOutside : FootStepInside;
 
         [SerializeField]
         private AudioSource Source;

@@ -4,11 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXMETEC.Module;
-using IXMETEC.Module.Signal;
 using IXMETEC.Tools;
 using UnityEngine;
 using UnityEngine.AI;
-using Veldador.Auth;
 using RSG;
 
 namespace Veldador.Player

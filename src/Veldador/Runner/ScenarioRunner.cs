@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using IXMETEC;
-using IXMETEC.Locations;
 using IXMETEC.Module;
 using IXMETEC.MiniGame;
 using IXMETEC.Tools;
@@ -21,6 +20,7 @@ using Veldador.Screens;
 using Veldador.Tools;
 using Veldador.UI;
 using Veldador.Web;
+using Toaster = IXMETEC.UI.Toaster;
 using System.Linq;
 
 

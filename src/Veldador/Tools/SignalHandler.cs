@@ -2,10 +2,10 @@ using IXMETEC.Tools.Signal;
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using IXMETEC.Module.Signal;
 using IXMETEC.Module;
 using Veldador.Modele;
 using RSG;
+using Trigger = Veldador.Modele.Trigger;
 
 namespace Veldador.Tools
 {

@@ -15,7 +15,7 @@ namespace Veldador.Web
 #elif SIMU_ENV_HASURA
         return("http://devserver.example/hasura/v1/graphql");
 #else
-        return VeldadorConfig.CurrentJob == JobType.CO_OC ?
+        return VeldadorConfig.CurrentJob == VeldadorConfig.Job.Gardien ?
                 "https://back.veldador-gardiens.example/v1/graphql"
                 : "https://veldador-rs.example/hasura/v1/graphql";
 #endif
@@ -31,7 +31,7 @@ namespace Veldador.Web
 #elif SIMU_ENV_AUTH
         return("http://devserver.example/webhook/");
 #else
-        return VeldadorConfig.CurrentJob == JobType.CO_OC ?
+        return VeldadorConfig.CurrentJob == VeldadorConfig.Job.Gardien ?
                 "https://webhook.veldador-gardiens.example/"
                 : "https://veldador-rs.example/webhook/";
 #endif
@@ -42,7 +42,7 @@ namespace Veldador.Web
     {
       get
       {
-        return VeldadorConfig.CurrentJob == JobType.CO_OC ?
+        return VeldadorConfig.CurrentJob == VeldadorConfig.Job.Gardien ?
                 "https://gardiens-bucket.storage.example/"
                 : "https://rs-bucket.storage.example/";
       }

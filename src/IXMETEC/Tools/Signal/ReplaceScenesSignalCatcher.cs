@@ -1,4 +1,3 @@
-using IXMETEC.Tools.MasterMicroGame;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

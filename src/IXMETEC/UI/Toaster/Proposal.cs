@@ -1,4 +1,3 @@
-using Veldador.Tools.Audio;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -48,7 +48,7 @@ namespace Veldador.Web.GQL
       return pQuery;
     }
 
-    public static Promise<ParsedJson> Insert(object obj, object args, string preset = null, string returningPreset = null)
+    public static Promise<ParsedJson> Insert(object obj, object args = null, string preset = null, string returningPreset = null)
     {
       return InsertUpsert("in", obj, args, preset, returningPreset);
     }

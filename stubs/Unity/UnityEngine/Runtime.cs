@@ -1,0 +1,270 @@
+// Stand-in for the Unity engine's runtime services: attributes, Debug (to standard error),
+// Application (paths, Quit, OpenURL), PlayerPrefs kept in a file, Screen, Cursor, JsonUtility,
+// and the editor-only helpers that do nothing in a build.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeReference : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
+    public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+    public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
+    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+    [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1, m_Type2;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
+    }
+
+    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public RuntimeInitializeLoadType loadType { get; }
+        public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+    }
+
+    public class UnityException : Exception { public UnityException(string message) : base(message) { } }
+
+    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public static class Debug
+    {
+        /// <summary>Errors and exceptions logged since start; the host and tests read it.</summary>
+        internal static readonly List<string> Errors = new List<string>();
+        public static TextWriter Output = Console.Error;
+
+        static void Write(LogType type, object message)
+        {
+            string line = (type == LogType.Log ? "" : type + ": ") + (message ?? "Null");
+            if (type == LogType.Error || type == LogType.Exception) lock (Errors) Errors.Add(line);
+            lock (Output) Output.WriteLine(line);
+        }
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
+        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static bool isDebugBuild => true;
+    }
+
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum SystemLanguage { French = 14, English = 10, Unknown = 43 }
+
+    public static class Application
+    {
+        /// <summary>The folder that holds Assets/ and ProjectSettings/; the host sets it.</summary>
+        internal static string projectRoot = Directory.GetCurrentDirectory();
+        internal static string dataFolder = Path.Combine(Path.GetTempPath(), "unity-standin");
+        internal static bool quitRequested;
+        internal static readonly List<string> OpenedUrls = new List<string>();
+
+        public static string dataPath => Path.Combine(projectRoot, "Assets");
+        public static string streamingAssetsPath => Path.Combine(projectRoot, "Assets", "StreamingAssets");
+        public static string persistentDataPath => dataFolder;
+        public static string temporaryCachePath => Path.Combine(dataFolder, "cache");
+        public static string consoleLogPath => Path.Combine(dataFolder, "Player.log");
+        public static string productName => "Veldador";
+        public static string companyName => "IXMETEC";
+        public static string version => "1.0.0";
+        public static string identifier => "com.ixmetec.veldador";
+        public static string unityVersion => "2021.3.0f1";
+        public static bool isPlaying => true;
+        public static bool IsPlaying(Object obj) => true;
+        public static bool isEditor => false;
+        public static bool isFocused => true;
+        public static bool runInBackground { get; set; } = true;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static SystemLanguage systemLanguage => SystemLanguage.French;
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool isMobilePlatform => false;
+        public static event Action quitting;
+        public static event Action<string, string, LogType> logMessageReceived;
+
+        public static void Quit() { Quit(0); }
+        public static void Quit(int exitCode)
+        {
+            if (quitRequested) return;
+            quitRequested = true;
+            quitting?.Invoke();
+            Engine.Quit();
+        }
+        public static void OpenURL(string url)
+        {
+            OpenedUrls.Add(url);
+            Console.Out.WriteLine("[OpenURL] " + url);
+        }
+    }
+
+    /// <summary>Kept in &lt;data folder&gt;/PlayerPrefs.json, written on every change as a build flushes on quit.</summary>
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, JToken> prefs;
+        static string FilePath => Path.Combine(Application.dataFolder, "PlayerPrefs.json");
+        static Dictionary<string, JToken> Prefs
+        {
+            get
+            {
+                if (prefs == null)
+                    prefs = File.Exists(FilePath)
+                        ? JsonConvert.DeserializeObject<Dictionary<string, JToken>>(File.ReadAllText(FilePath))
+                        : new Dictionary<string, JToken>();
+                return prefs;
+            }
+        }
+        internal static void Reload() { prefs = null; }
+        public static void Save()
+        {
+            Directory.CreateDirectory(Application.dataFolder);
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(Prefs, Formatting.Indented));
+        }
+        static void Set(string key, JToken v) { Prefs[key] = v; Save(); }
+        public static void SetString(string key, string value) => Set(key, value);
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+        public static string GetString(string key) => GetString(key, "");
+        public static string GetString(string key, string defaultValue) =>
+            Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v : defaultValue;
+        public static int GetInt(string key) => GetInt(key, 0);
+        public static int GetInt(string key, int defaultValue) =>
+            Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
+        public static float GetFloat(string key) => GetFloat(key, 0);
+        public static float GetFloat(string key, float defaultValue) =>
+            Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.Float ? (float)v : defaultValue;
+        public static bool HasKey(string key) => Prefs.ContainsKey(key);
+        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
+        public static void DeleteAll() { Prefs.Clear(); Save(); }
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+
+    /// <summary>A 1920x1080 display that the game may switch between its resolutions and modes.</summary>
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static float dpi => 96;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        public static Resolution[] resolutions => new[] { (1280, 720), (1366, 768), (1600, 900), (1920, 1080) }
+            .Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
+        public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        public static void SetResolution(int w, int h, FullScreenMode mode, int refreshRate) => SetResolution(w, h, mode);
+    }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; }
+        public static int GetQualityLevel() => 0;
+        public static void SetQualityLevel(int index) { }
+        public static string[] names => new[] { "Default" };
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceUniqueIdentifier => Environment.MachineName;
+        public static string operatingSystem => Environment.OSVersion.ToString();
+        public static string deviceModel => "PC";
+        public static string deviceName => Environment.MachineName;
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+
+    /// <summary>Unity's JsonUtility: public and [SerializeField] fields only, no properties.</summary>
+    public static class JsonUtility
+    {
+        sealed class FieldsOnly : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
+                Serializer.Fields(objectType).Cast<MemberInfo>().ToList();
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization ms)
+            {
+                var p = base.CreateProperty(member, ms);
+                p.Readable = p.Writable = true;
+                return p;
+            }
+        }
+        static readonly JsonSerializerSettings settings = new JsonSerializerSettings
+        {
+            ContractResolver = new FieldsOnly(),
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+        };
+        public static string ToJson(object obj) => ToJson(obj, false);
+        public static string ToJson(object obj, bool prettyPrint) =>
+            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            if (type.IsPrimitive || type == typeof(string) || type.IsArray) throw new ArgumentException("JSON must represent an object type.");
+            return JsonConvert.DeserializeObject(json, type, settings);
+        }
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
+            JsonConvert.PopulateObject(json, objectToOverwrite, settings);
+    }
+}
