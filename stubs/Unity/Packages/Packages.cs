@@ -26,7 +26,7 @@ public class LTDescr
 /// <summary>Tweens advanced each frame; one of duration 0 lands at once.</summary>
 public static class LeanTween
 {
-    static readonly List<LTDescr> running = new List<LTDescr>();
+    static List<LTDescr> running = new List<LTDescr>();
     static Action tick;
 
     static LTDescr Add(Func<float> get, Action<float> set, float to, float time)
@@ -81,7 +81,7 @@ public static class LeanTweenExtensions
 /// <summary>Living Birds' bird, with the project's own addition: a sound focus that quiets the birds.</summary>
 public class lb_Bird : MonoBehaviour
 {
-    static readonly List<Func<bool>> focus = new List<Func<bool>>();
+    static List<Func<bool>> focus = new List<Func<bool>>();
 
     /// <summary>While the predicate holds, the birds are silent; it is dropped once it turns false.</summary>
     public static void TakeFocusOnSounds(Func<bool> whileTrue) => focus.Add(whileTrue);
@@ -171,7 +171,6 @@ namespace GraphQlClient.Core
     /// <summary>The GraphQL client's API asset: it keeps the token the game hands it.</summary>
     public class GraphApi : ScriptableObject
     {
-        public string url;
         string authToken;
         public void SetAuthToken(string auth) => authToken = auth;
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
     /// <summary>Devices advanced once a frame by the engine.</summary>
     internal static class Devices
     {
-        static readonly List<Action> ticks = new List<Action>();
+        static List<Action> ticks = new List<Action>();
         static bool hooked;
         internal static void Register(Action tick)
         {

@@ -47,7 +47,7 @@ namespace UnityEngine.Networking
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
         static readonly HttpClient http = new HttpClient();
-        static readonly List<(UnityWebRequest req, Task<(long, byte[], string)> task)> inFlight = new List<(UnityWebRequest, Task<(long, byte[], string)>)>();
+        static List<(UnityWebRequest req, Task<(long, byte[], string)> task)> inFlight = new List<(UnityWebRequest, Task<(long, byte[], string)>)>();
         static bool hooked;
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         UnityWebRequestAsyncOperation op;

@@ -105,8 +105,10 @@ namespace UnityEngine.EventSystems
             if (selected != null) ExecuteEvents.Execute<ISelectHandler>(selected, pointer, (h, d) => h.OnSelect(d));
             alreadySelecting = false;
         }
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
+        /// <summary>Set by the host while its pointer is on a UI object.</summary>
+        internal static bool PointerOverUI;
+        public bool IsPointerOverGameObject() => PointerOverUI;
+        public bool IsPointerOverGameObject(int pointerId) => PointerOverUI;
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }
 

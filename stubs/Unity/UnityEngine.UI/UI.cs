@@ -199,7 +199,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        static readonly List<Selectable> all = new List<Selectable>();
+        static List<Selectable> all = new List<Selectable>();
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
         [SerializeField] Transition m_Transition = Transition.ColorTint;

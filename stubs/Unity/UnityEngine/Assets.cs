@@ -193,7 +193,7 @@ namespace UnityEngine
         readonly List<GameObject> roots = new List<GameObject>();
         readonly List<Action> deferred = new List<Action>();
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
-        static readonly Dictionary<string, Object> assetCache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static Dictionary<string, Object> assetCache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         AssetFile(string path) { this.path = path; }
 

@@ -45,7 +45,7 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        static readonly List<Coroutine> running = new List<Coroutine>();
+        static List<Coroutine> running = new List<Coroutine>();
         readonly MonoBehaviour owner;
         readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();

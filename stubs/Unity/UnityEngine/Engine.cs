@@ -36,13 +36,15 @@ namespace UnityEngine
     internal static class Engine
     {
         internal static int MainThreadId;
-        internal static readonly MainThreadContext Context = new MainThreadContext();
-        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
-        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+        internal static MainThreadContext Context = new MainThreadContext();
+        static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        static List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
         internal static event Action EndOfFrame;
         internal static event Action Tick;
+        /// <summary>The host's input for this frame, run after Input is read and before Start and Update.</summary>
+        internal static List<Action> HostInput = new List<Action>();
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float at; public float repeat; }
 
@@ -253,6 +255,11 @@ namespace UnityEngine
             Time.BeginFrame();
             Input.BeginFrame();
             Context.Drain();
+            foreach (var a in HostInput.ToArray())
+            {
+                HostInput.Remove(a);
+                try { a(); } catch (Exception e) { Debug.LogException(e); }
+            }
 
             foreach (var mb in Snapshot())
                 if (!mb.started && mb.isActiveAndEnabled && mb.awoken)
@@ -272,6 +279,7 @@ namespace UnityEngine
             }
 
             Coroutine.StepAll(false);
+            SceneManagement.SceneManager.Advance();
             Tick?.Invoke();
             Context.Drain();
 
@@ -307,6 +315,5 @@ namespace UnityEngine
             foreach (var mb in Snapshot()) if (mb.awoken) CallIf(mb, "OnApplicationQuit");
         }
 
-        internal static bool Busy => Context.Pending > 0;
     }
 }

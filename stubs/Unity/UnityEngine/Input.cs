@@ -23,10 +23,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static readonly Dictionary<KeyCode, (int frame, float until)> release = new Dictionary<KeyCode, (int, float)>();
-        static readonly List<(KeyCode[] keys, float seconds)> queued = new List<(KeyCode[], float)>();
-        static readonly Dictionary<string, float> axesOverride = new Dictionary<string, float>();
+        static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static Dictionary<KeyCode, (int frame, float until)> release = new Dictionary<KeyCode, (int, float)>();
+        static List<(KeyCode[] keys, float seconds)> queued = new List<(KeyCode[], float)>();
+        static Dictionary<string, float> axesOverride = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; } = new Vector3(960, 540, 0);
         public static Vector2 mouseScrollDelta { get; internal set; }

@@ -56,7 +56,7 @@ namespace UnityEngine
     public static class Debug
     {
         /// <summary>Errors and exceptions logged since start; the host and tests read it.</summary>
-        internal static readonly List<string> Errors = new List<string>();
+        internal static List<string> Errors = new List<string>();
         public static TextWriter Output = Console.Error;
 
         static void Write(LogType type, object message)
@@ -95,7 +95,7 @@ namespace UnityEngine
         internal static string projectRoot = Directory.GetCurrentDirectory();
         internal static string dataFolder = Path.Combine(Path.GetTempPath(), "unity-standin");
         internal static bool quitRequested;
-        internal static readonly List<string> OpenedUrls = new List<string>();
+        internal static List<string> OpenedUrls = new List<string>();
 
         public static string dataPath => Path.Combine(projectRoot, "Assets");
         public static string streamingAssetsPath => Path.Combine(projectRoot, "Assets", "StreamingAssets");

@@ -12,9 +12,9 @@ namespace UnityEngine
     internal sealed class SceneData
     {
         static int nextHandle;
-        internal static readonly List<SceneData> Loaded = new List<SceneData>();
+        internal static List<SceneData> Loaded = new List<SceneData>();
         internal static SceneData Active;
-        internal static readonly SceneData DontDestroy = new SceneData("DontDestroyOnLoad", -1) { isLoaded = true };
+        internal static SceneData DontDestroy = new SceneData("DontDestroyOnLoad", -1) { isLoaded = true };
         internal readonly int handle = ++nextHandle;
         internal readonly string name;
         internal readonly int buildIndex;
@@ -184,7 +184,7 @@ namespace UnityEngine.SceneManagement
         static string NameOf(int index) => index >= 0 && index < BuildList.Count ? BuildList[index] : "#" + index;
 
         class PendingOp { public AsyncOperation op; public int frames; public Action run; }
-        static readonly List<PendingOp> Pending = new List<PendingOp>();
+        static List<PendingOp> Pending = new List<PendingOp>();
         internal static bool Busy => Pending.Count > 0;
 
         /// <summary>Advances the pending loads and unloads by one frame, one at a time in order.</summary>
