@@ -3,7 +3,9 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
+using UnityStandIn;
 using Veldador.Modele;
 using Veldador.Web.GQL;
 using Xunit;
@@ -31,13 +33,16 @@ namespace Game.Tests
             using var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:8080/");
             listener.Start();
+            var host = Host.Boot(dataFolder: Path.Combine(Path.GetTempPath(), "veldador-tests"));
             PlayerPrefs.SetString("token", "jeton");
             Log.LogType[] rows = null;
             Exception error = null;
-            var settled = new ManualResetEventSlim();
-            GraphQL.Query<Log.LogType>().Then(r => { rows = r; settled.Set(); }).Catch(e => { error = e; settled.Set(); });
-            var (body, auth) = Answer(listener, status, reply);
-            Assert.True(settled.Wait(5000));
+            bool settled = false;
+            var answered = Task.Run(() => Answer(listener, status, reply));
+            GraphQL.Query<Log.LogType>().Then(r => { rows = r; settled = true; }).Catch(e => { error = e; settled = true; });
+            for (int i = 0; i < 300 && !settled; i++) host.Frame();
+            Assert.True(settled);
+            var (body, auth) = answered.Result;
             return (body, auth, rows, error);
         }
 

@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -49,6 +50,7 @@ namespace UnityStandIn
         public static Host Boot(string firstScene = null, string dataFolder = null, string projectRoot = null)
         {
             if (booted) ResetStatics();
+            else TakeInitialStatics();
             booted = true;
             Application.projectRoot = projectRoot ?? FindProjectRoot();
             Application.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "veldador-data");
@@ -116,18 +118,69 @@ namespace UnityStandIn
             }
         }
 
-        /// <summary>A new run in the same process: every static of the engine and the game back to its initial value.</summary>
+        static List<(FieldInfo field, object value)> initialStatics;
+
+        /// <summary>Every static of the engine and the game as a new process has it, taken before the first run.</summary>
+        static void TakeInitialStatics()
+        {
+            var types = ScriptAssemblies().SelectMany(a => a.GetTypes())
+                .Where(t => t != typeof(Host) && !t.IsGenericTypeDefinition && !t.IsInterface).ToList();
+            foreach (var t in types)
+                try { RuntimeHelpers.RunClassConstructor(t.TypeHandle); } catch (Exception) { }
+            initialStatics = types
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly)
+                .Select(f => (f, Copy(f.GetValue(null), new Dictionary<object, object>(ReferenceEqualityComparer.Instance))))
+                .ToList();
+        }
+
+        /// <summary>A new run in the same process: every static back to a copy of its initial value.</summary>
         static void ResetStatics()
         {
-            foreach (var asm in ScriptAssemblies())
-                foreach (var t in asm.GetTypes())
+            var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            foreach (var (field, value) in initialStatics) field.SetValue(null, Copy(value, copies));
+        }
+
+        /// <summary>
+        /// A copy of an initial value: collections and the game's own objects are copied, the
+        /// framework's other objects (writers, clients, clocks) and delegates are shared.
+        /// </summary>
+        static object Copy(object v, Dictionary<object, object> copies)
+        {
+            if (v == null || v is string || v is Delegate || v is System.Type || v.GetType().IsPrimitive || v.GetType().IsEnum) return v;
+            if (copies.TryGetValue(v, out var done)) return done;
+            var t = v.GetType();
+            if (v is Array a)
+            {
+                var na = (Array)a.Clone();
+                copies[v] = na;
+                for (int i = 0; i < a.Length; i++) na.SetValue(Copy(a.GetValue(i), copies), i);
+                return na;
+            }
+            if ((t.Namespace ?? "").StartsWith("System"))
+            {
+                if (!(v is System.Collections.IEnumerable e) || t.GetConstructor(System.Type.EmptyTypes) == null) return v;
+                var empty = Activator.CreateInstance(t);
+                copies[v] = empty;
+                if (v is System.Collections.IDictionary d)
+                    foreach (System.Collections.DictionaryEntry kv in d) ((System.Collections.IDictionary)empty).Add(Copy(kv.Key, copies), Copy(kv.Value, copies));
+                else if (v is System.Collections.IList l)
+                    foreach (var item in l) ((System.Collections.IList)empty).Add(Copy(item, copies));
+                else if (e.GetEnumerator().MoveNext())
                 {
-                    if (t == typeof(Host) || t.IsGenericTypeDefinition || t.IsInterface || t.IsEnum) continue;
-                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                    try { t.TypeInitializer?.Invoke(null, null); }
-                    catch (Exception e) { Console.Error.WriteLine("Reset of " + t + ": " + e.InnerException?.Message); }
+                    var add = t.GetMethod("Add") ?? t.GetMethod("Enqueue") ?? t.GetMethod("Push");
+                    if (add == null) return copies[v] = v;
+                    foreach (var item in e) add.Invoke(empty, new[] { Copy(item, copies) });
                 }
+                return empty;
+            }
+            if (t.IsValueType) return v;
+            var n = RuntimeHelpers.GetUninitializedObject(t);
+            copies[v] = n;
+            for (var bt = t; bt != null; bt = bt.BaseType)
+                foreach (var f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    f.SetValue(n, Copy(f.GetValue(v), copies));
+            return n;
         }
 
         // ---- frames ----
