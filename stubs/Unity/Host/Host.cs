@@ -55,6 +55,9 @@ namespace UnityStandIn
             Application.projectRoot = projectRoot ?? FindProjectRoot();
             Application.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "veldador-data");
             Directory.CreateDirectory(Application.dataFolder);
+            // Timers resume async methods through the thread pool; a small pool on a busy machine
+            // would delay them well past their time.
+            ThreadPool.SetMinThreads(16, 16);
             Engine.Init();
             var host = new Host();
             RunInitializers(t => t != RuntimeInitializeLoadType.AfterSceneLoad);
@@ -264,7 +267,11 @@ namespace UnityStandIn
             return go.transform.parent == null || canvas != null && canvas.overrideSorting;
         }
 
-        /// <summary>Visible: active, canvases enabled, and the canvas groups' alpha above zero.</summary>
+        /// <summary>
+        /// Visible: active, canvases enabled, the canvas groups' alpha above zero, and no animator
+        /// told to hide it (its "Show", "Shown" or "Active" flag set false: the game's panels slide
+        /// or fade out through those animations, which the stand-in does not play).
+        /// </summary>
         static bool Visible(GameObject go)
         {
             if (!go.activeInHierarchy) return false;
@@ -272,6 +279,8 @@ namespace UnityStandIn
             {
                 var c = t.GetComponent<Canvas>();
                 if (c != null && !c.enabled) return false;
+                var anim = t.GetComponent<Animator>();
+                if (anim != null && (anim.IsSetFalse("Show") || anim.IsSetFalse("Shown") || anim.IsSetFalse("Active"))) return false;
                 var g = t.GetComponent<CanvasGroup>();
                 if (g != null && g.enabled)
                 {
@@ -334,8 +343,8 @@ namespace UnityStandIn
             switch (item.control)
             {
                 case Toggle t: line += (t.isOn ? " [x]" : " [ ]") + Quote(item.label); break;
-                case TMP_InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ": " + Quote(f.contentType == TMP_InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
-                case InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ": " + Quote(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
+                case TMP_InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ":" + Quote(f.contentType == TMP_InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
+                case InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ":" + Quote(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
                 case TMP_Dropdown d: line += Quote(d.value < d.options.Count ? d.options[d.value].text : "") + " (" + string.Join(" | ", d.options.Select(o => o.text)) + ")"; break;
                 case Dropdown d: line += Quote(d.value < d.options.Count ? d.options[d.value].text : "") + " (" + string.Join(" | ", d.options.Select(o => o.text)) + ")"; break;
                 case Slider s: line += $" {s.value:0.##} ({s.minValue:0.##}..{s.maxValue:0.##})"; break;
@@ -388,7 +397,7 @@ namespace UnityStandIn
         {
             var parts = GameObject.Descendants(go, false).Where(Visible).Select(TextOf).Where(t => t != null).Select(Plain).Where(t => t.Length > 0);
             string label = string.Join(" ", parts);
-            return label.Length > 0 ? label : go.name;
+            return label.Length > 0 ? label : go.name.Replace("(Clone)", "");
         }
 
         static readonly Regex tags = new Regex("<[^>]*>");

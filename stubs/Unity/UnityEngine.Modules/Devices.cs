@@ -105,7 +105,7 @@ namespace UnityEngine.Video
             Task.Run(async () =>
             {
                 byte[] bytes = u.StartsWith("http") ? await Devices.Http.GetByteArrayAsync(u)
-                    : File.ReadAllBytes(u.StartsWith("file://") ? new Uri(u).LocalPath : u);
+                    : File.ReadAllBytes(u.StartsWith("file://") ? new Uri("file:///" + u.Substring(7).TrimStart('/')).LocalPath : u);
                 return Art.MediaLength(bytes) ?? 1f;
             }).ContinueWith(t => ctx.Post(_ =>
             {
@@ -217,11 +217,15 @@ namespace UnityEngine.AI
             if (!m_HasPath || m_Stopped || !isActiveAndEnabled || Time.deltaTime <= 0) { velocity = Vector3.zero; return; }
             Vector3 pos = Position, to = m_Destination - pos;
             float step = speed * Time.deltaTime, dist = to.magnitude;
-            Vector3 next = dist <= step ? m_Destination : pos + to / dist * step;
+            // As Unity's agent, it stops within stoppingDistance of the destination (halfway into
+            // that radius), so remainingDistance stays above 0 when stoppingDistance is.
+            if (stoppingDistance > 0 && dist <= stoppingDistance) { velocity = Vector3.zero; return; }
+            float stopAt = stoppingDistance * 0.5f;
+            Vector3 next = dist - step > stopAt ? pos + to / dist * step : m_Destination - to / dist * stopAt;
             velocity = (next - pos) / Time.deltaTime;
             if (updatePosition) transform.position = next; else m_Next = next;
             if (updateRotation && dist > 1e-3f) transform.rotation = Quaternion.LookRotation(new Vector3(to.x, 0, to.z));
-            if (Vector3.Distance(next, m_Destination) < 1e-3f) velocity = Vector3.zero;
+            if (Vector3.Distance(next, m_Destination) <= stopAt + 1e-3f) velocity = Vector3.zero;
         }
     }
 

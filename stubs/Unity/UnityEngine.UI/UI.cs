@@ -131,7 +131,8 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
         public Texture texture { get => m_Texture; set => m_Texture = value; }
         public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-        public override Texture mainTexture => m_Texture;
+        /// <summary>As in Unity, the white texture when no texture is set.</summary>
+        public override Texture mainTexture => m_Texture != null ? m_Texture : Texture2D.whiteTexture;
     }
 
     public class Text : MaskableGraphic

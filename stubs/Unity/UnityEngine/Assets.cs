@@ -201,17 +201,17 @@ namespace UnityEngine
 
         internal static string AssetsFolder => Path.Combine(Application.projectRoot, "Assets");
 
-        /// <summary>Finds Assets/&lt;path&gt;.json ignoring case, as Unity's asset paths do.</summary>
+        /// <summary>Finds Assets/&lt;path&gt;&lt;extension&gt; (a folder when the extension is "") ignoring case, as Unity's asset paths do.</summary>
         internal static string FindFile(string assetPath, string extension = ".json")
         {
             string full = Path.Combine(AssetsFolder, assetPath + extension);
-            if (File.Exists(full)) return full;
+            if (File.Exists(full) || extension == "" && Directory.Exists(full)) return full;
             string dir = AssetsFolder;
             string[] parts = (assetPath + extension).Split('/', '\\');
             for (int i = 0; i < parts.Length; i++)
             {
                 if (!Directory.Exists(dir)) return null;
-                var entries = i == parts.Length - 1 ? Directory.GetFiles(dir) : Directory.GetDirectories(dir);
+                var entries = i == parts.Length - 1 && extension != "" ? Directory.GetFiles(dir) : Directory.GetFileSystemEntries(dir);
                 string match = entries.FirstOrDefault(e => string.Equals(Path.GetFileName(e), parts[i], StringComparison.OrdinalIgnoreCase));
                 if (match == null) return null;
                 dir = match;
@@ -465,9 +465,9 @@ namespace UnityEngine
         {
             string dir = AssetFile.FindFile("Resources/" + path, "");
             if (dir == null || !Directory.Exists(dir)) return new T[0];
-            return Directory.GetFiles(dir, "*.json")
+            return Directory.GetFiles(dir)
                 .Select(f => Load<T>((path.TrimEnd('/') + "/" + Path.GetFileNameWithoutExtension(f)).TrimStart('/')))
-                .Where(x => x != null).ToArray();
+                .Where(x => x != null).Distinct().ToArray();
         }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
         internal static IEnumerable<Object> LoadedAssets() => AssetFile.Loaded();

@@ -131,7 +131,7 @@ namespace UnityEngine
         internal static Object Placeholder(Type type, string path)
         {
             var o = (Object)Activator.CreateInstance(type, true);
-            o.name = path;
+            o.name = Path.GetFileName(path);
             if (o is AudioClip clip) clip.length = MediaLength(FindMedia(path)) ?? 1f;
             if (o is Video.VideoClip vclip) vclip.m_Length = MediaLength(FindMedia(path)) ?? 1f;
             if (o is TextAsset ta)
@@ -245,6 +245,8 @@ namespace UnityEngine
         public float speed { get; set; } = 1;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
+        /// <summary>Whether a bool parameter was set to false (not merely never set).</summary>
+        internal bool IsSetFalse(string name) => parameters.TryGetValue(name, out var v) && v is bool b && !b;
         public void SetInteger(string name, int value) => parameters[name] = value;
         public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;

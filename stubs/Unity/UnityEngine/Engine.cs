@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    /// <summary>Runs posted continuations on the frame loop, as Unity's own context does.</summary>
+    /// <summary>Runs posted continuations on the frame loop after Update and the coroutines, as Unity's own context does.</summary>
     internal sealed class MainThreadContext : SynchronizationContext
     {
         readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
@@ -254,7 +254,6 @@ namespace UnityEngine
         {
             Time.BeginFrame();
             Input.BeginFrame();
-            Context.Drain();
             foreach (var a in HostInput.ToArray())
             {
                 HostInput.Remove(a);
