@@ -296,7 +296,7 @@ public class ParsedJson
             type = ValueType.Int;
             floatValue = intValue;
         }
-        else if (float.TryParse(json, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out floatValue))
+        else if (float.TryParse(json, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
         {
             type = ValueType.Float;
         }
@@ -566,7 +566,7 @@ public class ParsedJson
                     return prefix + boolValue.ToString() + " (bool)";
                 return boolValue.ToString();
             case ValueType.Object:
-                // Compact form omits braces and key quotes: {"a":1} becomes a :1.
+                // Compact form omits the outer braces and key quotes: {"a":{"b":1}} becomes a :{b :1}.
                 string values = "";
 
                 foreach (var elem in dictionary.Keys)
@@ -574,7 +574,7 @@ public class ParsedJson
                     if (magnify)
                         values += elem + " :\n" + dictionary[elem].ToString(prefix + '\t', magnify) + '\n';
                     else
-                        values += elem + " :" + dictionary[elem].ToString("", magnify) + ',';
+                        values += elem + " :" + dictionary[elem].ToNestedString() + ',';
                 }
                 if (!magnify)
                     values = values.TrimEnd(new char[] { ',' });
@@ -586,10 +586,18 @@ public class ParsedJson
                     if (magnify)
                         values1 += array[i].ToString(magnify) + '\n';
                     else
-                        values1 += array[i].ToString(magnify);
+                        values1 += (i > 0 ? "," : "") + array[i].ToNestedString();
                 }
-                return values1;
+                return magnify ? values1 : "[" + values1 + "]";
         }
         return "";
+    }
+
+    /// <summary>
+    /// The compact form of a value inside an object or array, where an object keeps its braces.
+    /// </summary>
+    string ToNestedString()
+    {
+        return type == ValueType.Object ? "{" + ToString("", false) + "}" : ToString("", false);
     }
 }

@@ -251,6 +251,7 @@ namespace Veldador
 
             fields.Add(new Form.Field { type = Form.FieldType.Title, text = "Veldador Gardiens" });
             fields.Add(new Form.Field { type = Form.FieldType.UniqueSubmitButton, text = "Commencer", action = ConnectConfirmation });
+            fields.Add(new Form.Field { type = Form.FieldType.UniqueError, icon = ErrorIcon, Height = 30 });
 
             m_Form.SetForm(fields.ToArray());
         }

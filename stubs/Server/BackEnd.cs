@@ -40,7 +40,10 @@ namespace Veldador.Server
       if (saveFile != null && File.Exists(saveFile))
       {
         var saved = (JObject)Json.Parse(File.ReadAllText(saveFile));
-        db.Restore(((JObject)saved["tables"]).Properties().ToDictionary(p => p.Name, p => (JArray)p.Value));
+        var tables = db.Snapshot();
+        foreach (var t in ((JObject)saved["tables"]).Properties().Where(p => tables.ContainsKey(p.Name)))
+          tables[t.Name] = (JArray)t.Value;
+        db.Restore(tables);
         foreach (var t in ((JObject)saved["tokens"]).Properties()) signIn.Tokens[t.Name] = (string)t.Value;
       }
       hasura = new Hasura(db);

@@ -15,18 +15,29 @@ namespace Game.Tests
         public readonly Host Host;
         public readonly string DataFolder;
 
-        GameRun(Action<string> prepare)
+        GameRun(Action<BackEnd, string> prepare, string projectRoot)
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "veldador-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
-            prepare?.Invoke(DataFolder);
             Server = BackEnd.Start();
-            Host = Host.Boot("StartingScene", DataFolder);
+            prepare?.Invoke(Server, DataFolder);
+            Host = Host.Boot("StartingScene", DataFolder, projectRoot);
             Host.Settle();
         }
 
-        /// <summary>Starts the game; prepare may put files in the data folder first (stored PlayerPrefs).</summary>
-        public static GameRun Start(Action<string> prepare = null) => new GameRun(prepare);
+        /// <summary>
+        /// Starts the game; prepare may put files in the data folder first (stored PlayerPrefs), and
+        /// projectRoot names another project folder (one with its own StreamingAssets).
+        /// </summary>
+        public static GameRun Start(Action<BackEnd, string> prepare = null, string projectRoot = null) => new GameRun(prepare, projectRoot);
+
+        /// <summary>Signs in from the form with the seeded player, or another account.</summary>
+        public void SignIn(string login = "joueur@example.fr", string password = "Motdepasse1!")
+        {
+            Do("type \"Email ou nom d'utilisateur\" " + login);
+            Do("type \"Mot de passe\" " + password);
+            Do("click \"Se connecter\"");
+        }
 
         public string Screen() => Host.Do("screen");
         public string Do(string command) => Host.Do(command);

@@ -28,23 +28,27 @@ namespace Game.Tests
             return (body, auth);
         }
 
-        static (string body, string auth, Log.LogType[] rows, Exception error) Query(int status, string reply)
+        /// <summary>Sends through the game's GraphQL to a local listener; returns what it sent and what it settled with.</summary>
+        static (string body, string auth, T result, Exception error) Exchange<T>(Func<RSG.Promise<T>> send, int status, string reply)
         {
             using var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:8080/");
             listener.Start();
             var host = Host.Boot(dataFolder: Path.Combine(Path.GetTempPath(), "veldador-tests"));
             PlayerPrefs.SetString("token", "jeton");
-            Log.LogType[] rows = null;
+            T rows = default;
             Exception error = null;
             bool settled = false;
             var answered = Task.Run(() => Answer(listener, status, reply));
-            GraphQL.Query<Log.LogType>().Then(r => { rows = r; settled = true; }).Catch(e => { error = e; settled = true; });
+            send().Then(r => { rows = r; settled = true; }).Catch(e => { error = e; settled = true; });
             for (int i = 0; i < 300 && !settled; i++) host.Frame();
             Assert.True(settled);
             var (body, auth) = answered.Result;
             return (body, auth, rows, error);
         }
+
+        static (string body, string auth, Log.LogType[] rows, Exception error) Query(int status, string reply) =>
+            Exchange(() => GraphQL.Query<Log.LogType>(), status, reply);
 
         [Fact]
         public void QueryWritesTheTableAndItsFieldsAndReadsTheRows()
@@ -62,6 +66,23 @@ namespace Game.Tests
         {
             Assert.NotNull(Query(200, "{\"errors\":[{\"message\":\"field 'log_type' not found\"}]}").error);
             Assert.NotNull(Query(500, "oops").error);
+        }
+    
+        /// <summary>A log insert with the "insert" preset: no id or logType written, and a raw jsonb line break escaped for JSON.</summary>
+        [Fact]
+        public void LogInsertWritesOnlyTheInsertFieldsAndEscapesLineBreaks()
+        {
+            var log = new Log { UserID = "u1", LogTypeID = "t1", _data = "{a:1,\nb:\"x\"}", DataKey = "k" };
+            var (body, _, result, error) = Exchange(() => GraphQL.Insert(log, null, "insert"), 200,
+                "{\"data\":{\"insert_logs\":{\"affected_rows\":1,\"returning\":[{\"id\":\"l1\"}]}}}");
+            Assert.Null(error);
+            string query = (string)Newtonsoft.Json.Linq.JObject.Parse(body)["query"];
+            Assert.StartsWith("mutation { insert_logs ( objects : [", query);
+            Assert.Contains("data: {a:1,\nb:\"x\"}", query);
+            Assert.Contains("user_id: \"u1\"", query);
+            Assert.DoesNotContain("id: null", query);
+            Assert.DoesNotContain("logType :", query);
+            Assert.Equal(1, result["insert_logs.affected_rows"].intValue);
         }
     }
 }

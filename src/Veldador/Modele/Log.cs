@@ -309,7 +309,7 @@ namespace Veldador.Modele
 
       Data += "}";
 
-      GraphQL.Insert(new Log(type, PlayerPrefs.GetString("user.id"), Data, dataKey)).Then(res =>
+      GraphQL.Insert(new Log(type, PlayerPrefs.GetString("user.id"), Data, dataKey), null, "insert").Then(res =>
       {
         send.Resolve();
       }).Catch(err =>
@@ -326,7 +326,7 @@ namespace Veldador.Modele
     public static Promise<ParsedJson> Game(string gameID, float success)
     {
       Promise<ParsedJson> game = new Promise<ParsedJson>();
-      GraphQL.Insert(new Log(LogTypeEnum.Game, PlayerPrefs.GetString("user.id"), "{value:" + success.ToString().Replace(',', '.') + string.Format(",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",scenario_id:\"{0}\"",ScenarioRunner.CurrentScenarioID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", gameID)).Then(res =>
+      GraphQL.Insert(new Log(LogTypeEnum.Game, PlayerPrefs.GetString("user.id"), "{value:" + success.ToString().Replace(',', '.') + string.Format(",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",scenario_id:\"{0}\"",ScenarioRunner.CurrentScenarioID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", gameID), null, "insert").Then(res =>
       {
         // Points and notifications are given only for a success of 1 or more, and only once the
         // insert has succeeded.
@@ -371,7 +371,7 @@ namespace Veldador.Modele
     public static Promise<ParsedJson> ScenarioStart(string scenarioID)
     {
       Promise<ParsedJson> scenarioEnd = new Promise<ParsedJson>();
-      GraphQL.Insert(new Log(LogTypeEnum.ScenarioStart, PlayerPrefs.GetString("user.id"), "{scenario_id:\"" + ScenarioRunner.CurrentScenarioID + string.Format("\",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID)).Then(res =>
+      GraphQL.Insert(new Log(LogTypeEnum.ScenarioStart, PlayerPrefs.GetString("user.id"), "{scenario_id:\"" + ScenarioRunner.CurrentScenarioID + string.Format("\",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID), null, "insert").Then(res =>
       {
         scenarioEnd.Resolve(res);
       }).Catch(err =>
@@ -394,7 +394,7 @@ namespace Veldador.Modele
       // An empty logID inserts a new record. Otherwise the existing record with that id is
       // overwritten.
       if (string.IsNullOrWhiteSpace(logID))
-        GraphQL.Insert(log).Then(res =>
+        GraphQL.Insert(log, null, "insert").Then(res =>
         {
           gameEnd.Resolve(res);
         }).Catch(err =>
@@ -402,7 +402,7 @@ namespace Veldador.Modele
           gameEnd.Reject(err);
         });
       else
-        GraphQL.Update(log, GraphQLArgs.WhereId(logID)).Then(res =>
+        GraphQL.Update(log, GraphQLArgs.WhereId(logID), "update").Then(res =>
         {
           gameEnd.Resolve(res);
         }).Catch(err =>
@@ -415,7 +415,7 @@ namespace Veldador.Modele
     public static Promise<ParsedJson> ScenarioEnd(string scenarioID)
     {
       Promise<ParsedJson> scenarioEnd = new Promise<ParsedJson>();
-      GraphQL.Insert(new Log(LogTypeEnum.ScenarioEnd, PlayerPrefs.GetString("user.id"), "{scenario_id:\"" + ScenarioRunner.CurrentScenarioID + string.Format("\",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID)).Then(res =>
+      GraphQL.Insert(new Log(LogTypeEnum.ScenarioEnd, PlayerPrefs.GetString("user.id"), "{scenario_id:\"" + ScenarioRunner.CurrentScenarioID + string.Format("\",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID), null, "insert").Then(res =>
       {
         scenarioEnd.Resolve(res);
       }).Catch(err =>

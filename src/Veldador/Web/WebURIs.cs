@@ -42,9 +42,13 @@ namespace Veldador.Web
     {
       get
       {
+#if SIMU_AWS
+        return("http://127.0.0.1:8080/storage/");
+#else
         return VeldadorConfig.CurrentJob == VeldadorConfig.Job.Gardien ?
                 "https://gardiens-bucket.storage.example/"
                 : "https://rs-bucket.storage.example/";
+#endif
       }
     }
 

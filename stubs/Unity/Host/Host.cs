@@ -207,20 +207,36 @@ namespace UnityStandIn
         static bool Busy => UnityWebRequest.Pending > 0 || SceneManager.Busy || Engine.Context.Pending > 0
                             || Engine.HostInput.Count > 0 || !Input.Idle;
 
-        /// <summary>Runs frames until nothing has been loading or waiting on input for QuietTime.</summary>
+        /// <summary>
+        /// Runs frames until, for QuietTime, nothing has been loading or waiting on input and the
+        /// screen has not changed (its texts and items, and the fading of its canvas groups).
+        /// </summary>
         public bool Settle()
         {
             double start = clock.Elapsed.TotalSeconds, quietSince = start;
+            string last = null;
             Frame();
             while (!Quitting)
             {
                 double now = clock.Elapsed.TotalSeconds;
-                if (Busy) quietSince = now;
+                string signature = Signature();
+                if (Busy || signature != last) quietSince = now;
                 else if (now - quietSince >= QuietTime) return true;
+                last = signature;
                 if (now - start > SettleTimeout) return false;
                 Frame();
             }
             return true;
+        }
+
+        string Signature()
+        {
+            var shown = items;
+            string text = Screen();
+            items = shown;
+            var alphas = SceneData.AllObjects(false).Select(g => g.GetComponent<CanvasGroup>())
+                .Where(g => g != null && g.enabled).Select(g => Math.Round(g.alpha, 2));
+            return text + string.Join(",", alphas);
         }
 
         // ---- the screen ----
@@ -317,6 +333,9 @@ namespace UnityStandIn
                 if (item.kind == Kind.Button || item.kind == Kind.Toggle || item.kind == Kind.Input || item.kind == Kind.Dropdown || item.kind == Kind.Slider)
                     return;
             }
+            var raw = go.GetComponent<RawImage>();
+            if (raw != null && raw.enabled && raw.texture != null && raw.texture.name.Length > 0)
+                lines.Add("(image: " + raw.texture.name + ")");
             var text = TextOf(go);
             if (text != null)
             {
@@ -343,8 +362,8 @@ namespace UnityStandIn
             switch (item.control)
             {
                 case Toggle t: line += (t.isOn ? " [x]" : " [ ]") + Quote(item.label); break;
-                case TMP_InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ":" + Quote(f.contentType == TMP_InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
-                case InputField f: line += Quote(Plain(TextOf(f.placeholder?.gameObject) ?? f.name)) + ":" + Quote(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
+                case TMP_InputField f: line += Quote(item.label) + ":" + Quote(f.contentType == TMP_InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
+                case InputField f: line += Quote(item.label) + ":" + Quote(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text); break;
                 case TMP_Dropdown d: line += Quote(d.value < d.options.Count ? d.options[d.value].text : "") + " (" + string.Join(" | ", d.options.Select(o => o.text)) + ")"; break;
                 case Dropdown d: line += Quote(d.value < d.options.Count ? d.options[d.value].text : "") + " (" + string.Join(" | ", d.options.Select(o => o.text)) + ")"; break;
                 case Slider s: line += $" {s.value:0.##} ({s.minValue:0.##}..{s.maxValue:0.##})"; break;
@@ -366,9 +385,10 @@ namespace UnityStandIn
                 {
                     case Button _: return new Item { kind = Kind.Button, go = go, control = c, label = Label(go) };
                     case Toggle _: return new Item { kind = Kind.Toggle, go = go, control = c, label = Label(go) };
-                    case TMP_InputField _: case InputField _: return new Item { kind = Kind.Input, go = go, control = c };
-                    case TMP_Dropdown _: case Dropdown _: return new Item { kind = Kind.Dropdown, go = go, control = c };
-                    case Slider _: return new Item { kind = Kind.Slider, go = go, control = c };
+                    case TMP_InputField f: return new Item { kind = Kind.Input, go = go, control = c, label = Plain(TextOf(f.placeholder?.gameObject) ?? go.name) };
+                    case InputField f: return new Item { kind = Kind.Input, go = go, control = c, label = Plain(TextOf(f.placeholder?.gameObject) ?? go.name) };
+                    case TMP_Dropdown _: case Dropdown _: return new Item { kind = Kind.Dropdown, go = go, control = c, label = go.name };
+                    case Slider _: return new Item { kind = Kind.Slider, go = go, control = c, label = go.name };
                 }
             }
             var comps = go.GetComponents<Component>().Where(c => !(c is Behaviour b) || b.enabled).ToArray();
@@ -634,7 +654,11 @@ namespace UnityStandIn
             if (seconds > 0) Wait(seconds);
         }
 
-        /// <summary>Reads commands a line at a time while the frames run; ends on quit or at the end of the input.</summary>
+        /// <summary>
+        /// Reads commands a line at a time while the frames run. Ends on quit, or at the end of the
+        /// input, where the program stops at once as a killed process does: the game's own quit
+        /// handlers do not run.
+        /// </summary>
         public void Run(TextReader input)
         {
             var lines = new BlockingCollection<string>();
@@ -653,7 +677,7 @@ namespace UnityStandIn
                     string reply = Do(line);
                     if (reply.Length > 0) { Out.WriteLine(reply); Out.Flush(); }
                 }
-                else if (lines.IsCompleted) { Application.Quit(); break; }
+                else if (lines.IsCompleted) break;
                 else Frame();
             }
             Frame();

@@ -121,7 +121,7 @@ namespace Veldador.Web.GQL
     {
       // Backslashes are escaped before quotes. In the other order, the backslash added for a quote
       // would be doubled again: a"b must become a\"b, not a\\"b.
-      string body = "{\"query\":\"" + request.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
+      string body = "{\"query\":\"" + request.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\"}";
       var reqParams = new Proyecto26.RequestHelper()
       {
         Uri = WebURIs.HasuraUri,
