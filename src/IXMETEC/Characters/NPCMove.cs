@@ -139,8 +139,9 @@ namespace IXMETEC.Characters
         {
             SetMovingState(NPCState.IDLE);
             await Task.Delay((int)(second * 1000));
-            SetMovingState(NPCState.PATROL);
-            WalkToNextPoint();
+            // Patrol has already moved CurrentPoint on to the next point; ResumePatrol heads there
+            // and gives the agent back the speed that IDLE set to 0.
+            ResumePatrol();
         }
 
         public void ResumePatrol()

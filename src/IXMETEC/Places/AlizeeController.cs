@@ -67,6 +67,7 @@ namespace IXMETEC.Places
             // Makes this the active scene, so objects created at runtime land in the corridor
             // scene.
             SceneManager.SetActiveScene(gameObject.scene);
+            base.Start();
             switch (AlizeeController.From)
             {
                 // Only arrival from the stairs sends a signal. For floor 3 it is
@@ -251,10 +252,12 @@ namespace IXMETEC.Places
         }
 
         /// <summary>
-        /// Replaces the base Awake: it only queues the listed scenes as additive loads.
+        /// Registers the room as the base Awake does, then queues the listed scenes as additive
+        /// loads.
         /// </summary>
         protected override void Awake()
         {
+            base.Awake();
             if (this.ScenesToLoadOnStart != null && this.ScenesToLoadOnStart.Count > 0)
             {
                 for (int i = 0; i < this.ScenesToLoadOnStart.Count; i++)

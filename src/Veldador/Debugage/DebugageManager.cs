@@ -94,10 +94,8 @@ namespace Veldador.Debugage
                         ScenarioRunner.ForceEnd();
                         return;
                     }
-                }
-                else
-                {
-                    if (InputKeys.ControlOrCommandDown && IsOn)
+
+                    if (IsOn)
                     {
                         if (Input.GetKey(KeyCode.Alpha1))
                         {

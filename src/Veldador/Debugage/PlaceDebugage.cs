@@ -32,8 +32,8 @@ namespace Veldador.Debugage
             });
 
             string[] placesEnumNames = System.Enum.GetNames(typeof(PlaceManager.PlaceName));
-            // Stops at whichever is shorter, the enum names or the buttons.
-            for(int i = 0; i < placesEnumNames.Length && i < Places.Length; i++)
+            // Stops at whichever ends first, the places from Outdoor on or the buttons.
+            for(int i = 0; i + 2 < placesEnumNames.Length && i < Places.Length; i++)
             {
                 if (Places[i] == null) continue;
                 // Button i maps to enum value i + 2, so the first two PlaceName values get no

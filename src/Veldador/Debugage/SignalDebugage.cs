@@ -21,7 +21,7 @@ namespace Veldador.Debugage
         [SerializeField] private LabeledButton HistoryTemplate;
 
         private LabeledButton[] SignalHistory = new LabeledButton[HistoryLength];
-        private static readonly int HistoryLength;
+        private static readonly int HistoryLength = 10;
         private int HistoryOffset;
         private char[] SplitSeparator = new char[] { '|' };
         private bool IsTweening;
@@ -29,7 +29,8 @@ namespace Veldador.Debugage
 
         void Awake()
         {
-
+            SendButton.onClick.AddListener(Send);
+            SetHistory();
         }
 
         private void SetHistory()
@@ -40,6 +41,7 @@ namespace Veldador.Debugage
 
             IXMETEC.Tools.Utilities.InstantiateFromTemplate(HistoryTemplate, HistoryLength, (index, item) =>
             {
+                SignalHistory[index] = item;
                 item.AddListener(() =>
                 {
                     SignalLabel.text = item.Label;
@@ -118,10 +120,17 @@ namespace Veldador.Debugage
             AddSignalToHistory();
         }
 
+        /// <summary>
+        /// Fills the next slot, starting over from the first once all are used, and keeps the
+        /// history in PlayerPrefs for SetHistory.
+        /// </summary>
         private void AddSignalToHistory()
         {
-            SignalHistory[HistoryOffset].Label = SignalLabel.text;
+            LabeledButton slot = SignalHistory[HistoryOffset % HistoryLength];
+            slot.Label = SignalLabel.text;
+            slot.Show(true);
             HistoryOffset++;
+            PlayerPrefs.SetString("debugage.signal.history", string.Join("|", Array.ConvertAll(SignalHistory, h => h.Label)).TrimEnd(SplitSeparator));
         }
     }
 }

@@ -40,6 +40,10 @@ namespace Veldador.Tools
                 return;
             }
             
+            // The user id, the upload and the cleanup all come from the sign-in, so it is awaited
+            // first.
+            await Authentication.WaitLoging();
+
             // The content is stripped of double quotes and backslashes so it can sit inside the
             // quoted GraphQL string.
             LogsUser log = new LogsUser
@@ -47,9 +51,6 @@ namespace Veldador.Tools
                 UserId = PlayerPrefs.GetString("user.id"),
                 Content = Utilities.ReadFile(LogPath, false).Replace("\"", "''").Replace("\\", "/")
             };
-
-            // Both the upload and the cleanup read the auth token, so login is awaited first.
-            await Authentication.WaitLoging();
             GraphQL.Insert(log, null, "insert").Then(delegate (ParsedJson response)
             {
                 TaggedLog.Log(TaggedLog.LogTag.Test, "log_users sended");

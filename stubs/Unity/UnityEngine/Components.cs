@@ -471,9 +471,34 @@ namespace UnityEngine
         public static int NameToLayer(string name) => 0;
     }
 
-    /// <summary>No physics runs: rays hit nothing.</summary>
+    /// <summary>
+    /// No physics runs: rays hit nothing, bodies do not fall. Trigger zones work: each frame an
+    /// enabled trigger collider whose bounds meet those of a collider with a Rigidbody or a
+    /// CharacterController raises OnTriggerEnter on both objects, and OnTriggerExit once apart.
+    /// </summary>
     public static class Physics
     {
+        static HashSet<(Collider trigger, Collider other)> touching = new HashSet<(Collider, Collider)>();
+
+        internal static void Simulate()
+        {
+            var colliders = SceneData.AllObjects(false).SelectMany(g => g.GetComponents<Collider>()).Where(c => c.enabled).ToList();
+            var bodies = colliders.Where(c => !c.isTrigger && (c is CharacterController || c.attachedRigidbody != null)).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (var t in colliders.Where(c => c.isTrigger))
+                foreach (var b in bodies)
+                    if (b.gameObject != t.gameObject && t.bounds.Intersects(b.bounds)) now.Add((t, b));
+            foreach (var pair in now.Where(p => !touching.Contains(p)).ToList()) Send(pair, "OnTriggerEnter");
+            foreach (var pair in touching.Where(p => !now.Contains(p) && p.Item1 != null && p.Item2 != null).ToList()) Send(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        static void Send((Collider trigger, Collider other) pair, string message)
+        {
+            foreach (var mb in pair.trigger.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Engine.CallMethod(mb, message, pair.other);
+            foreach (var mb in pair.other.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Engine.CallMethod(mb, message, pair.trigger);
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hit) { hit = default; return false; }
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { hit = default; return false; }
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) { hit = default; return false; }

@@ -267,6 +267,7 @@ namespace UnityEngine
                     Message(mb, "Start");
                 }
 
+            Physics.Simulate();
             foreach (var mb in Snapshot())
                 if (mb.started && mb.isActiveAndEnabled) { CallIf(mb, "FixedUpdate"); CallIf(mb, "Update"); }
 

@@ -20,13 +20,19 @@ namespace IXMETEC.Tools.Signal
             {
                 IXMETEC.Module.LoadingScreen.Loading(() => { return finished; });
             }
-            // Order: load all, then run actions, then unload. With an empty ToLoad no load
-            // completes, so actions and Unload are never reached.
+            // Order: load all, then run actions, then unload.
             Load();
         }
 
         private void Load()
         {
+            // With nothing to load, the actions and the unloads run at once.
+            if (ToLoad.Length == 0)
+            {
+                base.TriggerSelf();
+                Unload();
+                return;
+            }
             int counter = 0;
             for (int i = 0; i < ToLoad.Length; i++)
             {
@@ -57,6 +63,12 @@ namespace IXMETEC.Tools.Signal
 
         private void Unload()
         {
+            // With nothing to unload, the loading screen may go at once.
+            if (ToUnload.Length == 0)
+            {
+                finished = true;
+                return;
+            }
             int counter = 0;
             for (int i = 0; i < ToUnload.Length; i++)
             {
@@ -70,7 +82,6 @@ namespace IXMETEC.Tools.Signal
                 {
                     GameManager.Instance.UnloadScene(ToUnload[i], () =>
                     {
-                        // With an empty ToUnload this never runs and finished stays false.
                         if (++counter >= ToUnload.Length)
                         {
                             finished = true;

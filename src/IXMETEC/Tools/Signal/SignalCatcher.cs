@@ -14,15 +14,22 @@ namespace IXMETEC.Tools.Signal
 
         [SerializeField] private bool TriggerOnStart;
 
+        /// <summary>
+        /// Whether this catcher holds its id: a duplicate is rejected and must not unregister the
+        /// catcher that holds it.
+        /// </summary>
+        private bool Registered;
+
         private void OnEnable()
         {
             if (string.IsNullOrEmpty(SignalID)) return;
-            SignalManager.Register(SignalID, this);
+            Registered = SignalManager.Register(SignalID, this);
         }
 
         private void OnDisable()
         {
-            SignalManager.Unregister(SignalID);
+            if (Registered) SignalManager.Unregister(SignalID);
+            Registered = false;
         }
 
         public virtual void Start()
@@ -50,12 +57,12 @@ namespace IXMETEC.Tools.Signal
 
         public virtual void SetId(string id)
         {
-            if (!string.IsNullOrEmpty(SignalID))
+            if (Registered)
             {
                 SignalManager.Unregister(SignalID);
             }
             SignalID = id;
-            SignalManager.Register(SignalID, this);
+            Registered = SignalManager.Register(SignalID, this);
         }
 
         public static Promise Create(string id, GameObject goRef)
@@ -65,8 +72,12 @@ namespace IXMETEC.Tools.Signal
             // registration.
             SignalCatcher sc = goRef.AddComponent<SignalCatcher>();
             sc.SetId(id);
+            // The promise settles on the first signal; later ones find it already resolved.
+            bool resolved = false;
             sc.AddListener(() =>
             {
+                if (resolved) return;
+                resolved = true;
                 promise.Resolve();
             });
             return promise;
@@ -75,7 +86,7 @@ namespace IXMETEC.Tools.Signal
         void OnDestroy()
         {
             // A disabled catcher was already removed in OnDisable.
-            if (this.enabled && !string.IsNullOrEmpty(SignalID))
+            if (Registered)
             {
                 SignalManager.Unregister(SignalID);
             }

@@ -113,7 +113,8 @@ namespace IXMETEC.Tools.Signal
             if (!Always)
                 return;
 
-            if (SpawnPoints.ContainsKey(SignalID))
+            // A newer point that took over the id keeps it.
+            if (SpawnPoints.ContainsKey(SignalID) && SpawnPoints[SignalID] == this)
             {
                 SpawnPoints.Remove(SignalID);
             }

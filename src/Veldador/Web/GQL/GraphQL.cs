@@ -278,7 +278,7 @@ namespace Veldador.Web.GQL
           if (jsonB)
             valueStr = ": " + value + ",";
           else
-            valueStr = ": \"" + ((string)value).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",";
+            valueStr = ": \"" + ((string)value).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t") + "\",";
         }
         else if (value.GetType() == typeof(float) || value.GetType() == typeof(double))
           valueStr = ": " + value.ToString().Replace(',', '.') + ",";
