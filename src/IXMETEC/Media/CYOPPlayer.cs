@@ -407,7 +407,7 @@ namespace IXMETEC.Media
 			}
 			if (m_Image != null && m_Image.enabled)
 			{
-				m_Image.enabled = true;
+				m_Image.enabled = false;
 				onEnd();
 			}
 		}

@@ -632,7 +632,9 @@ namespace IXMETEC.Module
                         {
                             Debug.LogError(err);
                         });
-                    LogSent[0] = true;
+                    // Without flags (no media was listed) there is none to set.
+                    if (LogSent != null && LogSent.Count > 0)
+                        LogSent[0] = true;
                 }
             }
         }

@@ -147,6 +147,10 @@ namespace IXMETEC.Module
             // List.Sort throws InvalidOperationException unless VeldadorMedia provides a comparison.
             medias.Sort();
 
+            // The items are reused from the last showing, so they are registered anew.
+            Videos.Clear();
+            Documents.Clear();
+
             // The template is shown only when there is at least one media.
             Template.gameObject.SetActive(medias.Count > 0);
             Utilities.InstantiateFromTemplate<LibraryItem>(Template, medias.Count, (index, item) => {
@@ -220,7 +224,10 @@ namespace IXMETEC.Module
         {
             // Collects the data key of every log of this type, then resolves them all in a single
             // media request.
-            string[] medias = (await Utilities.AwaitPromise<Log[]>(Log.GetTypeLogs(type))).Select((x) =>
+            Log[] logs = await Utilities.AwaitPromise<Log[]>(Log.GetTypeLogs(type));
+            // A failed log fetch gives no medias, as a failed media request does.
+            if (logs == null) return null;
+            string[] medias = logs.Select((x) =>
             {
                 return x.DataKey;
             }).ToArray();

@@ -63,6 +63,7 @@ public class Minimap : MonoBehaviour
         if (_instance != null)
         {
             Destroy(gameObject);
+            return;
         }
         Canvas canvas = GetComponent<Canvas>();
         m_CanvasGroup = GetComponent<CanvasGroup>();

@@ -114,6 +114,8 @@ namespace IXMETEC.UI
 	        // leaves the state CLOSED.
 	        ReturnToHome();
 	        phoneCanvasGroup   = GetComponent<CanvasGroup>();
+	        // The video message plays on the video message screen's own player.
+	        cyopPlayer = visioMessageScreen.GetComponent<IXMETEC.Media.CYOPPlayer>();
 
 	        Outside.onClick.AddListener(
                 delegate

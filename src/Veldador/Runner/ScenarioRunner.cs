@@ -81,9 +81,9 @@ namespace Veldador.Runner
         {
             if (Instance != null)
             {
-                this.CurrentNode = null;
-                this.PresetScenarioData = null;
-                this.ScenarioData = null;
+                Instance.CurrentNode = null;
+                Instance.PresetScenarioData = null;
+                Instance.ScenarioData = null;
             }
             Instance = this;
         }
@@ -114,7 +114,7 @@ namespace Veldador.Runner
         public Promise GetPresetScenario(string id)
         {
             Promise promise = new Promise();
-            Scenario.Get(id).Then((Scenario scenario) =>
+            Scenario.Get(id, false).Then((Scenario scenario) =>
             {
 
                 PresetScenarioData = scenario;
@@ -134,7 +134,7 @@ namespace Veldador.Runner
         public Promise GetScenario(string id)
         {
             Promise promise = new Promise();
-            Scenario.Get(id).Then((Scenario scenario) =>
+            Scenario.Get(id, false).Then((Scenario scenario) =>
             {
                 this.ScenarioData = scenario;
                 scenario.Init();
@@ -151,7 +151,7 @@ namespace Veldador.Runner
         public Promise GetScenarioByName(string name)
         {
             Promise promise = new Promise();
-            Scenario.GetByName(name).Then((Scenario scenario) =>
+            Scenario.GetByName(name, false).Then((Scenario scenario) =>
             {
                 this.ScenarioData = scenario;
                 scenario.Init();
@@ -719,7 +719,10 @@ namespace Veldador.Runner
         {
             Message.Get(node.node_content).Then((message) =>
             {
-                message.LoadContent().Then(() =>
+                Promise p = message.LoadContent();
+                // As for an SMS, a null promise means there is nothing to load: the screen shows at once.
+                if (p == null) { p = new Promise(); p.Resolve(); }
+                p.Then(() =>
                 {
                     Phone.Instance.ShowMessageScreen(
                     message.CharacterContent != null ? message.CharacterContent.Name : "",

@@ -98,6 +98,8 @@ namespace Veldador.UI
                     {
                         enabled = false;
                     }
+                    // The fade goes on next frame until it reaches its end.
+                    return;
                 }
             }
 

@@ -165,6 +165,7 @@ namespace Veldador.UI
             if (string.IsNullOrWhiteSpace(text))
             {
                 Hide();
+                return;
             }
 
             Instance.Show();

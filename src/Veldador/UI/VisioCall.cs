@@ -69,7 +69,8 @@ namespace Veldador.UI
             for (int i = 0; i < labels.Length; i++)
             {
                 var btn = Instantiate(Template, Template.transform.parent);
-                btn.GetComponentInChildren<TextMeshProUGUI>().text = labels[i];
+                // The clone is still inactive, like its template, until shown below.
+                btn.GetComponentInChildren<TextMeshProUGUI>(true).text = labels[i];
 
                 // A copy is needed because the lambda would otherwise capture the shared loop
                 // variable and see labels.Length.

@@ -123,7 +123,7 @@ namespace IXMETEC.UI.Toaster
             // SetButtons assigns, and may show the button field.
             CurrentlyDisplayed.SetButtons(buttonNames, buttonActions);
 
-            if (text != "")
+            if (!string.IsNullOrEmpty(text))
                 CurrentlyDisplayed.SetText(text);
             if (gif != Gifs.None)
                 CurrentlyDisplayed.SetAnimatedGif(gif);
