@@ -137,18 +137,10 @@ namespace Game.Tests
             throw new DirectoryNotFoundException("project");
         }
 
-        static GameRun SignedIn()
-        {
-            var run = GameRun.Start();
-            run.SignIn();
-            run.Do("click Accepter");
-            return run;
-        }
-
         [Fact]
         public void TheSessionMenuSignsOutAndLogsIt()
         {
-            using var run = SignedIn();
+            using var run = GameRun.SignedIn();
             run.Do("click \"Se déconnecter\"");
             Assert.Contains("button \"Se connecter\"", run.Screen());
             Assert.False(PlayerPrefs.HasKey("token"));
@@ -158,7 +150,7 @@ namespace Game.Tests
         [Fact]
         public void IdlenessPastTheTimeOutSignsOut()
         {
-            using var run = SignedIn();
+            using var run = GameRun.SignedIn();
             var past = System.DateTime.Now.AddHours(-2);
             PlayerLegs.LastMovementTime = VeldadorPlayerEyes.LastMovementTime = VeldadorPlayer.LastClicTime = past;
             IXMETEC.UI.PhoneMessage.LastAudioTime = past;

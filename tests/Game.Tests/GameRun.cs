@@ -31,6 +31,15 @@ namespace Game.Tests
         /// </summary>
         public static GameRun Start(Action<BackEnd, string> prepare = null, string projectRoot = null) => new GameRun(prepare, projectRoot);
 
+        /// <summary>A run signed in from the form with the seeded player, past the terms.</summary>
+        public static GameRun SignedIn()
+        {
+            var run = Start();
+            run.SignIn();
+            run.Do("click Accepter");
+            return run;
+        }
+
         /// <summary>Signs in from the form with the seeded player, or another account.</summary>
         public void SignIn(string login = "joueur@example.fr", string password = "Motdepasse1!")
         {

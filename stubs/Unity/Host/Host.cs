@@ -186,6 +186,12 @@ namespace UnityStandIn
             return n;
         }
 
+        /// <summary>
+        /// Builds a scene object written in the asset format (one GameObject, or an array of them)
+        /// into the active scene, as a scene holding it would load it.
+        /// </summary>
+        public static GameObject Spawn(string json) => AssetFile.BuildInScene(Newtonsoft.Json.Linq.JToken.Parse(json))[0];
+
         // ---- frames ----
 
         /// <summary>One frame, paced to the target frame rate (60 by default).</summary>
@@ -241,7 +247,7 @@ namespace UnityStandIn
 
         // ---- the screen ----
 
-        enum Kind { Button, Toggle, Input, Dropdown, Slider, Link, Clickable, Draggable, DropZone, Object3D }
+        enum Kind { Button, Toggle, Input, Dropdown, Slider, Link, Clickable, Draggable, DropZone, Zone, Object3D }
 
         sealed class Item
         {
@@ -392,10 +398,14 @@ namespace UnityStandIn
                 }
             }
             var comps = go.GetComponents<Component>().Where(c => !(c is Behaviour b) || b.enabled).ToArray();
-            if (comps.Any(c => c is IBeginDragHandler && !(c is ScrollRect))) return new Item { kind = Kind.Draggable, go = go, label = Label(go) };
+            // Unity's input module drags the first IDragHandler up from the pressed object.
+            if (comps.Any(c => c is IDragHandler && !(c is ScrollRect))) return new Item { kind = Kind.Draggable, go = go, label = Label(go) };
             if (comps.Any(c => c is IDropHandler)) return new Item { kind = Kind.DropZone, go = go, label = Label(go) };
             if (comps.Any(c => (c is IPointerClickHandler || c is IPointerDownHandler) && !(c is Selectable)) && go.GetComponent<TMP_Text>() == null)
                 return new Item { kind = Kind.Clickable, go = go, label = Label(go) };
+            // An area that only reacts to the pointer coming over it and leaving it (a hover zone).
+            if (comps.Any(c => (c is IPointerEnterHandler || c is IPointerExitHandler) && !(c is Selectable)) && go.GetComponent<TMP_Text>() == null)
+                return new Item { kind = Kind.Zone, go = go, label = Label(go) };
             if (go.GetComponentInParent<Canvas>() == null && comps.Any(c => c is MonoBehaviour
                     && (Engine.FindMethod(c.GetType(), "OnMouseOver") != null || Engine.FindMethod(c.GetType(), "OnMouseDown") != null)))
                 return new Item { kind = Kind.Object3D, go = go, label = go.name };
@@ -533,7 +543,7 @@ namespace UnityStandIn
                 EventSystem.PointerOverUI = true;
                 Input.Press(new[] { KeyCode.Mouse0 }, 0);
                 if (item.kind == Kind.Link) TMP_TextUtilities.PointedLink = item.link;
-                ExecuteEvents.Execute(go, data, ExecuteEvents.pointerEnterHandler);
+                MoveOver(go, data);
                 var down = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
                 if (down == null && EventSystem.current.currentSelectedGameObject != go)
                     EventSystem.current.SetSelectedGameObject(ExecuteEvents.GetEventHandler<ISelectHandler>(go));
@@ -556,6 +566,26 @@ namespace UnityStandIn
             OnNextFrame(() => { Send("OnMouseOver"); Send("OnMouseUp"); Send("OnMouseUpAsButton"); });
             OnNextFrame(() => { Send("OnMouseOver"); });
             OnNextFrame(() => Send("OnMouseExit"));
+        }
+
+        /// <summary>The objects under the pointer, from the one it is over up to the root.</summary>
+        List<GameObject> hovered = new List<GameObject>();
+
+        /// <summary>
+        /// The pointer comes over go, as Unity's input module handles it: pointer exit on each
+        /// object it leaves, then pointer enter on each object it comes over (go and its parents
+        /// that were not already under the pointer).
+        /// </summary>
+        void MoveOver(GameObject go, PointerEventData data)
+        {
+            var chain = new List<GameObject>();
+            for (var t = go.transform; t != null; t = t.parent) chain.Add(t.gameObject);
+            foreach (var old in hovered)
+                if (old != null && !chain.Contains(old)) ExecuteEvents.Execute(old, data, ExecuteEvents.pointerExitHandler);
+            data.pointerEnter = go;
+            foreach (var g in chain)
+                if (!hovered.Contains(g)) ExecuteEvents.Execute(g, data, ExecuteEvents.pointerEnterHandler);
+            hovered = chain;
         }
 
         void Type(Item item, string value)
@@ -597,7 +627,7 @@ namespace UnityStandIn
         /// <summary>Presses on the source, moves to the target over a few frames, drops there and releases.</summary>
         void Drag(Item from, Item to)
         {
-            var source = ExecuteEvents.GetEventHandler<IBeginDragHandler>(from.go) ?? from.go;
+            var source = ExecuteEvents.GetEventHandler<IDragHandler>(from.go) ?? from.go;
             var data = Pointer(source);
             data.pointerDrag = source;
             Vector2 a = PositionOf(from.go), b = PositionOf(to.go);
@@ -606,6 +636,7 @@ namespace UnityStandIn
                 EventSystem.PointerOverUI = true;
                 Input.mousePosition = a;
                 Input.Press(new[] { KeyCode.Mouse0 }, 0.2f);
+                MoveOver(from.go, data);
                 ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerDownHandler);
                 ExecuteEvents.Execute<IInitializePotentialDragHandler>(source, data, (h, d) => h.OnInitializePotentialDrag((PointerEventData)d));
                 data.dragging = true;
@@ -614,8 +645,11 @@ namespace UnityStandIn
             for (int i = 1; i <= 4; i++)
             {
                 Vector2 p = Vector2.Lerp(a, b, i / 4f);
+                bool arrived = i == 4;
                 OnNextFrame(() =>
                 {
+                    // The pointer leaves the source and comes over the target on the last move.
+                    if (arrived) MoveOver(to.go, data);
                     data.delta = p - data.position;
                     data.position = p;
                     Input.mousePosition = p;
@@ -625,7 +659,6 @@ namespace UnityStandIn
             }
             OnNextFrame(() =>
             {
-                data.pointerEnter = to.go;
                 ExecuteEvents.ExecuteHierarchy(to.go, data, ExecuteEvents.dropHandler);
                 data.dragging = false;
                 ExecuteEvents.Execute(source, data, ExecuteEvents.endDragHandler);

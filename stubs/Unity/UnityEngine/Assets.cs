@@ -235,6 +235,17 @@ namespace UnityEngine
             return af.roots;
         }
 
+        /// <summary>Builds objects written in the scene format into the active scene, as a scene load does.</summary>
+        internal static List<GameObject> BuildInScene(JToken tok)
+        {
+            var af = new AssetFile("(built)");
+            foreach (JObject o in tok is JArray a ? a.Children<JObject>().ToArray() : new[] { (JObject)tok })
+                af.roots.Add(af.Build(o, false));
+            af.Finish();
+            foreach (var r in af.roots) { SceneData.AddRoot(r, SceneData.Active); Engine.Awaken(r); }
+            return af.roots;
+        }
+
         /// <summary>Loads the asset at Assets/&lt;path&gt; (prefab or ScriptableObject), or a blank placeholder for art.</summary>
         internal static Object LoadAsset(string assetPath, Type type)
         {

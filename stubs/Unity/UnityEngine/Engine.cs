@@ -132,8 +132,24 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Recomputes activeInHierarchy below go and sends Awake/OnEnable/OnDisable on change.</summary>
+        /// <summary>
+        /// Recomputes activeInHierarchy below go, then sends Awake/OnEnable/OnDisable to what
+        /// changed, parents first: as in Unity the whole tree has its new state before any message.
+        /// </summary>
         internal static void RefreshActivation(GameObject go)
+        {
+            var changed = new List<GameObject>();
+            MarkActive(go, changed);
+            foreach (var g in changed)
+                foreach (var c in g.components.ToArray())
+                    if (c is MonoBehaviour mb && !mb.destroyed)
+                    {
+                        if (g.activeCached) Activate(mb);
+                        else { Deactivate(mb); Coroutine.StopAll(mb); }
+                    }
+        }
+
+        static void MarkActive(GameObject go, List<GameObject> changed)
         {
             if (go == null || go.isAsset) return;
             var p = go.transform.parent;
@@ -142,28 +158,32 @@ namespace UnityEngine
             if (now != go.activeCached)
             {
                 go.activeCached = now;
-                foreach (var c in go.components.ToArray())
-                    if (c is MonoBehaviour mb && !mb.destroyed)
-                    {
-                        if (now) Activate(mb);
-                        else { Deactivate(mb); Coroutine.StopAll(mb); }
-                    }
+                changed?.Add(go);
             }
-            foreach (var child in go.transform.children.ToArray()) RefreshActivation(child.go);
+            foreach (var child in go.transform.children) MarkActive(child.go, changed);
         }
 
-        /// <summary>Activates a freshly built tree (scene load, Instantiate): Awake and OnEnable per object, parents first.</summary>
+        /// <summary>
+        /// Activates a freshly built tree (scene load, Instantiate): the whole tree is active first,
+        /// so an Awake finds the components below it; then Awake and OnEnable per object, parents
+        /// first.
+        /// </summary>
         internal static void Awaken(GameObject root)
         {
-            var p = root.transform.parent;
-            root.activeCached = root.m_Active && (p == null ? root.sceneData != null : p.go.activeCached && !p.go.isAsset);
-            foreach (var c in root.components.ToArray())
+            root.activeCached = false;
+            MarkActive(root, null);
+            Wake(root);
+        }
+
+        static void Wake(GameObject go)
+        {
+            foreach (var c in go.components.ToArray())
                 if (c is MonoBehaviour mb)
                 {
                     behaviours.Add(mb);
-                    if (root.activeCached) Activate(mb);
+                    if (go.activeCached) Activate(mb);
                 }
-            foreach (var child in root.transform.children.ToArray()) Awaken(child.go);
+            foreach (var child in go.transform.children.ToArray()) Wake(child.go);
         }
 
         // ---- destroy ----

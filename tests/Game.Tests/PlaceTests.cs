@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using IXMETEC.Module;
+using IXMETEC.Places;
+using IXMETEC.Tools.Signal;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Veldador;
+using Veldador.Debugage;
+using Veldador.Player;
+using Xunit;
+using PlaceName = Veldador.PlaceManager.PlaceName;
+
+namespace Game.Tests
+{
+    /// <summary>Places, the player and signals, reached the way the game reaches them.</summary>
+    public class PlaceTests
+    {
+        static List<string> LoadedScenes()
+        {
+            var names = new List<string>();
+            for (int i = 0; i < SceneManager.sceneCount; i++) names.Add(SceneManager.GetSceneAt(i).name);
+            return names;
+        }
+
+        [Fact]
+        public void TheDebugPanelsPlaceButtonGoesThroughTheLoadingScreenToThePlace()
+        {
+            using var run = GameRun.SignedIn();
+            int loadings = 0;
+            LoadingScreen.OnLoadingBegin += () => loadings++;
+            string fromTo = null;
+            SignalManager.Register("PlaceManager.FromTo.2-3", () => fromTo = "sent");
+            DebugageManager.Show();
+            run.Do("click \"Aller à un lieu\"");
+            run.Do("click Loge");
+            Assert.Equal(PlaceName.Loge, PlaceManager.CurrentPlace);
+            Assert.Contains("Loge_LocalTechnique", LoadedScenes());
+            Assert.DoesNotContain("Outdoor", LoadedScenes());
+            Assert.True(loadings > 0);
+            Assert.Equal("sent", fromTo);
+        }
+
+        /// <summary>Places of one building share the elevator scene and need no loading screen between them.</summary>
+        [Fact]
+        public void PlacesOfOneBuildingKeepTheirSharedSceneWithoutLoadingScreen()
+        {
+            using var run = GameRun.SignedIn();
+            PlaceManager.GoToPlace(PlaceName.Marin_Hall);
+            run.Host.Settle();
+            int loadings = 0, elevatorLoads = 0;
+            LoadingScreen.OnLoadingBegin += () => loadings++;
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Ascenseur_Marin") elevatorLoads++; };
+            PlaceManager.GoToPlace(PlaceName.Marin_Floor1);
+            run.Host.Settle();
+            Assert.Contains("Couloir_etage1_Marin", LoadedScenes());
+            Assert.DoesNotContain("Hall_Marin", LoadedScenes());
+            Assert.Equal(0, elevatorLoads);
+            Assert.Equal(0, loadings);
+        }
+
+        [Fact]
+        public void ThePlayerWalksWithTheKeysUnlessSomethingHasTheFocus()
+        {
+            using var run = GameRun.SignedIn();
+            var player = VeldadorPlayer.Instance.transform;
+            Vector3 start = player.position;
+            run.Do("hold W 1");
+            float walked = Vector3.Distance(start, player.position);
+            Assert.InRange(walked, 3f, 9f);
+
+            bool focus = true;
+            VeldadorPlayer.Instance.TakeFocusOnInput(() => !focus);
+            start = player.position;
+            run.Do("hold W 0.5");
+            Assert.Equal(start, player.position);
+            focus = false;
+        }
+
+        /// <summary>A trigger zone fires its signal when the player walks in, once.</summary>
+        [Fact]
+        public void ATriggerZoneSendsItsSignalWhenThePlayerWalksIn()
+        {
+            using var run = GameRun.SignedIn();
+            var player = VeldadorPlayer.Instance.transform;
+            var ahead = player.position + player.forward * 3;
+            var zone = UnityStandIn.Host.Spawn("{\"name\":\"Zone\",\"components\":{\"Transform\":{\"position\":[" + ahead.x + "," + ahead.y + "," + ahead.z + "]},"
+                + "\"BoxCollider\":{\"isTrigger\":true},\"Trigger\":{\"ID\":\"Zone_Test\"}}}");
+            int sent = 0;
+            SignalManager.Register("Zone_Test_activated", () => sent++);
+            Assert.True(TriggerManager.Activate("Zone_Test"));
+            run.Do("hold W 1");
+            Assert.Equal(1, sent);
+            Assert.False(zone.activeSelf);
+        }
+    }
+}
