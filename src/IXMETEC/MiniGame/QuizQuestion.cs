@@ -97,7 +97,7 @@ namespace IXMETEC.MiniGame
         /// Score is ticked correct answers divided by correct answers plus ticked wrong ones. For
         /// example, 3 correct answers with 2 ticked and 1 wrong ticked gives 2 / 4 = 0.5. Success
         /// needs every correct answer ticked and no wrong one. With no correct answers and no wrong
-        /// ticks, 0 / 0 gives NaN.
+        /// ticks there is nothing to miss, and the score is 1.
         /// </summary>
         public float DisplayCorrection()
         {
@@ -129,7 +129,7 @@ namespace IXMETEC.MiniGame
                 }
             }
             SetCorrection(correct == total);
-            return correct / total;
+            return total == 0 ? 1 : correct / total;
         }
 
         private void SetCorrection(bool success)

@@ -343,7 +343,9 @@ namespace IXMETEC.Module
                         // clone the content
                         content = Instantiate(ImageList, ImageList.parent);
 
-                        btnTextGUI = buttonSwitch.GetComponentInChildren<TextMeshProUGUI>();
+                        // The buttons are hidden when there is a single document, so their text
+                        // is looked for among inactive children too.
+                        btnTextGUI = buttonSwitch.GetComponentInChildren<TextMeshProUGUI>(true);
                         btnTextGUI.color = unSelectedColor;
                     }
                     else
@@ -352,7 +354,7 @@ namespace IXMETEC.Module
                         fill = buttonSwitch.transform.Find("Fill").gameObject;
 
                         content = ImageList;
-                        btnTextGUI = buttonSwitch.GetComponentInChildren<TextMeshProUGUI>();
+                        btnTextGUI = buttonSwitch.GetComponentInChildren<TextMeshProUGUI>(true);
                         btnTextGUI.color = selectedColor;
                     }
 

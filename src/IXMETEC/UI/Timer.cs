@@ -151,6 +151,9 @@ namespace IXMETEC.UI
 
             enabled = false;
             m_IsRunning = false;
+            // The time listeners belong to this run: the next one adds its own.
+            TimeListeners.Clear();
+            NextListener = -1;
 
             UIEnabled(!hide);
 

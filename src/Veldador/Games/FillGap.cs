@@ -56,7 +56,11 @@ namespace Veldador.Games{
             if(Prefab == null){
                 Init();
             }
-            CurrentlyDisplayed = GameObject.Instantiate(Prefab).GetComponent<FillGap>();
+            // As for the ABC quiz, an open revision panel takes the revision prefab inside it.
+            if (IXMETEC.Module.Revision.Panel != null)
+                CurrentlyDisplayed = GameObject.Instantiate(PrefabRevision, IXMETEC.Module.Revision.Panel, false).GetComponent<FillGap>();
+            else
+                CurrentlyDisplayed = GameObject.Instantiate(Prefab).GetComponent<FillGap>();
             // The badge is found by its child name "Number" under the document button.
             CurrentlyDisplayed.DocumentButtonNumber = CurrentlyDisplayed.DocumentButton.transform.Find("Number").GetComponent<RectTransform>();
             CurrentlyDisplayed.numberOfMedia = CurrentlyDisplayed.DocumentButtonNumber.GetComponentInChildren<TextMeshProUGUI>();

@@ -107,7 +107,8 @@ namespace Veldador.MiniGame
 
 			ValidateButton.onClick.AddListener(Validate);
 			ToggleCorrectionButton.onClick.AddListener(ToggleCorrection);
-			ToggleCorrectionText = ToggleCorrectionButton.GetComponentInChildren<TextMeshProUGUI>();
+			// The button starts hidden, so its text is looked for among inactive children too.
+			ToggleCorrectionText = ToggleCorrectionButton.GetComponentInChildren<TextMeshProUGUI>(true);
 
 			CorrectionPanel.SetActive(false);
 

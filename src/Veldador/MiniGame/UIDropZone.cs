@@ -107,8 +107,9 @@ namespace Veldador.MiniGame
         public bool CheckItem(string name)
         {
             // Both sides are lowered first, so case never changes the match. A null name or
-            // m_ItemName throws.
-            return Utilities.CompareNormalizedStrings(name.ToLower(), m_ItemName.ToLower(), true);
+            // m_ItemName throws. The word turned a written \n into a line break, so the zone's
+            // name does too.
+            return Utilities.CompareNormalizedStrings(name.ToLower(), m_ItemName.Replace("\\n", "\n").ToLower(), true);
         }
 
         public void SetWordTarget(UIWord word)

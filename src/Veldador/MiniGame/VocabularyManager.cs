@@ -52,7 +52,8 @@ namespace Veldador.MiniGame
         [SerializeField] private Transform DropZoneTemplate;
         private Veldador.Modele.Game GameData;
         private System.Action<bool> EndGame;
-        int Score;
+        /// <summary>The zones holding their right word now: a word dragged out takes its point back.</summary>
+        int Score => System.Linq.Enumerable.Count(DropZones.Values, z => z.IsCorrect);
         IXMETEC.Module.DocumentReader Document;
 
         Dictionary<string,UIWord> Words = new Dictionary<string, UIWord>();
@@ -88,9 +89,10 @@ namespace Veldador.MiniGame
         }
         IEnumerator Start()
         {
-            // Start polls until Display has assigned GameData with at least one question. If there
-            // are no questions, setup never proceeds.
-            while (GameData == null || GameData.Questions == null || GameData.Questions.Length == 0) { yield return 0; }
+            // Start polls until Display has assigned GameData. A game without questions has nothing
+            // to play and ends at once.
+            while (GameData == null) { yield return 0; }
+            if (GameData.Questions == null || GameData.Questions.Length == 0) { Quit(); yield break; }
             IXMETEC.UI.Phone.Instance.Hide();
 
             InitVariables();
@@ -223,9 +225,6 @@ namespace Veldador.MiniGame
                 UIDropZone dz = dropzone.GetComponent<UIDropZone>();
                 if (dz == null) { continue; }
 
-                // Score counts OnFilled notifications, and End compares it with DropZones.Count to
-                // decide success.
-                dz.OnFilled(() => { Score++; });
                 string name = Utilities.NormalizeStringForComparison(dz.GetName());
                 if (!DropZones.ContainsKey(name))
                 {
