@@ -291,12 +291,23 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> Loaded() => assetCache.Values;
 
+        /// <summary>
+        /// An object of the file, or an instance of another prefab ("prefab": its asset path) whose
+        /// name, active state, tag and component fields the file may override and to which it may
+        /// add children.
+        /// </summary>
         GameObject Build(JObject o, bool asset)
         {
-            var go = new GameObject((string)o["name"] ?? "GameObject", false, asset);
-            go.m_Active = (bool?)o["active"] ?? true;
-            go.tag = (string)o["tag"] ?? "Untagged";
-            go.layer = (int?)o["layer"] ?? 0;
+            GameObject go;
+            if (o["prefab"] != null)
+            {
+                go = Cloner.CloneUnplaced((GameObject)LoadAsset((string)o["prefab"], typeof(GameObject)), asset);
+                if (o["name"] != null) go.name = (string)o["name"];
+            }
+            else go = new GameObject((string)o["name"] ?? "GameObject", false, asset);
+            go.m_Active = (bool?)o["active"] ?? go.m_Active;
+            go.tag = (string)o["tag"] ?? go.tag;
+            go.layer = (int?)o["layer"] ?? go.layer;
             var pending = new List<(Component, JObject)>();
             if (o["components"] is JObject comps)
                 foreach (var kv in comps)
@@ -306,6 +317,7 @@ namespace UnityEngine
                     if (t == null) { Debug.LogError($"Asset {path}: unknown component type '{typeName}'"); continue; }
                     Component c;
                     if (typeof(Transform).IsAssignableFrom(t)) c = go.transform;
+                    else if (o["prefab"] != null && go.GetComponent(t) != null) c = go.GetComponent(t);
                     else
                     {
                         c = (Component)Activator.CreateInstance(t, true);
@@ -397,12 +409,8 @@ namespace UnityEngine
             GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
             if (srcRoot == null) return original;
             var map = new Dictionary<Object, Object>();
-            GameObject root = CloneTree(srcRoot, map);
+            GameObject root = CloneWithFields(srcRoot, map);
             root.name = srcRoot.name + "(Clone)";
-            foreach (var kv in map.ToArray())
-                if (kv.Key is Component sc)
-                    foreach (var f in Serializer.Fields(sc.GetType()))
-                        f.SetValue(kv.Value, Copy(f.GetValue(sc), map));
             if (parent != null)
             {
                 root.transform.m_Parent = parent;
@@ -413,6 +421,25 @@ namespace UnityEngine
             if (at.HasValue) { root.transform.position = at.Value.Item1; root.transform.rotation = at.Value.Item2; }
             Engine.Awaken(root);
             return map[original];
+        }
+
+        /// <summary>A copy of a prefab's tree, in no scene, for a file that holds an instance of it.</summary>
+        internal static GameObject CloneUnplaced(GameObject prefab, bool asset)
+        {
+            GameObject root = CloneWithFields(prefab, new Dictionary<Object, Object>());
+            foreach (var g in GameObject.Descendants(root, true)) g.isAsset = asset;
+            return root;
+        }
+
+        /// <summary>The tree copied, then its components' serialized fields, references into the tree remapped.</summary>
+        static GameObject CloneWithFields(GameObject src, Dictionary<Object, Object> map)
+        {
+            GameObject root = CloneTree(src, map);
+            foreach (var kv in map.ToArray())
+                if (kv.Key is Component sc)
+                    foreach (var f in Serializer.Fields(sc.GetType()))
+                        f.SetValue(kv.Value, Copy(f.GetValue(sc), map));
+            return root;
         }
 
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)

@@ -303,6 +303,11 @@ namespace UnityEngine
             Tick?.Invoke();
             Context.Drain();
 
+            // The animation pass: scripts beside an enabled Animator take over its root motion.
+            foreach (var mb in Snapshot())
+                if (mb.started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), "OnAnimatorMove") != null && mb.GetComponent<Animator>() is Animator a && a.enabled)
+                    CallMethod(mb, "OnAnimatorMove", null);
+
             foreach (var mb in Snapshot())
                 if (mb.started && mb.isActiveAndEnabled) CallIf(mb, "LateUpdate");
 

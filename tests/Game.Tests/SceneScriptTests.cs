@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using System.Linq;
+using IXMETEC;
+using IXMETEC.Characters;
+using IXMETEC.MiniGame;
+using IXMETEC.Places;
+using IXMETEC.Tools.Signal;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityStandIn;
+using Veldador.Player;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Scripts that live in the game's scenes, built here as a scene holds them and driven through the host.</summary>
+    public class SceneScriptTests
+    {
+        static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-scenes"));
+
+        /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists and a zero delay still act.</summary>
+        [Fact]
+        public void SignalCatchersRegisterAndAct()
+        {
+            var host = Empty();
+            int first = 0;
+            Host.Spawn("{\"name\":\"A\",\"components\":{\"SignalCatcher\":{\"SignalID\":\"S\",\"m_Actions\":[]}}}").GetComponent<SignalCatcher>().AddListener(() => first++);
+            var duplicate = Host.Spawn("{\"name\":\"B\",\"components\":{\"SignalCatcher\":{\"SignalID\":\"S\"}}}");
+            UnityEngine.Object.Destroy(duplicate);
+            host.Frame();
+            Assert.True(SignalManager.SendSignal("S"));
+            Assert.Equal(1, first);
+
+            int resolved = 0;
+            SignalCatcher.Create("P", new GameObject("C")).Then(() => resolved++);
+            SignalManager.SendSignal("P");
+            SignalManager.SendSignal("P");
+            Assert.Equal(1, resolved);
+
+            int replaced = 0, delayed = 0;
+            Host.Spawn("{\"name\":\"R\",\"components\":{\"ReplaceScenesSignalCatcher\":{\"SignalID\":\"R\",\"WithourLoadingScreen\":true}}}").GetComponent<SignalCatcher>().AddListener(() => replaced++);
+            Host.Spawn("{\"name\":\"D\",\"components\":{\"DelaySignalCatcher\":{\"SignalID\":\"D\"}}}").GetComponent<SignalCatcher>().AddListener(() => delayed++);
+            SignalManager.SendSignal("R");
+            SignalManager.SendSignal("D");
+            host.Frame(); host.Frame();
+            Assert.Equal(1, replaced);
+            Assert.Equal(1, delayed);
+        }
+
+        [Fact]
+        public void ANewerSpawnPointKeepsItsIdWhenAnOlderOneGoes()
+        {
+            var host = Empty();
+            string point(string name, float x) => "{\"name\":\"" + name + "\",\"components\":{\"Transform\":{\"position\":[" + x + ",0,0]},\"SpawnPoint\":{\"SignalID\":\"Spawn\",\"Always\":true,\"ObjectToMove\":\"" + name + "/Target\"}},\"children\":[{\"name\":\"Target\"}]}";
+            var older = Host.Spawn(point("Old", 1));
+            var newer = Host.Spawn(point("New", 5));
+            UnityEngine.Object.Destroy(older);
+            host.Frame();
+            SpawnPoint.Teleport("Spawn");
+            Assert.Equal(5f, newer.transform.Find("Target").position.x);
+        }
+
+        /// <summary>An NPC walks its patrol in order, waits at a WAIT point, then goes on to the next point at its speed.</summary>
+        [Fact]
+        public void AnNpcPatrolsInOrderThroughAWaitPoint()
+        {
+            var host = Empty();
+            Host.Spawn(@"[{""name"":""Npc"",""components"":{""Animator"":{},""NavMeshAgent"":{""speed"":0},
+                ""NPCMove"":{""state"":""PATROL"",""PatrolContainer"":""Points"",""speed"":6}}},
+                {""name"":""Points"",""children"":[
+                  {""name"":""P0"",""components"":{""Transform"":{""position"":[2,0,0]},""PatrolPointController"":{""m_Type"":""WALK""}}},
+                  {""name"":""P1"",""components"":{""Transform"":{""position"":[4,0,0]},""PatrolPointController"":{""m_Type"":""WAIT"",""WaitingTime"":0.3,""ToTrigger"":""AtP1""}}},
+                  {""name"":""P2"",""components"":{""Transform"":{""position"":[4,0,3]},""PatrolPointController"":{""m_Type"":""STOP"",""ToTrigger"":""AtP2""}}}]}]");
+            var npc = GameObject.Find("Npc");
+            var move = npc.GetComponent<NPCMove>();
+            bool atP1 = false, atP2 = false;
+            SignalManager.Register("AtP1", () => atP1 = true);
+            SignalManager.Register("AtP2", () => atP2 = true);
+            host.Wait(4);
+            Assert.True(atP1);
+            Assert.True(atP2);
+            Assert.Equal(NPCState.IDLE, move.state);
+            Assert.InRange(Vector3.Distance(npc.transform.position, new Vector3(4, 0, 3)), 0, 0.6f);
+        }
+
+        [Fact]
+        public void ADoorTurnsToItsAngleThenRunsItsEnd()
+        {
+            var host = Empty();
+            var door = Host.Spawn("{\"name\":\"Door\",\"components\":{\"DoorController\":{}}}").GetComponent<DoorController>();
+            bool ended = false;
+            door.Open(-90, () => ended = true);
+            host.Wait(3);
+            Assert.True(ended);
+            Assert.InRange(Mathf.DeltaAngle(0, door.transform.eulerAngles.y), -91f, -89f);
+        }
+
+        /// <summary>The Alizee hall registers its room like every interior, so the elevator's MoveTo walks the player to it.</summary>
+        [Fact]
+        public void TheAlizeeHallRegistersItsRoomForMoveTo()
+        {
+            using var run = GameRun.SignedIn();
+            var hall = Host.Spawn("{\"name\":\"Hall\",\"components\":{\"AlizeeHallController\":{\"roomName\":\"Hall_Alizee\",\"ElevatorExitPoint\":\"Hall/Exit\"}},\"children\":[{\"name\":\"Exit\",\"components\":{\"Transform\":{\"position\":[3,0,3]}}}]}");
+            hall.GetComponent<AlizeeHallController>().MoveTo("Hall_Alizee");
+            run.Host.Wait(3);
+            Assert.InRange(Vector3.Distance(VeldadorPlayer.Instance.transform.position, new Vector3(3, 0, 3)), 0, 0.2f);
+        }
+
+        /// <summary>The photo safari starts on its signal, counts the panels clicked with notifications, and ends with its signals.</summary>
+        [Fact]
+        public void TheSafariCountsThePanelsClickedAndEnds()
+        {
+            using var run = GameRun.SignedIn();
+            var player = VeldadorPlayer.Instance.transform;
+            var safari = new JObject
+            {
+                ["name"] = "Safari",
+                ["components"] = JObject.Parse("{\"Safari\":{\"ByTakingPhotos\":false}}"),
+                ["children"] = new JArray(Enumerable.Range(0, 2).Select(i =>
+                {
+                    var at = player.position + player.forward * 3 + player.right * i;
+                    return JObject.Parse("{\"name\":\"Object" + i + "\",\"components\":{\"Transform\":{\"position\":[" + at.x + "," + at.y + "," + at.z + "]},\"SafariObject\":{}},"
+                        + "\"children\":[{\"name\":\"SafariPanelPrefab\",\"prefab\":\"Resources/UI/InteractionPanel/NamePanel\","
+                        + "\"components\":{\"InteractionPanelScript\":{\"panelText\":\"Panneau " + i + "\"}},\"children\":[{\"name\":\"MinimapIcon\"}]}]}");
+                })),
+            };
+            Host.Spawn(safari.ToString());
+            bool ended = false;
+            SignalManager.Register("End_Safari", () => ended = true);
+            SignalManager.SendSignal("Start_Safari");
+            run.Host.Settle();
+            run.Do("click \"Panneau 0\"");
+            string screen = run.Screen();
+            Assert.Contains("Il reste un élément à identifier", screen);
+            run.Do("click \"Panneau 1\"");
+            Assert.True(ended);
+        }
+
+        /// <summary>The previous run's player log is uploaded for the user once signed in.</summary>
+        [Fact]
+        public void ThePreviousRunsLogIsUploadedAfterSignIn()
+        {
+            // Where the game looks for it: %USERPROFILE%/AppData/LocalLow/<company>/<product>/Player-prev.log.
+            string log = Path.GetFullPath((string)typeof(Veldador.Tools.LogSender).GetField("LogPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null));
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            File.WriteAllText(log, "Ligne 1\nLigne \"2\"\n");
+            try
+            {
+                using var run = GameRun.SignedIn();
+                var row = run.Server.Table("logs_users").Single();
+                Assert.Equal("11111111-1111-4111-8111-000000000001", (string)row["user_id"]);
+                Assert.Equal("Ligne 1\nLigne ''2''\n", (string)row["content"]);
+            }
+            finally { File.Delete(log); }
+        }
+
+        [Fact]
+        public void AQuizDataFileKeepsItsItemsThroughSaveAndLoad()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "veldador-quiz-" + Guid.NewGuid().ToString("N"), "quiz.json");
+            var data = new DragDrop.WordQuizScripts.WordQuizData { title = "Ordre", items = { "un", "deux", "trois" } };
+            data.SaveToPath(file);
+            var loaded = DragDrop.WordQuizScripts.WordQuizData.LoadFromPath(file);
+            Assert.Equal(new[] { "un", "deux", "trois" }, loaded.items);
+            Assert.Equal("Ordre", loaded.title);
+            Directory.Delete(Path.GetDirectoryName(file), true);
+        }
+    }
+}
