@@ -101,6 +101,8 @@ namespace DragDrop
 		void Start()
 		{
 			Phone.Instance.Hide();
+			// Once: Load runs again on "Réessayer", and a second call would open a second reader.
+			DocumentOrImage();
 			Load();
 		}
 
@@ -157,8 +159,6 @@ namespace DragDrop
 
 		public void Load()
 		{
-			DocumentOrImage();
-
 			if(quizCanvas != null) quizCanvas.gameObject.SetActive(true);
 
 			ClearAnswers();
@@ -221,6 +221,8 @@ namespace DragDrop
 		void InitialSetup()
 		{
 			success = false;
+			showingCorrectSolution = false;
+			falseText.color = new Color32(185, 0, 0, 255);
 			outlineList.Clear();
 			answerList.Clear();
 

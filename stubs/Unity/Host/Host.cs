@@ -356,8 +356,17 @@ namespace UnityStandIn
                         AddItem(new Item { kind = Kind.Link, go = go, control = tmp, link = i, label = Plain(info[i].GetLinkText()) }, lines);
                 }
             }
-            foreach (Transform c in go.transform) Walk(c.gameObject, blockRoot, lines);
+            foreach (var c in InReadingOrder(go.transform)) Walk(c.gameObject, blockRoot, lines);
         }
+
+        /// <summary>
+        /// Children as the eye reads them: top to bottom, then left to right (world position to the
+        /// pixel); children at the same place keep their sibling order. A dragged panel is put last
+        /// among its siblings (so it is drawn on top) but is read where it sits.
+        /// </summary>
+        static IEnumerable<Transform> InReadingOrder(Transform t) =>
+            t.Cast<Transform>().Select((c, i) => (c, i, p: c.position))
+             .OrderBy(x => -Math.Round(x.p.y)).ThenBy(x => Math.Round(x.p.x)).ThenBy(x => x.i).Select(x => x.c);
 
         void AddItem(Item item, List<string> lines)
         {
@@ -427,7 +436,20 @@ namespace UnityStandIn
         {
             var parts = GameObject.Descendants(go, false).Where(Visible).Select(TextOf).Where(t => t != null).Select(Plain).Where(t => t.Length > 0);
             string label = string.Join(" ", parts);
-            return label.Length > 0 ? label : go.name.Replace("(Clone)", "");
+            if (label.Length > 0) return label;
+            // No text: the name of the picture it shows, if it has one (a downloaded texture is
+            // named after its address).
+            string picture = GameObject.Descendants(go, false).Where(Visible).Select(PictureOf).FirstOrDefault(n => !string.IsNullOrEmpty(n));
+            return picture ?? go.name.Replace("(Clone)", "");
+        }
+
+        static string PictureOf(GameObject go)
+        {
+            var img = go.GetComponent<Image>();
+            if (img != null && img.enabled && img.sprite != null) return img.sprite.name;
+            var raw = go.GetComponent<RawImage>();
+            if (raw != null && raw.enabled && raw.texture != null) return raw.texture.name;
+            return null;
         }
 
         static readonly Regex tags = new Regex("<[^>]*>");
@@ -624,28 +646,37 @@ namespace UnityStandIn
             });
         }
 
-        /// <summary>Presses on the source, moves to the target over a few frames, drops there and releases.</summary>
+        /// <summary>
+        /// Presses on the source, moves to the target over frames (at least 4, at most 20 pixels a
+        /// frame), drops there and releases. As a hand does, it lets go a little past the target's
+        /// centre in the direction of the drag, still over the target (halfway from its centre to
+        /// its edge): games that reorder by positions swap a held item with another once it has
+        /// passed that one's centre.
+        /// </summary>
         void Drag(Item from, Item to)
         {
             var source = ExecuteEvents.GetEventHandler<IDragHandler>(from.go) ?? from.go;
             var data = Pointer(source);
             data.pointerDrag = source;
-            Vector2 a = PositionOf(from.go), b = PositionOf(to.go);
+            Vector2 a = PositionOf(from.go), b = PastCentre(a, PositionOf(to.go), to.go);
+            int steps = Mathf.Clamp(Mathf.CeilToInt(Vector2.Distance(a, b) / 20f), 4, 120);
             OnNextFrame(() =>
             {
                 EventSystem.PointerOverUI = true;
                 Input.mousePosition = a;
                 Input.Press(new[] { KeyCode.Mouse0 }, 0.2f);
                 MoveOver(from.go, data);
-                ExecuteEvents.ExecuteHierarchy(source, data, ExecuteEvents.pointerDownHandler);
+                // As in Unity, the press goes to the object under the pointer (and up its parents);
+                // the drag events go to the drag handler, which may be a parent (a ScrollRect).
+                ExecuteEvents.ExecuteHierarchy(from.go, data, ExecuteEvents.pointerDownHandler);
                 ExecuteEvents.Execute<IInitializePotentialDragHandler>(source, data, (h, d) => h.OnInitializePotentialDrag((PointerEventData)d));
                 data.dragging = true;
                 ExecuteEvents.Execute(source, data, ExecuteEvents.beginDragHandler);
             });
-            for (int i = 1; i <= 4; i++)
+            for (int i = 1; i <= steps; i++)
             {
-                Vector2 p = Vector2.Lerp(a, b, i / 4f);
-                bool arrived = i == 4;
+                Vector2 p = Vector2.Lerp(a, b, i / (float)steps);
+                bool arrived = i == steps;
                 OnNextFrame(() =>
                 {
                     // The pointer leaves the source and comes over the target on the last move.
@@ -662,9 +693,20 @@ namespace UnityStandIn
                 ExecuteEvents.ExecuteHierarchy(to.go, data, ExecuteEvents.dropHandler);
                 data.dragging = false;
                 ExecuteEvents.Execute(source, data, ExecuteEvents.endDragHandler);
-                ExecuteEvents.Execute(source, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.ExecuteHierarchy(from.go, data, ExecuteEvents.pointerUpHandler);
                 EventSystem.PointerOverUI = false;
             });
+        }
+
+        static Vector2 PastCentre(Vector2 a, Vector2 b, GameObject target)
+        {
+            Vector2 d = b - a;
+            if (d.magnitude < 0.001f || !(target.transform is RectTransform rt)) return b;
+            d /= d.magnitude;
+            Vector2 half = Vector2.Scale(rt.rect.size, rt.lossyScale) / 2;
+            float tx = Math.Abs(d.x) > 1e-4f ? Math.Abs(half.x / d.x) : float.MaxValue;
+            float ty = Math.Abs(d.y) > 1e-4f ? Math.Abs(half.y / d.y) : float.MaxValue;
+            return b + d * (Math.Min(tx, ty) / 2);
         }
 
         /// <summary>Keys pressed together ("LeftShift+Tab"); Return submits the focused input field.</summary>

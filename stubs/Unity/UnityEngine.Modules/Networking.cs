@@ -20,9 +20,11 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
+        internal string url;
         public DownloadHandlerTexture() { }
         public DownloadHandlerTexture(bool readable) { }
-        public Texture2D texture { get { var t = new Texture2D(1, 1); t.LoadImage(m_Data); return t; } }
+        /// <summary>Named after its address (as a downloaded AudioClip is), so the host can tell pictures apart.</summary>
+        public Texture2D texture { get { var t = new Texture2D(1, 1) { name = url ?? "" }; t.LoadImage(m_Data); return t; } }
         public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
     }
     public sealed class DownloadHandlerAudioClip : DownloadHandler
@@ -138,7 +140,7 @@ namespace UnityEngine.Networking
 
     public static class UnityWebRequestTexture
     {
-        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerTexture(), null);
+        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerTexture { url = uri }, null);
         public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 

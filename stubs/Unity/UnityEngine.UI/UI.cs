@@ -1,6 +1,7 @@
 // Stand-in for Unity UI (UnityEngine.UI) and the canvas types of UnityEngine: graphics, texts,
 // selectables (Button, Toggle, Slider, Scrollbar, InputField, Dropdown), ScrollRect, layout
-// components (which hold their settings; layout rebuilds do nothing), Canvas and CanvasGroup.
+// components (horizontal, vertical and grid groups place their children each frame; the other
+// layout components hold their settings), Canvas and CanvasGroup.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -491,6 +492,13 @@ namespace UnityEngine.UI
         public int layoutPriority = 1;
     }
 
+    /// <summary>
+    /// Each frame, after LateUpdate (where Unity rebuilds the canvases' layout), horizontal, vertical
+    /// and grid groups place their active children that do not ignore layout, from the group's
+    /// rectangle, padding, spacing and childAlignment. Positions only: a child keeps its own size
+    /// (a grid's cells get the cell size), and the child-control and force-expand settings are not
+    /// applied.
+    /// </summary>
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutController
     {
         public RectOffset padding = new RectOffset();
@@ -501,6 +509,29 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputVertical() { }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
+
+        internal static void LayoutAll()
+        {
+            foreach (var g in SceneData.AllObjects(false).SelectMany(o => o.GetComponents<LayoutGroup>()).ToList())
+                if (g != null && g.isActiveAndEnabled) g.Arrange();
+        }
+
+        internal virtual void Arrange() { }
+
+        protected List<RectTransform> LayoutChildren()
+        {
+            var list = new List<RectTransform>();
+            foreach (Transform c in transform)
+            {
+                var le = c.GetComponent<LayoutElement>();
+                if (c.gameObject.activeSelf && c is RectTransform rt && !(le != null && le.enabled && le.ignoreLayout)) list.Add(rt);
+            }
+            return list;
+        }
+
+        /// <summary>Where childAlignment puts the children along x (0 left, 1 right) and y (0 top, 1 bottom).</summary>
+        protected float AlignX => (int)childAlignment % 3 * 0.5f;
+        protected float AlignY => (int)childAlignment / 3 * 0.5f;
     }
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
@@ -508,6 +539,35 @@ namespace UnityEngine.UI
         public bool childForceExpandWidth = true, childForceExpandHeight = true;
         public bool childControlWidth = true, childControlHeight = true;
         public bool childScaleWidth, childScaleHeight, reverseArrangement;
+
+        internal override void Arrange()
+        {
+            bool vertical = this is VerticalLayoutGroup;
+            Rect r = ((RectTransform)transform).rect;
+            var kids = LayoutChildren();
+            if (reverseArrangement) kids.Reverse();
+            float total = kids.Sum(k => vertical ? k.rect.height : k.rect.width) + spacing * Math.Max(0, kids.Count - 1);
+            float innerW = r.width - padding.horizontal, innerH = r.height - padding.vertical;
+            float along = vertical ? (innerH - total) * AlignY : (innerW - total) * AlignX;
+            foreach (var k in kids)
+            {
+                Vector2 size = k.rect.size, pivot = k.pivot;
+                float x, y;
+                if (vertical)
+                {
+                    y = r.yMax - padding.top - along - size.y * (1 - pivot.y);
+                    x = r.xMin + padding.left + (innerW - size.x) * AlignX + size.x * pivot.x;
+                    along += size.y + spacing;
+                }
+                else
+                {
+                    x = r.xMin + padding.left + along + size.x * pivot.x;
+                    y = r.yMax - padding.top - (innerH - size.y) * AlignY - size.y * (1 - pivot.y);
+                    along += size.x + spacing;
+                }
+                k.anchoredPosition = new Vector2(x, y);
+            }
+        }
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -521,6 +581,34 @@ namespace UnityEngine.UI
         public Axis startAxis;
         public Constraint constraint;
         public int constraintCount = 2;
+
+        internal override void Arrange()
+        {
+            Rect r = ((RectTransform)transform).rect;
+            var kids = LayoutChildren();
+            int n = kids.Count;
+            if (n == 0) return;
+            float innerW = r.width - padding.horizontal, innerH = r.height - padding.vertical;
+            int cols, rows;
+            if (constraint == Constraint.FixedColumnCount) { cols = Math.Max(1, constraintCount); rows = (n + cols - 1) / cols; }
+            else if (constraint == Constraint.FixedRowCount) { rows = Math.Max(1, constraintCount); cols = (n + rows - 1) / rows; }
+            else if (startAxis == Axis.Horizontal) { cols = Math.Max(1, (int)Math.Floor((innerW + spacing.x + 0.001f) / (cellSize.x + spacing.x))); rows = (n + cols - 1) / cols; }
+            else { rows = Math.Max(1, (int)Math.Floor((innerH + spacing.y + 0.001f) / (cellSize.y + spacing.y))); cols = (n + rows - 1) / rows; }
+            float blockW = cols * cellSize.x + (cols - 1) * spacing.x, blockH = rows * cellSize.y + (rows - 1) * spacing.y;
+            for (int i = 0; i < n; i++)
+            {
+                int col = startAxis == Axis.Horizontal ? i % cols : i / rows;
+                int row = startAxis == Axis.Horizontal ? i / cols : i % rows;
+                if (startCorner == Corner.UpperRight || startCorner == Corner.LowerRight) col = cols - 1 - col;
+                if (startCorner == Corner.LowerLeft || startCorner == Corner.LowerRight) row = rows - 1 - row;
+                var k = kids[i];
+                k.sizeDelta = cellSize;
+                k.anchorMin = k.anchorMax = new Vector2(0.5f, 0.5f);
+                float x = r.xMin + padding.left + (innerW - blockW) * AlignX + col * (cellSize.x + spacing.x) + cellSize.x * k.pivot.x;
+                float y = r.yMax - padding.top - (innerH - blockH) * AlignY - row * (cellSize.y + spacing.y) - cellSize.y * (1 - k.pivot.y);
+                k.anchoredPosition = new Vector2(x, y);
+            }
+        }
     }
 
     public class ContentSizeFitter : UIBehaviour, ILayoutController

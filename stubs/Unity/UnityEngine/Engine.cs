@@ -310,6 +310,7 @@ namespace UnityEngine
 
             foreach (var mb in Snapshot())
                 if (mb.started && mb.isActiveAndEnabled) CallIf(mb, "LateUpdate");
+            UI.LayoutGroup.LayoutAll();
 
             Coroutine.StepAll(true);
             EndOfFrame?.Invoke();
