@@ -371,6 +371,8 @@ namespace UnityStandIn
         void AddItem(Item item, List<string> lines)
         {
             if (item.kind != Kind.Object3D && !Reachable(item.go)) item.enabled = false;
+            // A blocked control that shows no text (a full-screen catcher, an icon) is left out.
+            if (!item.enabled && item.kind == Kind.Button && !GameObject.Descendants(item.go, false).Any(g => Visible(g) && !string.IsNullOrEmpty(TextOf(g)))) return;
             items.Add(item);
             string kind = item.kind.ToString().ToLowerInvariant();
             string line = $"[{items.Count}] {kind}";
@@ -488,7 +490,7 @@ namespace UnityStandIn
                             Drag(Find(from), Find(to));
                             break;
                         }
-                    case "key": Key(rest, 0); break;
+                    case "key": foreach (var keys in rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)) Key(keys, 0); break;
                     case "hold":
                         {
                             var (keys, seconds) = Split(rest);
@@ -709,7 +711,10 @@ namespace UnityStandIn
             return b + d * (Math.Min(tx, ty) / 2);
         }
 
-        /// <summary>Keys pressed together ("LeftShift+Tab"); Return submits the focused input field.</summary>
+        /// <summary>
+        /// Keys pressed together ("LeftShift+Tab"); Return submits the focused input field. The key
+        /// command takes several of these, pressed one after the other ("key G A R D").
+        /// </summary>
         void Key(string keys, float seconds)
         {
             var codes = keys.Split('+').Select(k => Enum.TryParse(k.Trim(), true, out KeyCode c) ? c : throw new HostException("unknown key " + k)).ToArray();

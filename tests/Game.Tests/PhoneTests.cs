@@ -1,0 +1,125 @@
+using System.IO;
+using System.Linq;
+using IXMETEC.Module;
+using IXMETEC.Tools.Signal;
+using IXMETEC.UI;
+using UnityEngine;
+using UnityStandIn;
+using Veldador.Debugage;
+using Veldador.Settings;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The phone, its settings, the notifications and the HUD, from where a player reaches them.</summary>
+    public class PhoneTests
+    {
+        [Fact]
+        public void ThePhoneOpensFromTheMinimapAndItsButtonsLeadToTheirScreens()
+        {
+            using var run = GameRun.SignedIn();
+            run.Do("click Téléphone");
+            Assert.True(Phone.Instance.isShow);
+            run.Do("click Paramètres");
+            Assert.Contains("Résolution", run.Screen());
+            run.Do("click Accueil");
+            Assert.True(Phone.Instance.isHome);
+
+            run.Do("click Bibliothèque");
+            Assert.False(Phone.Instance.isShow);
+            Assert.Contains("Fermer", run.Screen());
+            string openLibrary = (string)run.Server.Table("log_type").First(t => (string)t["slug"] == "open_library")["id"];
+            Assert.Contains(run.Server.Table("logs"), l => (string)l["log_type_id"] == openLibrary);
+            run.Do("click Fermer");
+
+            run.Do("click Téléphone");
+            run.Do("click Tchat");
+            run.Do("click Confirmer");
+            Assert.Contains(Host.OpenedUrls, u => u.StartsWith("https://training-portal.example/"));
+        }
+
+        /// <summary>Resolution and window mode apply on Valider and, with mute, are kept for the next start.</summary>
+        [Fact]
+        public void SettingsApplyOnValidateAndAreKeptAfterARestart()
+        {
+            string prefs;
+            using (var run = GameRun.SignedIn())
+            {
+                run.Do("click Téléphone");
+                run.Do("click Paramètres");
+                run.Do("choose Resolution 1280x720");
+                run.Do("choose ScreenMode Fenêtré");
+                Assert.Equal(1920, Screen.width);
+                run.Do("click \"Couper le son\"");
+                run.Do("click Valider");
+                Assert.Equal(1280, Screen.width);
+                Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+                prefs = File.ReadAllText(Path.Combine(run.DataFolder, "PlayerPrefs.json"));
+            }
+            using var again = GameRun.Start((server, data) => File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), prefs));
+            Assert.Equal(720, Screen.height);
+            Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+            Assert.True(GameSettings.IsGameMuted);
+            Assert.Equal(0f, AudioListener.volume);
+        }
+
+        /// <summary>Typing the secret code on the settings screen reveals the session mode; debug mode shows the debug panel on close.</summary>
+        [Fact]
+        public void TheSecretCodeRevealsTheSessionModeThatShowsTheDebugPanel()
+        {
+            using var run = GameRun.SignedIn();
+            run.Do("click Téléphone");
+            run.Do("click Paramètres");
+            Assert.DoesNotContain("Débogage", run.Screen());
+            run.Do("key G A R D I E N S");
+            Assert.Contains("Débogage", run.Screen());
+            run.Do("choose SessionMode Débogage");
+            run.Do("click Valider");
+            run.Do("click Accueil");
+            Assert.True(DebugageManager.IsOn);
+        }
+
+        [Fact]
+        public void NotificationsAreCountedListedActedOnAndCleared()
+        {
+            using var run = GameRun.SignedIn();
+            bool acted = false;
+            NotificationManager.Instance.CreateNotification(Notification.NotificationType.MESSAGE, "Nouveau message", () => acted = true);
+            NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Photo à prendre");
+            run.Host.Settle();
+            Assert.Contains("button \"Notifications 2\"", run.Screen());
+            run.Do("click Notifications");
+            run.Do("click \"Nouveau message\"");
+            Assert.True(acted);
+            run.Do("click \"Tout effacer\"");
+            Assert.DoesNotContain("Photo à prendre", run.Screen());
+        }
+
+        [Fact]
+        public void TheBinderShowsItsTabsAndClosesThroughTheClasseurProposal()
+        {
+            using var run = GameRun.SignedIn();
+            bool closed = false;
+            BinderManager.Display(BinderManager.Tab.Revision, () => closed = true);
+            run.Host.Settle();
+            run.Do("click Méthodologie");
+            run.Do("click \"Fermer le classeur\"");
+            Assert.Contains("Classeur", run.Screen());
+            run.Do("click Oui");
+            Assert.True(closed);
+            Assert.DoesNotContain("Méthodologie", run.Screen());
+        }
+
+        /// <summary>The apartment's minimap, built as its scene holds it: a room button sends its teleport signal.</summary>
+        [Fact]
+        public void TheApartmentMinimapsRoomButtonsSendTheirTeleportSignal()
+        {
+            using var run = GameRun.SignedIn();
+            Host.Spawn("{\"name\":\"MinimapApt\",\"components\":{\"Canvas\":{},\"MinimapApt\":{}},\"children\":[{\"name\":\"Salon\",\"components\":{\"Image\":{},\"Button\":{\"onClick\":[{\"target\":\"MinimapApt\",\"method\":\"TeleportTo\",\"argument\":\"Salon\"}]}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{\"text\":\"Salon\"}}}]}]}");
+            bool sent = false;
+            SignalManager.Register("teleport_Salon", () => sent = true);
+            run.Do("click Salon");
+            Assert.True(sent);
+        }
+    }
+}
