@@ -368,10 +368,11 @@ namespace Veldador.Map
         {
             Transform childrenContainer = CoursePointTemplate.transform.parent;
             CoursePointTemplate.gameObject.SetActive(false);
-            // Destroy is deferred until the end of the frame, so childCount does not shrink during
-            // this loop. Index 0, the template, is kept.
+            // The points are hidden, not destroyed: Show often follows in the same frame and
+            // reuses these children, and a deferred Destroy would then remove the new points at
+            // the end of the frame. Index 0, the template, is kept.
             for (int i = 1; i < childrenContainer.childCount; i++)
-                Destroy(childrenContainer.GetChild(i).gameObject);
+                childrenContainer.GetChild(i).gameObject.SetActive(false);
             childrenContainer = ScenarioTemplate.transform.parent;
             ScenarioTemplate.Show(false);
             for (int i = 1; i < childrenContainer.childCount; i++)
