@@ -48,6 +48,13 @@ namespace Game.Tests
             Do("click \"Se connecter\"");
         }
 
+        /// <summary>The logs of a type the game has written on the back end.</summary>
+        public Newtonsoft.Json.Linq.JObject[] Logs(string slug)
+        {
+            string typeId = (string)System.Linq.Enumerable.First(Server.Table("log_type"), t => (string)t["slug"] == slug)["id"];
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Server.Table("logs").Children<Newtonsoft.Json.Linq.JObject>(), l => (string)l["log_type_id"] == typeId));
+        }
+
         public string Screen() => Host.Do("screen");
         public string Do(string command) => Host.Do(command);
 

@@ -34,7 +34,7 @@ namespace UnityStandIn
         /// <summary>What the host writes: screens and command replies.</summary>
         public TextWriter Out { get; set; } = Console.Out;
         /// <summary>A command waits until nothing is loading for this long (seconds).</summary>
-        public float QuietTime { get; set; } = 0.4f;
+        public float QuietTime { get; set; } = 1.2f;
         /// <summary>The longest a command waits for the game to settle (seconds).</summary>
         public float SettleTimeout { get; set; } = 15f;
         public bool Quitting => Application.quitRequested;
@@ -210,8 +210,13 @@ namespace UnityStandIn
             do Frame(); while (clock.Elapsed.TotalSeconds < until && !Quitting);
         }
 
+        /// <summary>
+        /// Loading, or input not yet taken. An async method still running counts while async
+        /// methods keep starting or ending (one left waiting for the player for seconds does not).
+        /// </summary>
         static bool Busy => UnityWebRequest.Pending > 0 || SceneManager.Busy || Engine.Context.Pending > 0
-                            || Engine.HostInput.Count > 0 || !Input.Idle;
+                            || Engine.HostInput.Count > 0 || !Input.Idle
+                            || Engine.Context.Operations > 0 && (DateTime.Now - Engine.Context.LastOperation).TotalSeconds < 3;
 
         /// <summary>
         /// Runs frames until, for QuietTime, nothing has been loading or waiting on input and the

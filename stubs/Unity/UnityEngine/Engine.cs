@@ -22,6 +22,12 @@ namespace UnityEngine
             else { var done = new ManualResetEventSlim(); Post(s => { d(s); done.Set(); }, state); done.Wait(); }
         }
         public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>async void methods running, and when one last started or ended (for the host's settling).</summary>
+        internal int Operations;
+        internal DateTime LastOperation;
+        public override void OperationStarted() { Interlocked.Increment(ref Operations); LastOperation = DateTime.Now; }
+        public override void OperationCompleted() { Interlocked.Decrement(ref Operations); LastOperation = DateTime.Now; }
         public void Drain()
         {
             int n = queue.Count;

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using IXMETEC.Tools.Signal;
+using UnityEngine;
+using Veldador;
+using Veldador.Map;
+using Veldador.Modele;
+using Veldador.Runner;
+using Xunit;
+using PlaceName = Veldador.PlaceManager.PlaceName;
+
+namespace Game.Tests
+{
+    /// <summary>The course, the scenario map and scenario play, from the sign-in, on the seed course.</summary>
+    public class CourseTests
+    {
+        const string M01 = "aaaaaaaa-aaaa-4aaa-8aaa-000000000001", M02 = "aaaaaaaa-aaaa-4aaa-8aaa-000000000002", M03 = "aaaaaaaa-aaaa-4aaa-8aaa-000000000003";
+
+        /// <summary>After sign-in the map shows the level's free scenarios; a point shows its card, whose button runs it.</summary>
+        [Fact]
+        public void TheMapShowsTheFreeScenariosAndACardRunsOne()
+        {
+            using var run = GameRun.SignedIn();
+            string map = run.Screen();
+            Assert.Contains("Niveau 1 : Découverte", map);
+            Assert.Equal(3, map.Split('\n').Count(l => l.Contains("\"Point de la carte\"")));
+            run.Do("click 5");
+            Assert.Contains("Premier jour à la loge", run.Screen());
+            string started = null;
+            ScenarioRunner.ScenarioStarting += id => started = id;
+            run.Do("click \"Lancer le scénario\"");
+            Assert.Equal(M01, started);
+            Assert.Contains("Bienvenue à la loge", run.Screen());
+        }
+
+        /// <summary>
+        /// M01 through a modal's button, a game node won, and a video: the start, progress and end
+        /// logs (the progress log inserted once and then updated), the end event, and the map back
+        /// with the two scenarios left.
+        /// </summary>
+        [Fact]
+        public void AScenarioPlaysThroughAModalAGameAndAVideoToItsEnd()
+        {
+            using var run = GameRun.SignedIn();
+            string ended = null;
+            ScenarioRunner.ScenarioEnding += id => ended = id;
+            ScenarioRunner.Run(M01);
+            run.Host.Settle();
+            run.Do("click \"Faire le quiz\"");
+            run.Do("click \"Je réceptionne le colis et je le note dans le registre\"");
+            run.Do("click Valider");
+            run.Do("click Continuer");
+            run.Do("click \"Les horaires d'ouverture de la loge\"");
+            run.Do("click \"Le numéro du syndic\"");
+            run.Do("click Valider");
+            run.Do("click Continuer");
+            Assert.Contains("Le métier de gardien", run.Screen());
+            run.Do("click \"Fermer la vidéo\"");
+
+            Assert.Equal(M01, ended);
+            Assert.Single(run.Logs("scenario_start"));
+            Assert.Single(run.Logs("scenario_end"));
+            var progress = run.Logs("scenario").Single();
+            // Three of the four nodes were visited: the failure branch's modal was not.
+            Assert.Equal(0.75f, (float)progress["data"]["progress"]);
+            Assert.Equal(1f, (float)run.Logs("game").Single()["data"]["value"]);
+            Assert.Equal(PlaceName.Outdoor, PlaceManager.CurrentPlace);
+            Assert.Equal(2, run.Screen().Split('\n').Count(l => l.Contains("\"Point de la carte\"")));
+        }
+
+        /// <summary>M02: an SMS on the phone, a voice message, a video call whose answer buttons lead on, and a PDF.</summary>
+        [Fact]
+        public void PhoneNodesAndAPdfLeadTheScenarioOn()
+        {
+            using var run = GameRun.SignedIn();
+            ScenarioRunner.Run(M02);
+            run.Host.Settle();
+            run.Do("click Téléphone");
+            Assert.Contains("Sophie Martin", run.Screen());
+            run.Do("click Accueil");
+            run.Do("click Accueil");
+            run.Host.Wait(1);
+            run.Host.Settle();
+            if (!IXMETEC.UI.Phone.Instance.isShow) run.Do("click Téléphone");
+            Assert.Contains("Karim Benali", run.Screen());
+            run.Host.Wait(4);
+            run.Do("click Accueil");
+            run.Do("click Accueil");
+            run.Host.Wait(6);
+            run.Host.Settle();
+            Assert.Contains("Appel vidéo", run.Screen());
+            run.Do("click \"Je m'en occupe\"");
+            Assert.Contains("(image: page 3)", run.Screen());
+            run.Do("click Fermer");
+            Assert.Single(run.Logs("scenario_end"));
+        }
+
+        /// <summary>M03 in its scene: a dialogue with subtitles, an exploration waiting for a signal, a wrong spot and back, then video parts.</summary>
+        [Fact]
+        public void AnExplorationWaitsForTheSceneSignals()
+        {
+            using var run = GameRun.SignedIn();
+            ScenarioRunner.Run(M03);
+            run.Host.Settle();
+            run.Host.Wait(4);
+            run.Do("click \"Évier de la cuisine\"");
+            Assert.Contains("Pas ici", run.Screen());
+            run.Do("click \"Reprendre la recherche\"");
+            run.Do("click \"Robinet de la salle de bain\"");
+            run.Host.Wait(12);
+            run.Host.Settle();
+            Assert.Contains("Fuite maîtrisée", run.Screen());
+        }
+
+        /// <summary>The node skipper passes over a node type, and a forced next node follows the first trigger.</summary>
+        [Fact]
+        public void TheNodeSkipperAndForcedNextMoveOnWithoutThePlayer()
+        {
+            using var run = GameRun.SignedIn();
+            ScenarioRunner.SetNodeSkipper(Node.Type.Modals, true);
+            ScenarioRunner.Run(M01);
+            run.Host.Settle();
+            Assert.DoesNotContain("Bienvenue à la loge", run.Screen());
+            ScenarioRunner.SetNodeSkipper(Node.Type.Modals, false);
+            ScenarioRunner.ForceNextNode();
+            run.Host.Settle();
+            ScenarioRunner.ForceEnd();
+            run.Host.Settle();
+            Assert.Equal(PlaceName.Outdoor, PlaceManager.CurrentPlace);
+        }
+
+        /// <summary>Once the free scenarios the sequence asks for are done, the course runs the ordered ones, starting with the preset.</summary>
+        [Fact]
+        public void AfterTheFreeScenariosTheCourseRunsTheOrderedOnes()
+        {
+            using var run = GameRun.SignedIn();
+            var started = new List<string>();
+            ScenarioRunner.ScenarioStarting += id => started.Add(id);
+            foreach (var id in new[] { M01, M02 })
+            {
+                ScenarioRunner.Run(id);
+                run.Host.Settle();
+                ScenarioRunner.ForceEnd();
+                run.Host.Settle();
+            }
+            run.Host.Wait(2);
+            run.Host.Settle();
+            Assert.Contains("aaaaaaaa-aaaa-4aaa-8aaa-000000000004", started);
+            Assert.Contains("Prise de poste", run.Screen());
+        }
+
+        /// <summary>Scenario.Init takes as first node the one that no trigger leads to, wherever it is listed.</summary>
+        [Fact]
+        public void TheFirstNodeIsTheOneNoTriggerLeadsTo()
+        {
+            Node node(string id, params string[] next) => new Node { id = id, Triggers = next.Select(n => new Veldador.Modele.Trigger { TriggeredNodeID = n }).ToArray() };
+            var scenario = new Scenario { Nodes = new[] { node("b", "c"), node("c"), node("a", "b") } };
+            scenario.Init();
+            Assert.Equal("a", scenario.FirstNode.id);
+        }
+    }
+}
