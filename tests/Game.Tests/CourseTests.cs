@@ -35,8 +35,8 @@ namespace Game.Tests
 
         /// <summary>
         /// M01 through a modal's button, a game node won, and a video: the start, progress and end
-        /// logs (the progress log inserted once and then updated), the end event, and the map back
-        /// with the two scenarios left.
+        /// logs (the progress log inserted once and then updated), the end event, the map back
+        /// with the two scenarios left, and the scenario's weather on the progression screen.
         /// </summary>
         [Fact]
         public void AScenarioPlaysThroughAModalAGameAndAVideoToItsEnd()
@@ -66,6 +66,16 @@ namespace Game.Tests
             Assert.Equal(1f, (float)run.Logs("game").Single()["data"]["value"]);
             Assert.Equal(PlaceName.Outdoor, PlaceManager.CurrentPlace);
             Assert.Equal(2, run.Screen().Split('\n').Count(l => l.Contains("\"Point de la carte\"")));
+
+            // Its weather on the progression screen: all its games won, sunny; hovered, it replays.
+            run.Do("click Téléphone");
+            run.Do("click Progression");
+            run.Do("click \"Météo des scénarios\"");
+            var weather = Object.FindObjectsOfType<Veldador.Screens.UIMeteo>().Single(m => m.gameObject.activeInHierarchy);
+            Assert.Contains(weather.GetComponentsInChildren<UnityEngine.UI.Image>(), i => i.sprite != null && i.sprite.name.Contains("meteo-soleil"));
+            run.Do("click \"Premier jour à la loge\"");
+            run.Do("click Rejouer");
+            Assert.Contains("Bienvenue à la loge", run.Screen());
         }
 
         /// <summary>M02: an SMS on the phone, a voice message, a video call whose answer buttons lead on, and a PDF.</summary>

@@ -55,6 +55,28 @@ namespace Game.Tests
             return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Server.Table("logs").Children<Newtonsoft.Json.Linq.JObject>(), l => (string)l["log_type_id"] == typeId));
         }
 
+        /// <summary>A GraphQL request to the back end as the seeded player (to set up data the game then reads).</summary>
+        public Newtonsoft.Json.Linq.JObject Gql(string query)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var signin = http.PostAsync(Server.Address + "signin", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+                { ["email"] = "joueur", ["password"] = "Motdepasse1!" })).Result;
+            string token = (string)Newtonsoft.Json.Linq.JObject.Parse(signin.Content.ReadAsStringAsync().Result)["token"];
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Server.Address + "v1/graphql")
+            { Content = new System.Net.Http.StringContent(new Newtonsoft.Json.Linq.JObject { ["query"] = query }.ToString()) };
+            request.Headers.Add("Authorization", "Bearer " + token);
+            return Newtonsoft.Json.Linq.JObject.Parse(http.SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>The numbers of the items of the screen whose line holds this text, in screen order.</summary>
+        public static System.Collections.Generic.List<int> Items(string screen, string text)
+        {
+            var numbers = new System.Collections.Generic.List<int>();
+            foreach (var line in screen.Split('\n'))
+                if (line.StartsWith("[") && line.Contains(text)) numbers.Add(int.Parse(line.Substring(1, line.IndexOf(']') - 1)));
+            return numbers;
+        }
+
         public string Screen() => Host.Do("screen");
         public string Do(string command) => Host.Do(command);
 

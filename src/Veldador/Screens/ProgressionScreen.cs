@@ -538,7 +538,7 @@ namespace Veldador.Screens
                 averageScores[keys[i]] /= totalScores[keys[i]];
             }
 
-            return bestScores;
+            return averageScores;
         }
 
         /// <summary>

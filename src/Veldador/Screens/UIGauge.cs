@@ -35,9 +35,12 @@ namespace Veldador.Screens
             Label.text = Percentage.text = "";
         }
 
+        /// <summary>A gauge that no game scores into has nothing to fill: 0.</summary>
+        static float Ratio(Jauge jauge) => jauge.MaxUserScore > 0 ? jauge.UserScore / (float)jauge.MaxUserScore : 0f;
+
         public void SetValues(Jauge jauge)
         {
-            float percentage = jauge.UserScore / (float)jauge.MaxUserScore;
+            float percentage = Ratio(jauge);
 
             Label.text = jauge.Name;
             Slider.value = percentage;
@@ -55,13 +58,13 @@ namespace Veldador.Screens
             // Coroutines cannot start on an inactive object, so the value is set directly.
             if (gameObject.activeInHierarchy)
             {
-                AimedPercentage = jauge.UserScore / (float)jauge.MaxUserScore;
+                AimedPercentage = Ratio(jauge);
                 StartCoroutine(Animation());
             }
             else
             {
                 AimedPercentage = -1f;
-                SetValues(jauge.UserScore / (float)jauge.MaxUserScore);
+                SetValues(Ratio(jauge));
             }
         }
 

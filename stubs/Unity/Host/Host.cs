@@ -240,10 +240,14 @@ namespace UnityStandIn
             return true;
         }
 
+        /// <summary>
+        /// What settling watches: the screen with its digits masked (a countdown ticking is not
+        /// loading) and the alpha of the canvas groups (a fade is).
+        /// </summary>
         string Signature()
         {
             var shown = items;
-            string text = Screen();
+            string text = Regex.Replace(Screen(), "[0-9]", "#");
             items = shown;
             var alphas = SceneData.AllObjects(false).Select(g => g.GetComponent<CanvasGroup>())
                 .Where(g => g != null && g.enabled).Select(g => Math.Round(g.alpha, 2));
@@ -333,7 +337,8 @@ namespace UnityStandIn
             return true;
         }
 
-        void Walk(GameObject go, GameObject blockRoot, List<string> lines)
+        /// <summary>Lists go and what is below it; below an item its texts are its label and are not repeated.</summary>
+        void Walk(GameObject go, GameObject blockRoot, List<string> lines, bool inItem = false)
         {
             if (go != blockRoot && StartsBlock(go)) return;
             if (!Visible(go)) return;
@@ -343,6 +348,7 @@ namespace UnityStandIn
                 AddItem(item, lines);
                 if (item.kind == Kind.Button || item.kind == Kind.Toggle || item.kind == Kind.Input || item.kind == Kind.Dropdown || item.kind == Kind.Slider)
                     return;
+                inItem = true;
             }
             var raw = go.GetComponent<RawImage>();
             if (raw != null && raw.enabled && raw.texture != null && raw.texture.name.Length > 0)
@@ -351,7 +357,7 @@ namespace UnityStandIn
             if (text != null)
             {
                 string plain = Plain(text);
-                if (plain.Length > 0) lines.Add(plain);
+                if (plain.Length > 0 && !inItem) lines.Add(plain);
                 var tmp = go.GetComponent<TMP_Text>();
                 if (tmp != null && tmp.textInfo.linkCount > 0
                     && (ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) != null || ExecuteEvents.GetEventHandler<IPointerDownHandler>(go) != null))
@@ -361,7 +367,7 @@ namespace UnityStandIn
                         AddItem(new Item { kind = Kind.Link, go = go, control = tmp, link = i, label = Plain(info[i].GetLinkText()) }, lines);
                 }
             }
-            foreach (var c in InReadingOrder(go.transform)) Walk(c.gameObject, blockRoot, lines);
+            foreach (var c in InReadingOrder(go.transform)) Walk(c.gameObject, blockRoot, lines, inItem);
         }
 
         /// <summary>

@@ -1,0 +1,186 @@
+using System.Collections.Generic;
+using System.Linq;
+using Veldador.Runner;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Each mini-game run through GameRunner on its seed game, answered through the host, with the
+    /// result handed back and the score logged on the back end.
+    /// </summary>
+    public class MiniGameTests
+    {
+        sealed class Play : System.IDisposable
+        {
+            public readonly GameRun Run = GameRun.SignedIn();
+            public bool? Result;
+
+            public Play(int game)
+            {
+                GameRunner.Run("eeeeeeee-eeee-4eee-8eee-00000000000" + game, ok => Result = ok);
+                Run.Host.Settle();
+            }
+
+            /// <summary>The items of this kind on a fresh screen, in screen order.</summary>
+            public List<int> Items(string kind) => GameRun.Items(Run.Screen(), "] " + kind);
+            public string Do(string command) => Run.Do(command);
+            public double Score => (double)Run.Logs("game").Single()["data"]["value"];
+            public void Dispose() => Run.Dispose();
+        }
+
+        /// <summary>A row answered wrong fails the true/false game with 0, and the corrections show.</summary>
+        [Fact]
+        public void TrueFalseFailsOnAWrongRowAndShowsTheCorrections()
+        {
+            using var play = new Play(3);
+            play.Do("click " + play.Items("toggle")[0]);
+            play.Do("click Valider");
+            Assert.Contains("une porte coupe-feu doit toujours pouvoir se refermer seule", play.Run.Screen());
+            play.Do("click Continuer");
+            Assert.False(play.Result);
+            Assert.Equal(0, play.Score);
+        }
+
+        /// <summary>A won game notifies its points and fills its gauge on the progression screen.</summary>
+        [Fact]
+        public void AWonGameShowsOnTheProgressionScreen()
+        {
+            using var play = new Play(3);
+            var toggles = play.Items("toggle");
+            foreach (int i in new[] { 1, 2, 5 }) play.Do("click " + toggles[i]);
+            play.Do("click Valider");
+            play.Do("click Continuer");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+            Assert.Contains("Vous avez gagné 3 points dans la jauge Sécurité", play.Run.Screen());
+            play.Do("click Téléphone");
+            play.Do("click Progression");
+            Assert.Contains("Sécurité\n[8] slider 1 (0..1) (disabled)\n100%", play.Run.Screen());
+        }
+
+        /// <summary>The quiz table: one box a row, the correction panel, then the end.</summary>
+        [Fact]
+        public void QuizTableWonWithTheRightBoxes()
+        {
+            using var play = new Play(4);
+            var toggles = play.Items("toggle");
+            foreach (int i in new[] { 0, 3, 4 }) play.Do("click " + toggles[i]);
+            play.Do("click Valider");
+            Assert.Contains("Correction", play.Run.Screen());
+            play.Do("click Valider");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>Cell by cell: a dropdown, boxes and a typed answer matching one of the answers split on ';'.</summary>
+        [Fact]
+        public void CellByCellTakesEveryKindOfCell()
+        {
+            using var play = new Play(7);
+            int dropdown = play.Items("dropdown")[0], toggle = play.Items("toggle")[0], input = play.Items("input")[0];
+            play.Do("choose " + dropdown + " Plombier");
+            play.Do("click " + toggle);
+            play.Do("type " + input + " electricien");
+            play.Do("click Valider");
+            play.Do("click Valider");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>Drag and drop: the words in their zones win; one word astray fails, and the correction can be toggled.</summary>
+        [Fact]
+        public void DragDropWinsOnlyWithEveryWordInItsZone()
+        {
+            using (var play = new Play(5))
+            {
+                foreach (var (word, zone) in new[] { ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 1), ("Ampoules usagées", 2) })
+                    play.Do($"drag \"{word}\" {play.Items("dropzone")[zone]}");
+                play.Do("click Valider");
+                play.Do("click Valider");
+                Assert.True(play.Result);
+                Assert.Equal(1, play.Score);
+            }
+            using (var play = new Play(5))
+            {
+                foreach (var (word, zone) in new[] { ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 2), ("Ampoules usagées", 2) })
+                    play.Do($"drag \"{word}\" {play.Items("dropzone")[zone]}");
+                play.Do("click Valider");
+                play.Do("click \"Voir la correction\"");
+                Assert.Contains("Voir mes réponses", play.Run.Screen());
+                play.Do("click Valider");
+                Assert.False(play.Result);
+                Assert.True(play.Score < 1);
+            }
+        }
+
+        /// <summary>Vocabulary: memorisation cut short, then each word dragged onto its zone in time.</summary>
+        [Fact]
+        public void VocabularyWonInTime()
+        {
+            using var play = new Play(8);
+            play.Do("click Valider");
+            play.Do("click Commencer");
+            // The zones come in the order of the questions.
+            foreach (var (word, zone) in new[] { ("Compteur d'eau", 0), ("Vanne d'arrêt", 1), ("Tableau électrique", 2), ("Bacs à déchets", 3) })
+                play.Do($"drag \"{word}\" {play.Items("zone")[zone]}");
+            play.Do("click Valider");
+            play.Do("click Continuer");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>Gap fill: a blank picked by click, the next ones by Tab, any answer of a blank's list.</summary>
+        [Fact]
+        public void GapFillWonThroughClickAndTab()
+        {
+            using var play = new Play(1);
+            play.Do("click " + play.Items("link")[0]);
+            play.Do("type \"Mot manquant\" vert");
+            play.Do("key Tab");
+            play.Do("type \"Mot manquant\" bleu");
+            play.Do("key Tab");
+            play.Do("type \"Mot manquant\" jeudi");
+            play.Do("click Valider");
+            play.Do("click Continuer");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>Word reorder: a wrong order is refused and tried again; the steps' order wins.</summary>
+        [Fact]
+        public void WordReorderWonInTheStepsOrder()
+        {
+            using var play = new Play(6);
+            play.Do($"drag \"Refermer le local\" {play.Items("clickable")[0]}");
+            play.Do("click Valider");
+            Assert.Contains("INCORRECT", play.Run.Screen());
+            play.Do("click Réessayer");
+            var order = new[] { "Prévenir la loge", "Ouvrir le local", "Noter les chiffres", "Refermer le local" };
+            for (int p = 0; p < order.Length; p++)
+            {
+                var tiles = play.Items("clickable");
+                play.Do($"drag \"{order[p]}\" {tiles[p]}");
+            }
+            play.Do("click Valider");
+            Assert.Contains("Félicitations", play.Run.Screen());
+            play.Do("click Terminer");
+            Assert.True(play.Result);
+            Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>A game of an unknown type offers to skip it, and skipping counts as passed.</summary>
+        [Fact]
+        public void AnUnknownGameTypeIsSkipped()
+        {
+            using var run = GameRun.SignedIn();
+            run.Gql("mutation { update_game_type(where: {slug: {_eq: \"gap_fill\"}}, _set: {slug: \"inconnu\"}) { affected_rows } }");
+            bool? result = null;
+            GameRunner.Run("eeeeeeee-eeee-4eee-8eee-000000000001", ok => result = ok);
+            run.Host.Settle();
+            Assert.Contains("de type Inconnu", run.Screen());
+            run.Do("click \"Passer le jeu\"");
+            Assert.True(result);
+        }
+    }
+}
