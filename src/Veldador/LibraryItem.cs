@@ -55,12 +55,10 @@ namespace Veldador
 			Title.text = title;
 			(isVideo ? Videos : Documents).Add(name, this);
 
-			// Videos cannot be selected for download or downloaded one by one.
-			if (isVideo)
-			{
-				DownloadButton.gameObject.SetActive(false);
-				Toggle.gameObject.SetActive(false);
-			}
+			// Videos cannot be selected for download or downloaded one by one. The item may be a
+			// clone or a reuse of a video's item, so a document shows both again.
+			DownloadButton.gameObject.SetActive(!isVideo && !Toggle.isOn);
+			Toggle.gameObject.SetActive(!isVideo);
 		}
 
 		private void ShowMedia()

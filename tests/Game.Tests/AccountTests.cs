@@ -44,7 +44,7 @@ namespace Game.Tests
             using var run = GameRun.Start();
             run.Do("click \"Se connecter\"");
             Assert.Contains("Tous les champs doivent être remplis", run.Screen());
-            Assert.Empty(run.Server.Table("logs"));
+            Assert.Empty(run.Logs("login"));
         }
 
         /// <summary>A token stored by an earlier sign-in: the game starts without the form; a stale one signs out.</summary>

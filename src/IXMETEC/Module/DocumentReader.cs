@@ -288,8 +288,9 @@ namespace IXMETEC.Module
         private IEnumerator PreparePDF(string title, string url, int index = 0)
         {
 
-            // The header is set before loading, so the title shows while the download is pending.
-            HeaderTitle.text = title;
+            // The header is set before loading, so the title shows while the download is pending;
+            // a later document of a set names it only once switched to.
+            if (index == 0) HeaderTitle.text = title;
             var documentPromise = PDFDocument.LoadDocumentFromUrlAsync(url);
 
             while (!documentPromise.HasFinished)
@@ -361,7 +362,8 @@ namespace IXMETEC.Module
                     // Example: i = 0 gives "Document 01", i = 8 gives "Document 09", i = 9 gives
                     // "Document 10".
                     btnTextGUI.text = "Document " + (i < 9 ? "0" + (i + 1) : (i + 1).ToString());
-                    HeaderTitle.text = filePage.Title;
+                    // The header names the document shown: the first, then the one switched to.
+                    if (i == 0) HeaderTitle.text = filePage.Title;
                     // The for variable is shared by all iterations, so each closure needs its own
                     // copy of the index.
                     int index = i;
@@ -380,6 +382,7 @@ namespace IXMETEC.Module
                             DocumentButtonsHolder.GetChild(i).GetChild(1).GetComponent<TextMeshProUGUI>().color = unSelectedColor;
                         }
                         content.gameObject.SetActive(true);
+                        HeaderTitle.text = filePage.Title;
                         fill.gameObject.SetActive(true);
                         btnTextGUI.color = selectedColor;
 

@@ -241,13 +241,13 @@ namespace UnityStandIn
         }
 
         /// <summary>
-        /// What settling watches: the screen with its digits masked (a countdown ticking is not
-        /// loading) and the alpha of the canvas groups (a fade is).
+        /// What settling watches: the screen with its numbers masked (a countdown ticking or a
+        /// video's progress bar moving is not loading) and the alpha of the canvas groups (a fade is).
         /// </summary>
         string Signature()
         {
             var shown = items;
-            string text = Regex.Replace(Screen(), "[0-9]", "#");
+            string text = Regex.Replace(Screen(), @"[0-9]+([.,][0-9]+)?", "#");
             items = shown;
             var alphas = SceneData.AllObjects(false).Select(g => g.GetComponent<CanvasGroup>())
                 .Where(g => g != null && g.enabled).Select(g => Math.Round(g.alpha, 2));

@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using Veldador.Runner;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The library, the document reader and the teaching video, from where a player opens them.</summary>
+    public class MediaTests
+    {
+        const string Procedure = "dddddddd-dddd-4ddd-8ddd-000000000001", Plan = "dddddddd-dddd-4ddd-8ddd-000000000002", Video = "dddddddd-dddd-4ddd-8ddd-000000000003";
+
+        static void OpenLibrary(GameRun run)
+        {
+            run.Do("click Téléphone");
+            run.Do("click Bibliothèque");
+        }
+
+        /// <summary>
+        /// The library lists what the player opened: the video filter and the search narrow it, and
+        /// documents download one by one or as a selection into the Downloads folder.
+        /// </summary>
+        [Fact]
+        public void TheLibraryFiltersSearchesAndDownloads()
+        {
+            using var run = GameRun.SignedIn();
+            string home = Environment.GetEnvironmentVariable("HOME"), downloads = Path.Combine(run.DataFolder, "Downloads");
+            Directory.CreateDirectory(downloads);
+            Environment.SetEnvironmentVariable("HOME", run.DataFolder);
+            try
+            {
+                OpenLibrary(run);
+                Assert.Contains("Le métier de gardien", run.Screen());
+                run.Do("click Vidéos");
+                string documents = run.Screen();
+                Assert.DoesNotContain("Le métier de gardien", documents);
+                Assert.Contains("Plan du local technique", documents);
+                run.Do("click Vidéos");
+                run.Do("type Rechercher proc");
+                string found = run.Screen();
+                Assert.Contains("Procédure de relevé des compteurs", found);
+                Assert.DoesNotContain("Plan du local technique", found);
+                Assert.DoesNotContain("Le métier de gardien", found);
+                run.Do("type Rechercher \"\"");
+
+                // The plan selected, the procedure downloaded alone, then the selection.
+                run.Do("click " + GameRun.Items(run.Screen(), "Sélectionner")[0]);
+                run.Do("click " + GameRun.Items(run.Screen(), "\"Télécharger\"")[0]);
+                Assert.True(File.Exists(Path.Combine(downloads, "procedure_releve_compteurs.pdf")));
+                Assert.False(File.Exists(Path.Combine(downloads, "plan_local_technique.png")));
+                run.Do("click \"Télécharger 1 fiche(s)\"");
+                Assert.True(File.Exists(Path.Combine(downloads, "plan_local_technique.png")));
+            }
+            finally { Environment.SetEnvironmentVariable("HOME", home); }
+        }
+
+        /// <summary>A game's two documents: tabs that switch with the header, a "pdf" log for each, Escape closes.</summary>
+        [Fact]
+        public void ADocumentSetSwitchesTabsLogsAndClosesOnEscape()
+        {
+            using var run = GameRun.SignedIn();
+            GameRunner.Run("eeeeeeee-eeee-4eee-8eee-000000000006", null);
+            run.Host.Settle();
+            int seeded = run.Logs("pdf").Length;
+            run.Do("click Documents");
+            string first = run.Screen();
+            Assert.Contains("Procédure de relevé des compteurs", first);
+            Assert.Contains("(image: page 3)", first);
+            run.Do("click \"Document 02\"");
+            string second = run.Screen();
+            Assert.Contains("Plan du local technique", second);
+            Assert.DoesNotContain("(image: page 3)", second);
+            var logged = run.Logs("pdf").Skip(seeded).Select(l => (string)l["data_key"]).ToArray();
+            Assert.Contains(Procedure, logged);
+            Assert.Contains(Plan, logged);
+            run.Do("key Escape");
+            Assert.DoesNotContain("Document 02", run.Screen());
+        }
+
+        /// <summary>
+        /// With subtitles on, the video shows the SRT line of its time, held while paused; closing
+        /// it logs its end after its start.
+        /// </summary>
+        [Fact]
+        public void AVideoPlaysWithItsSubtitlesAndLogsItsStartAndEnd()
+        {
+            using var run = GameRun.SignedIn();
+            run.Do("click Téléphone");
+            run.Do("click Paramètres");
+            run.Do("click Sous-titres");
+            run.Do("click Valider");
+            run.Do("click Bibliothèque");
+            run.Do("click \"Le métier de gardien\"");
+            Assert.Contains("Bienvenue dans le métier", run.Screen());
+            run.Do("click \"Lecture / Pause\"");
+            run.Do("wait 3");
+            Assert.Contains("Bienvenue dans le métier", run.Screen());
+            run.Do("click \"Lecture / Pause\"");
+            run.Do("wait 4");
+            Assert.Contains("Votre journée commence à la loge.", run.Screen());
+            run.Do("click \"Fermer la vidéo\"");
+            Assert.Equal(2, run.Logs("video_start").Count(l => (string)l["data_key"] == Video));
+            Assert.Equal(Video, (string)run.Logs("video_end").Single()["data_key"]);
+        }
+
+        /// <summary>SRT cues keep their times and two text lines; a file cut after a number or a time line ends the list.</summary>
+        [Theory]
+        [InlineData("\n\n3")]
+        [InlineData("\n\n3\n00:00:06,000 --> 00:00:07,000")]
+        public void SrtCuesAreReadUpToACutEnd(string cut)
+        {
+            var srt = Veldador.Modele.SrtData.Parse("1\n00:00:01,500 --> 00:00:03,000\nPremière ligne\nSeconde ligne\n\n2\n00:00:04,000 --> 00:00:05,250\nSuite" + cut);
+            Assert.Equal(2, srt.Entries.Count);
+            Assert.Equal(1.5, srt.Entries[0].StartTime.TotalSeconds);
+            Assert.Equal(3.0, srt.Entries[0].EndTime.TotalSeconds);
+            Assert.Equal("Première ligne\nSeconde ligne", srt.Entries[0].Text);
+            Assert.Equal(5.25, srt.Entries[1].EndTime.TotalSeconds);
+        }
+    }
+}
