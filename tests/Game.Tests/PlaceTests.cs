@@ -92,5 +92,48 @@ namespace Game.Tests
             Assert.Equal(1, sent);
             Assert.False(zone.activeSelf);
         }
+
+        /// <summary>The debug panel's selector: the search narrows the cards, a scenario card runs it, a mini-game card runs the game.</summary>
+        [Fact]
+        public void TheDebugSelectorSearchesAndRunsAScenarioThenAGame()
+        {
+            using var run = GameRun.SignedIn();
+            string started = null;
+            Veldador.Runner.ScenarioRunner.ScenarioStarting += id => started = id;
+            DebugageManager.Show();
+            run.Do("click \"Choisir un scénario ou un mini-jeu\"");
+            run.Do("type Rechercher messages");
+            string cards = run.Screen();
+            Assert.Contains("M02_MessagesDuMatin - Les messages du matin", cards);
+            Assert.DoesNotContain("M01_PremierJour", cards);
+            run.Do("click \"M02_MessagesDuMatin\"");
+            Assert.Equal("aaaaaaaa-aaaa-4aaa-8aaa-000000000002", started);
+
+            DebugageManager.Show();
+            run.Do("click \"Choisir un scénario ou un mini-jeu\"");
+            run.Do("click Mini-jeux");
+            run.Do("type Rechercher tri");
+            run.Do("click \"JEU01_TriDesDechets - Le tri des déchets\"");
+            Assert.Contains("Complétez le texte avec les bons mots.", run.Screen());
+        }
+
+        /// <summary>The debug panel sends a typed signal and keeps it in its history, which fills the field again.</summary>
+        [Fact]
+        public void TheDebugPanelSendsASignalAndKeepsItsHistory()
+        {
+            using var run = GameRun.SignedIn();
+            int received = 0;
+            SignalManager.Register("Debug.Test", () => received++);
+            DebugageManager.Show();
+            run.Do("click \"Envoyer un signal\"");
+            run.Do("type \"Nom du signal\" Debug.Test");
+            run.Do("click Envoyer");
+            Assert.Equal(1, received);
+            Assert.Contains("Debug.Test", PlayerPrefs.GetString("debugage.signal.history"));
+            run.Do("type \"Nom du signal\" Autre");
+            run.Do("click \"Debug.Test\"");
+            run.Do("click Envoyer");
+            Assert.Equal(2, received);
+        }
     }
 }
