@@ -1,6 +1,4 @@
 using System.IO;
-using System.Linq;
-using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityStandIn;
@@ -13,11 +11,6 @@ namespace Game.Tests
     /// <summary>The account jobs from the sign-in form, against the back end stand-in.</summary>
     public class AccountTests
     {
-        static JArray LogsOfType(GameRun run, string slug)
-        {
-            string typeId = (string)run.Server.Table("log_type").First(t => (string)t["slug"] == slug)["id"];
-            return new JArray(run.Server.Table("logs").Where(l => (string)l["log_type_id"] == typeId));
-        }
 
         [Fact]
         public void SignInRefusesAWrongPasswordThenShowsTheTermsAndStartsTheGame()
@@ -34,7 +27,7 @@ namespace Game.Tests
 
             Assert.Equal(PlaceManager.PlaceName.Outdoor, PlaceManager.CurrentPlace);
             Assert.True(Initializer.CacheDone);
-            Assert.Single(LogsOfType(run, "login"));
+            Assert.Single(run.Logs("login"));
             Assert.DoesNotContain("Connexion", run.Screen());
         }
 
@@ -55,15 +48,7 @@ namespace Game.Tests
         {
             using var run = GameRun.Start((server, data) =>
             {
-                string token = "jeton-perime";
-                if (valid)
-                {
-                    using var http = new HttpClient();
-                    var reply = http.PostAsync(server.Address + "signin", new FormUrlEncodedContent(new[] {
-                        new System.Collections.Generic.KeyValuePair<string, string>("email", "joueur"),
-                        new System.Collections.Generic.KeyValuePair<string, string>("password", "Motdepasse1!") })).Result;
-                    token = (string)JObject.Parse(reply.Content.ReadAsStringAsync().Result)["token"];
-                }
+                string token = valid ? GameRun.Token(server) : "jeton-perime";
                 File.WriteAllText(Path.Combine(data, "PlayerPrefs.json"), new JObject
                 {
                     ["token"] = token, ["user.id"] = "11111111-1111-4111-8111-000000000001",
@@ -144,7 +129,7 @@ namespace Game.Tests
             run.Do("click \"Se déconnecter\"");
             Assert.Contains("button \"Se connecter\"", run.Screen());
             Assert.False(PlayerPrefs.HasKey("token"));
-            Assert.Single(LogsOfType(run, "logout"));
+            Assert.Single(run.Logs("logout"));
         }
 
         [Fact]

@@ -55,13 +55,20 @@ namespace Game.Tests
             return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(Server.Table("logs").Children<Newtonsoft.Json.Linq.JObject>(), l => (string)l["log_type_id"] == typeId));
         }
 
+        /// <summary>A token for the seeded player, from the back end's sign-in route.</summary>
+        public static string Token(BackEnd server)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var signin = http.PostAsync(server.Address + "signin", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
+                { ["email"] = "joueur", ["password"] = "Motdepasse1!" })).Result;
+            return (string)Newtonsoft.Json.Linq.JObject.Parse(signin.Content.ReadAsStringAsync().Result)["token"];
+        }
+
         /// <summary>A GraphQL request to the back end as the seeded player (to set up data the game then reads).</summary>
         public Newtonsoft.Json.Linq.JObject Gql(string query)
         {
             using var http = new System.Net.Http.HttpClient();
-            var signin = http.PostAsync(Server.Address + "signin", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string>
-                { ["email"] = "joueur", ["password"] = "Motdepasse1!" })).Result;
-            string token = (string)Newtonsoft.Json.Linq.JObject.Parse(signin.Content.ReadAsStringAsync().Result)["token"];
+            string token = Token(Server);
             var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Server.Address + "v1/graphql")
             { Content = new System.Net.Http.StringContent(new Newtonsoft.Json.Linq.JObject { ["query"] = query }.ToString()) };
             request.Headers.Add("Authorization", "Bearer " + token);

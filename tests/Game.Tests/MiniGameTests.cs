@@ -25,6 +25,12 @@ namespace Game.Tests
             /// <summary>The items of this kind on a fresh screen, in screen order.</summary>
             public List<int> Items(string kind) => GameRun.Items(Run.Screen(), "] " + kind);
             public string Do(string command) => Run.Do(command);
+
+            /// <summary>Drags each word onto the zone of that rank among the items of this kind, read afresh each time.</summary>
+            public void Drop(string zoneKind, params (string word, int zone)[] drops)
+            {
+                foreach (var (word, zone) in drops) Do($"drag \"{word}\" {Items(zoneKind)[zone]}");
+            }
             public double Score => (double)Run.Logs("game").Single()["data"]["value"];
             public void Dispose() => Run.Dispose();
         }
@@ -94,8 +100,7 @@ namespace Game.Tests
         {
             using (var play = new Play(5))
             {
-                foreach (var (word, zone) in new[] { ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 1), ("Ampoules usagées", 2) })
-                    play.Do($"drag \"{word}\" {play.Items("dropzone")[zone]}");
+                play.Drop("dropzone", ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 1), ("Ampoules usagées", 2));
                 play.Do("click Valider");
                 play.Do("click Valider");
                 Assert.True(play.Result);
@@ -103,8 +108,7 @@ namespace Game.Tests
             }
             using (var play = new Play(5))
             {
-                foreach (var (word, zone) in new[] { ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 2), ("Ampoules usagées", 2) })
-                    play.Do($"drag \"{word}\" {play.Items("dropzone")[zone]}");
+                play.Drop("dropzone", ("Eau de Javel", 0), ("Seau et serpillière", 0), ("Tournevis", 2), ("Ampoules usagées", 2));
                 play.Do("click Valider");
                 play.Do("click \"Voir la correction\"");
                 Assert.Contains("Voir mes réponses", play.Run.Screen());
@@ -122,8 +126,7 @@ namespace Game.Tests
             play.Do("click Valider");
             play.Do("click Commencer");
             // The zones come in the order of the questions.
-            foreach (var (word, zone) in new[] { ("Compteur d'eau", 0), ("Vanne d'arrêt", 1), ("Tableau électrique", 2), ("Bacs à déchets", 3) })
-                play.Do($"drag \"{word}\" {play.Items("zone")[zone]}");
+            play.Drop("zone", ("Compteur d'eau", 0), ("Vanne d'arrêt", 1), ("Tableau électrique", 2), ("Bacs à déchets", 3));
             play.Do("click Valider");
             play.Do("click Continuer");
             Assert.True(play.Result);
