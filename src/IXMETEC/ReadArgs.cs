@@ -20,6 +20,8 @@ namespace IXMETEC
         {
             if (Done) return;
 
+            Debug = true;
+
             string[] args = Environment.GetCommandLineArgs();
 
             for (int i = 0; i < args.Length; i++)

@@ -122,20 +122,31 @@ namespace Game.Tests
             Assert.Contains("Fuite maîtrisée", run.Screen());
         }
 
-        /// <summary>The node skipper passes over a node type, and a forced next node follows the first trigger.</summary>
+        /// <summary>
+        /// The node skipper passes over the welcome modal to the quiz, a forced next node follows
+        /// the quiz's first trigger to the video, and a forced end ends the scenario.
+        /// </summary>
         [Fact]
         public void TheNodeSkipperAndForcedNextMoveOnWithoutThePlayer()
         {
             using var run = GameRun.SignedIn();
+            string ended = null;
+            ScenarioRunner.ScenarioEnding += id => ended = id;
             ScenarioRunner.SetNodeSkipper(Node.Type.Modals, true);
             ScenarioRunner.Run(M01);
             run.Host.Settle();
-            Assert.DoesNotContain("Bienvenue à la loge", run.Screen());
+            string quiz = run.Screen();
+            Assert.DoesNotContain("Bienvenue à la loge", quiz);
+            Assert.Contains("Je réceptionne le colis et je le note dans le registre", quiz);
             ScenarioRunner.SetNodeSkipper(Node.Type.Modals, false);
             ScenarioRunner.ForceNextNode();
             run.Host.Settle();
+            Assert.Contains("Le métier de gardien", run.Screen());
+            Assert.Null(ended);
             ScenarioRunner.ForceEnd();
             run.Host.Settle();
+            Assert.Equal(M01, ended);
+            Assert.Single(run.Logs("scenario_end"));
             Assert.Equal(PlaceName.Outdoor, PlaceManager.CurrentPlace);
         }
 

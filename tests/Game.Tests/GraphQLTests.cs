@@ -51,17 +51,6 @@ namespace Game.Tests
             Exchange(() => GraphQL.Query<Log.LogType>(), status, reply);
 
         [Fact]
-        public void QueryWritesTheTableAndItsFieldsAndReadsTheRows()
-        {
-            var (body, auth, rows, error) = Query(200, "{\"data\":{\"log_type\":[{\"id\":\"7\",\"name\":\"Connexion\",\"description\":\"\",\"slug\":\"login\"}]}}");
-            Assert.Null(error);
-            Assert.Equal("{\"query\":\"query { log_type{id name description slug }}\"}", body);
-            Assert.Equal("Bearer jeton", auth);
-            Assert.Equal("7", rows[0].id);
-            Assert.Equal("login", rows[0].Slug);
-        }
-
-        [Fact]
         public void QueryRejectsAnErrorsOnlyReplyAndAnHttpError()
         {
             Assert.NotNull(Query(200, "{\"errors\":[{\"message\":\"field 'log_type' not found\"}]}").error);

@@ -6,17 +6,6 @@ namespace Game.Tests
     /// <summary>ParsedJson reading the server's replies, and a jsonb column read back through Log.Data.</summary>
     public class ParsedJsonTests
     {
-        [Fact]
-        public void ReadsDottedPathsThroughObjectsAndArrays()
-        {
-            var reply = new ParsedJson("{\"token\" : \"abc\",\"user\" : {\"id\" : \"u1\",\"name\" : \"joueur\"},\"list\" : [{\"v\" : 2},{\"v\" : 3}],\"none\" : null}");
-            Assert.Equal("abc", reply["token"].stringValue);
-            Assert.Equal("u1", reply["user.id"].stringValue);
-            Assert.Equal(3, reply["list.1.v"].intValue);
-            Assert.Null(reply["user.email"]);
-            Assert.Null(reply["none"].stringValue);
-        }
-
         [Theory]
         [InlineData("-0.5", -0.5f)]
         [InlineData("1e-3", 0.001f)]

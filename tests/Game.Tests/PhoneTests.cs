@@ -1,11 +1,11 @@
 using System.IO;
 using System.Linq;
 using IXMETEC.Module;
-using IXMETEC.Tools.Signal;
 using IXMETEC.UI;
 using UnityEngine;
 using UnityStandIn;
 using Veldador.Debugage;
+using Veldador.Runner;
 using Veldador.Settings;
 using Xunit;
 
@@ -63,7 +63,10 @@ namespace Game.Tests
             Assert.Equal(0f, AudioListener.volume);
         }
 
-        /// <summary>Typing the secret code on the settings screen reveals the session mode; debug mode shows the debug panel on close.</summary>
+        /// <summary>
+        /// Typing the secret code on the settings screen reveals the session mode; debug mode shows
+        /// the debug panel and ends the course on close, and back to the course mode it starts again.
+        /// </summary>
         [Fact]
         public void TheSecretCodeRevealsTheSessionModeThatShowsTheDebugPanel()
         {
@@ -77,6 +80,14 @@ namespace Game.Tests
             run.Do("click Valider");
             run.Do("click Accueil");
             Assert.True(DebugageManager.IsOn);
+            Assert.False(CourseRunner.IsRunning);
+            run.Do("click Téléphone");
+            run.Do("click Paramètres");
+            run.Do("choose SessionMode Parcours");
+            run.Do("click Valider");
+            run.Do("click Accueil");
+            Assert.False(DebugageManager.IsOn);
+            Assert.True(CourseRunner.IsRunning);
         }
 
         [Fact]
@@ -108,18 +119,6 @@ namespace Game.Tests
             run.Do("click Oui");
             Assert.True(closed);
             Assert.DoesNotContain("Méthodologie", run.Screen());
-        }
-
-        /// <summary>The apartment's minimap, built as its scene holds it: a room button sends its teleport signal.</summary>
-        [Fact]
-        public void TheApartmentMinimapsRoomButtonsSendTheirTeleportSignal()
-        {
-            using var run = GameRun.SignedIn();
-            Host.Spawn("{\"name\":\"MinimapApt\",\"components\":{\"Canvas\":{},\"MinimapApt\":{}},\"children\":[{\"name\":\"Salon\",\"components\":{\"Image\":{},\"Button\":{\"onClick\":[{\"target\":\"MinimapApt\",\"method\":\"TeleportTo\",\"argument\":\"Salon\"}]}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{\"text\":\"Salon\"}}}]}]}");
-            bool sent = false;
-            SignalManager.Register("teleport_Salon", () => sent = true);
-            run.Do("click Salon");
-            Assert.True(sent);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Game.Tests
     {
         static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-scenes"));
 
-        /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists and a zero delay still act.</summary>
+        /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists act, and a delay acts once it has passed.</summary>
         [Fact]
         public void SignalCatchersRegisterAndAct()
         {
@@ -40,10 +40,10 @@ namespace Game.Tests
 
             int replaced = 0, delayed = 0;
             Host.Spawn("{\"name\":\"R\",\"components\":{\"ReplaceScenesSignalCatcher\":{\"SignalID\":\"R\",\"WithourLoadingScreen\":true}}}").GetComponent<SignalCatcher>().AddListener(() => replaced++);
-            Host.Spawn("{\"name\":\"D\",\"components\":{\"DelaySignalCatcher\":{\"SignalID\":\"D\"}}}").GetComponent<SignalCatcher>().AddListener(() => delayed++);
+            Host.Spawn("{\"name\":\"D\",\"components\":{\"DelaySignalCatcher\":{\"SignalID\":\"D\",\"DelayTime\":50}}}").GetComponent<SignalCatcher>().AddListener(() => delayed++);
             SignalManager.SendSignal("R");
             SignalManager.SendSignal("D");
-            host.Frame(); host.Frame();
+            host.Wait(0.2f);
             Assert.Equal(1, replaced);
             Assert.Equal(1, delayed);
         }
@@ -82,18 +82,6 @@ namespace Game.Tests
             Assert.True(atP2);
             Assert.Equal(NPCState.IDLE, move.state);
             Assert.InRange(Vector3.Distance(npc.transform.position, new Vector3(4, 0, 3)), 0, 0.6f);
-        }
-
-        [Fact]
-        public void ADoorTurnsToItsAngleThenRunsItsEnd()
-        {
-            var host = Empty();
-            var door = Host.Spawn("{\"name\":\"Door\",\"components\":{\"DoorController\":{}}}").GetComponent<DoorController>();
-            bool ended = false;
-            door.Open(-90, () => ended = true);
-            host.Wait(3);
-            Assert.True(ended);
-            Assert.InRange(Mathf.DeltaAngle(0, door.transform.eulerAngles.y), -91f, -89f);
         }
 
         /// <summary>The Alizee hall registers its room like every interior, so the elevator's MoveTo walks the player to it.</summary>

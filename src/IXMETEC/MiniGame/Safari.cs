@@ -235,8 +235,6 @@ namespace IXMETEC.MiniGame
             NotificationManager.Instance.CreateNotification(Notification.NotificationType.PHOTO, "Bravo ! Vous avez réussi le safari photo !");
 
             UI.Phone.Instance?.Hide();
-            // The next safari starts with its panels off until StartSafari.
-            hasBegun = false;
             if (m_OnEnd != null)
                 m_OnEnd.Invoke();
             foreach (string endingSignal in EndingSignals)

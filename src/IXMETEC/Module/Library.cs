@@ -224,10 +224,7 @@ namespace IXMETEC.Module
         {
             // Collects the data key of every log of this type, then resolves them all in a single
             // media request.
-            Log[] logs = await Utilities.AwaitPromise<Log[]>(Log.GetTypeLogs(type));
-            // A failed log fetch gives no medias, as a failed media request does.
-            if (logs == null) return null;
-            string[] medias = logs.Select((x) =>
+            string[] medias = (await Utilities.AwaitPromise<Log[]>(Log.GetTypeLogs(type))).Select((x) =>
             {
                 return x.DataKey;
             }).ToArray();

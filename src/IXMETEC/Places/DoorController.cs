@@ -55,21 +55,20 @@ namespace IXMETEC.Places
         }
 
         /// <summary>
-        /// Works on the door's signed angle around y in turns (degrees / 360, from -0.5 to 0.5).
+        /// Works directly on the rotation quaternion's y component, not on degrees.
         /// </summary>
         private void Moving()
         {
-            float current = Mathf.DeltaAngle(0f, transform.eulerAngles.y) / 360f;
-            var difBefore = (aimedAngle - startingAngle) / 2f;
-            var difNow = aimedAngle - current;
+            var difBefore = aimedAngle - startingAngle / 2f;
+            var difNow = aimedAngle - transform.rotation.y;
             float speed;
             if (difBefore < difNow)
             {
-                speed = (current - startingAngle) * 2f;
+                speed = (transform.rotation.y - startingAngle) * 2f;
             }
             else
             {
-                speed = (aimedAngle - current) * 2f;
+                speed = (aimedAngle - transform.rotation.y) * 2f;
             }
             // Limits the rate to at most 1 unit/s either way.
             speed = speed > 1f ? 1f : speed < -1f ? -1f : speed;
@@ -78,7 +77,7 @@ namespace IXMETEC.Places
             // Keeps a magnitude of at least 0.1, so the door never stalls near its target.
             speed = sign * speed < 0.1f ? sign * 0.1f : speed;
 
-            float newAngle = current + speed * Time.deltaTime;
+            float newAngle = transform.rotation.y + speed * Time.deltaTime;
 
             // Passing the target in the positive direction snaps to it, stops updates and runs
             // OnEnd.
@@ -93,9 +92,9 @@ namespace IXMETEC.Places
                 newAngle = aimedAngle;
             }
 
-            var rot = transform.eulerAngles;
-            rot.y = newAngle * 360f;
-            transform.eulerAngles = rot;
+            var rot = transform.rotation;
+            rot.y = newAngle;
+            transform.rotation = rot;
         }
 
         public void Knock()
@@ -109,9 +108,9 @@ namespace IXMETEC.Places
 
         public void Open(float angle, Action onEnd)
         {
-            this.startingAngle = Mathf.DeltaAngle(0f, transform.eulerAngles.y) / 360f;
+            this.startingAngle = transform.rotation.y;
             this.enabled = true;
-            // The angle in degrees is divided by 360 to give the target in turns. 90 becomes 0.25.
+            // The angle in degrees is divided by 360 to give the target y value. 90 becomes 0.25.
             this.aimedAngle = angle / 360f;
             this.OnEnd = onEnd;
         }

@@ -53,9 +53,6 @@ namespace IXMETEC.UI
             Necronomicon.OnCode += () => HiddenParameters.SetActive(true);
         }
         
-        /// <summary>
-        /// Runs again on every validate, so each Init removes its listener before adding it.
-        /// </summary>
         private void InitAll()
         {
             settingChanges = new Dictionary<ParamType, Action>();
@@ -68,8 +65,8 @@ namespace IXMETEC.UI
 
         /// <summary>
         /// Session mode acts when the screen closes, not on validate. 0 restarts the course; any
-        /// other value force-ends the course and the scenario. PreviousSessionMode is the mode the
-        /// screen was set up with, so only a change acts.
+        /// other value force-ends the course and the scenario. PreviousSessionMode starts at 0, so
+        /// closing with 1 selected ends them.
         /// </summary>
         private void OnDisable()
         {
@@ -100,7 +97,6 @@ namespace IXMETEC.UI
                 PlayerPrefs.SetInt( "Resolution_height" , Screen.height ) ;
             }
 
-            Resolution.onValueChanged.RemoveListener(SetResolution);
             Resolution.onValueChanged.AddListener(SetResolution);
 
             // Selects the option whose label matches the current size, e.g. "1280x720"; if none
@@ -153,7 +149,6 @@ namespace IXMETEC.UI
                 FullScreen.value = 0;
             else
                 FullScreen.value = 1;
-            FullScreen.onValueChanged.RemoveListener(SetFullScreen);
             FullScreen.onValueChanged.AddListener(SetFullScreen);
         }
 
@@ -176,7 +171,6 @@ namespace IXMETEC.UI
         private void InitMuteGame()
         {
             MuteGame.isOn = Veldador.Settings.GameSettings.IsGameMuted;
-            MuteGame.onValueChanged.RemoveListener(MuteChanged);
             MuteGame.onValueChanged.AddListener(MuteChanged);
         }
 
@@ -188,7 +182,6 @@ namespace IXMETEC.UI
         private void InitSubtitles()
         {
             Subtitles.isOn = Veldador.Settings.GameSettings.AreSubtitlesEnabled;
-            Subtitles.onValueChanged.RemoveListener(SubtitlesChanged);
             Subtitles.onValueChanged.AddListener(SubtitlesChanged);
         }
 
@@ -201,8 +194,6 @@ namespace IXMETEC.UI
         {
             // Option 1 means debug on.
             SessionMode.value = DebugageManager.IsOn ? 1 : 0;
-            PreviousSessionMode = SessionMode.value;
-            SessionMode.onValueChanged.RemoveListener(SetSessionMode);
             SessionMode.onValueChanged.AddListener(SetSessionMode);
         }
 

@@ -89,10 +89,9 @@ namespace Veldador.MiniGame
         }
         IEnumerator Start()
         {
-            // Start polls until Display has assigned GameData. A game without questions has nothing
-            // to play and ends at once.
-            while (GameData == null) { yield return 0; }
-            if (GameData.Questions == null || GameData.Questions.Length == 0) { Quit(); yield break; }
+            // Start polls until Display has assigned GameData with at least one question. If there
+            // are no questions, setup never proceeds.
+            while (GameData == null || GameData.Questions == null || GameData.Questions.Length == 0) { yield return 0; }
             IXMETEC.UI.Phone.Instance.Hide();
 
             InitVariables();

@@ -10,8 +10,11 @@ namespace IXMETEC.Tools.Signal
         [SerializeField] private string[] SignalsToSend;
 
         public override void TriggerSelf(){
-            // DelayTime is in milliseconds. At 0 the actions and signals run on the next frame.
-            StartCoroutine(Delay(DelayTime));
+            // DelayTime is in milliseconds. At 0 a trigger does nothing at all, neither actions
+            // nor signals.
+            if(DelayTime != 0){
+                StartCoroutine(Delay(DelayTime));
+            }
         }
 
         public IEnumerator Delay(float time){
