@@ -100,7 +100,7 @@ namespace Veldador.Server
         return (JArray)db.Table(name).DeepClone();
     }
 
-    /// <summary>The last reset or sign-up code "mailed" to this address (also printed on standard output), or null.</summary>
+    /// <summary>The last reset code "mailed" to this address (also printed on standard output), or null.</summary>
     public string CodeSentTo(string email)
     {
       lock (gate)

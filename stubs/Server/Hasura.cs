@@ -1,7 +1,7 @@
 // Stand-in for the game's Hasura GraphQL engine (/v1/graphql): the subset of Hasura the game's
 // GraphQL text uses (src/Veldador/Web/GQL), run over the in-memory tables of Database.
 // Queries of tables with where, order_by, limit, offset and nested relations; insert_X with
-// objects, nested inserts and on_conflict; update_X with _set and _inc; delete_X; affected_rows and
+// objects, nested inserts and on_conflict; update_X with _set; delete_X; affected_rows and
 // returning. Errors are replied as Hasura does: {"errors":[{"message":...}]} with HTTP 200.
 using System;
 using System.Collections.Generic;
@@ -170,9 +170,7 @@ namespace Veldador.Server
       foreach (var field in Fields(set))
       {
         string name = field.Name.StringValue;
-        if (name == "__typename")
-          result[Key(field)] = table.Name;
-        else if (table.Relations.TryGetValue(name, out var rel))
+        if (table.Relations.TryGetValue(name, out var rel))
         {
           var target = db.Target(table, rel);
           var related = row == null ? new List<JObject>() : db.Related(table, row, rel);
@@ -285,7 +283,7 @@ namespace Veldador.Server
     sealed class SortKey
     {
       public Func<JObject, JToken> Value;
-      public bool Descending, NullsFirst;
+      public bool Descending;
     }
 
     IEnumerable<JObject> Sort(TableSchema table, IEnumerable<JObject> rows, JToken orderBy)
@@ -299,7 +297,7 @@ namespace Veldador.Server
         {
           JToken a = key.Value(x), b = key.Value(y);
           bool aNull = a == null || a.Type == JTokenType.Null, bNull = b == null || b.Type == JTokenType.Null;
-          int c = aNull && bNull ? 0 : aNull ? (key.NullsFirst ? -1 : 1) : bNull ? (key.NullsFirst ? 1 : -1)
+          int c = aNull && bNull ? 0 : aNull ? (key.Descending ? -1 : 1) : bNull ? (key.Descending ? 1 : -1)
             : (key.Descending ? -Order(a, b) : Order(a, b));
           if (c != 0)
             return c;
@@ -308,7 +306,7 @@ namespace Veldador.Server
       }));
     }
 
-    /// <summary>{column: asc|desc|asc_nulls_first|...} or {objectRelation: {...}}; as in Postgres, nulls go last ascending and first descending.</summary>
+    /// <summary>{column: asc|desc} or {objectRelation: {...}}; as in Postgres, nulls go last ascending and first descending.</summary>
     void AddSortKeys(TableSchema table, JToken spec, Func<JObject, JObject> rowOf, List<SortKey> keys)
     {
       if (!(spec is JObject obj))
@@ -323,15 +321,14 @@ namespace Veldador.Server
         else if (table.Columns.Contains(p.Name))
         {
           string direction = p.Value.Type == JTokenType.String ? (string)p.Value : "";
-          if (!new[] { "asc", "desc", "asc_nulls_first", "asc_nulls_last", "desc_nulls_first", "desc_nulls_last" }.Contains(direction))
+          if (direction != "asc" && direction != "desc")
             throw new GraphQLError("unexpected value '" + p.Value + "' for enum: 'order_by'");
           string column = p.Name;
-          bool descending = direction.StartsWith("desc");
+          bool descending = direction == "desc";
           keys.Add(new SortKey
           {
             Value = r => rowOf(r)?[column],
             Descending = descending,
-            NullsFirst = direction.EndsWith("nulls_first") || (descending && !direction.EndsWith("nulls_last")),
           });
         }
         else
@@ -364,7 +361,7 @@ namespace Veldador.Server
           }
           else
           {
-            var args = kind == "update_" ? Args(field, "_set", "_inc", "where") : Args(field, "where");
+            var args = kind == "update_" ? Args(field, "_set", "where") : Args(field, "where");
             if (!args.TryGetValue("where", out var where))
               throw new GraphQLError("missing required field 'where'");
             Match(table, null, where);
@@ -394,8 +391,6 @@ namespace Veldador.Server
           Project(table, null, field.SelectionSet);
           result[Key(field)] = new JArray(rows.Select(r => Project(table, r, field.SelectionSet)));
         }
-        else if (name == "__typename")
-          result[Key(field)] = table.Name + "_mutation_response";
         else
           throw NotFound(name, table.Name + "_mutation_response");
       }
@@ -483,27 +478,16 @@ namespace Veldador.Server
     void Update(TableSchema table, List<JObject> rows, Dictionary<string, JToken> args)
     {
       var set = args.TryGetValue("_set", out var s) ? s as JObject ?? throw new GraphQLError("expected an object for '_set'") : new JObject();
-      var inc = args.TryGetValue("_inc", out var i) ? i as JObject ?? throw new GraphQLError("expected an object for '_inc'") : new JObject();
       foreach (var p in set.Properties())
         if (!table.Columns.Contains(p.Name))
           throw NotFound(p.Name, table.Name + "_set_input");
       if (set["id"]?.Type == JTokenType.Null && rows.Count > 0)
         throw NotNull();
-      foreach (var p in inc.Properties())
-        if (!table.Columns.Contains(p.Name) || !IsNumber(p.Value))
-          throw NotFound(p.Name, table.Name + "_inc_input");
       foreach (var row in rows)
       {
         foreach (var p in set.Properties())
           row[p.Name] = p.Value.DeepClone();
-        foreach (var p in inc.Properties())
-        {
-          var old = row[p.Name];
-          if (old == null || !IsNumber(old))
-            continue; // null + n stays null, as in SQL
-          row[p.Name] = old.Type == JTokenType.Integer && p.Value.Type == JTokenType.Integer ? new JValue((long)old + (long)p.Value) : new JValue((double)old + (double)p.Value);
-        }
-        if (set.Count + inc.Count > 0)
+        if (set.Count > 0)
           Touch(table, row);
       }
     }

@@ -1,7 +1,7 @@
-// Stand-in for the game's sign-in webhook (signin, signup, processValidationRequest,
-// sendResetEmail, resetPassword), with the bodies and replies of src/Veldador/Web/Authentication.cs
-// and AuthManager.cs. Users are the rows of the users table; passwords are stored plain. No mail is
-// sent: the codes a mail would carry are printed on standard output.
+// Stand-in for the game's sign-in webhook (signin, sendResetEmail, resetPassword), with the bodies
+// and replies of src/Veldador/Web/Authentication.cs and AuthManager.cs. Users are the rows of the
+// users table; passwords are stored plain. No mail is sent: the reset code a mail would carry is
+// printed on standard output.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,8 +46,6 @@ namespace Veldador.Server
       switch (method + " " + route)
       {
         case "POST signin": return SignInUser(form);
-        case "POST signup": return SignUp(form);
-        case "PUT processValidationRequest": return Validate(form);
         case "POST sendResetEmail": return SendResetEmail(form);
         case "PUT resetPassword": return ResetPassword(form);
         default: return Error(404, "Not found: " + method + " /" + route);
@@ -82,7 +80,7 @@ namespace Veldador.Server
       if (string.IsNullOrEmpty(login) || string.IsNullOrEmpty(password))
         return Error(400, "Email et mot de passe requis");
       var user = Users.FirstOrDefault(u => string.Equals((string)u["email"], login, StringComparison.OrdinalIgnoreCase) || (string)u["name"] == login);
-      if (user == null || (string)user["password"] != password || !string.IsNullOrEmpty((string)user["validation_code"]))
+      if (user == null || (string)user["password"] != password)
         return Error(401, "Identifiants ou mot de passe incorrect");
       string token = NewCode(32);
       tokens[token] = (string)user["id"];
@@ -91,41 +89,6 @@ namespace Veldador.Server
         ["token"] = token,
         ["user"] = new JObject { ["id"] = user["id"], ["email"] = user["email"], ["name"] = user["name"], ["role"] = user["role"] },
       });
-    }
-
-    /// <summary>signup: name, email, password. The account waits for its sign-up code (printed) to be validated.</summary>
-    Reply SignUp(Dictionary<string, string> form)
-    {
-      string name = Field(form, "name"), email = Field(form, "email"), password = form.TryGetValue("password", out var p) ? p : null;
-      if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email))
-        return Error(400, "Nom et email requis");
-      if (Users.Any(u => string.Equals((string)u["email"], email, StringComparison.OrdinalIgnoreCase) || (string)u["name"] == name))
-        return Error(409, "Un compte existe déjà avec ce nom ou cet email");
-      if (!string.IsNullOrEmpty(password) && !ValidPassword(password))
-        return Error(400, PasswordRule);
-      string code = NewCode(8);
-      var user = new JObject
-      {
-        ["id"] = Guid.NewGuid().ToString(), ["name"] = name, ["email"] = email,
-        ["password"] = string.IsNullOrEmpty(password) ? null : password, ["role"] = "user", ["validation_code"] = code,
-      };
-      db.Table("users").Add(user);
-      Mail(email, "Code d'inscription pour " + email + " : " + code);
-      return new Reply(200, new JObject { ["id"] = user["id"], ["message"] = "Compte créé" });
-    }
-
-    /// <summary>processValidationRequest: the sign-up code (token) and the account's password (newPassword).</summary>
-    Reply Validate(Dictionary<string, string> form)
-    {
-      string code = Field(form, "token"), password = form.TryGetValue("newPassword", out var p) ? p : null;
-      var user = string.IsNullOrEmpty(code) ? null : Users.FirstOrDefault(u => (string)u["validation_code"] == code);
-      if (user == null)
-        return Error(400, "Code d'inscription invalide");
-      if (password == null || !ValidPassword(password))
-        return Error(400, PasswordRule);
-      user["password"] = password;
-      user["validation_code"] = null;
-      return new Reply(200, new JObject { ["message"] = "Compte validé" });
     }
 
     /// <summary>sendResetEmail: {"email"}; replies a JSON string that AuthManager shows or maps.</summary>

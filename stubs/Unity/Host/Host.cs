@@ -49,10 +49,16 @@ namespace UnityStandIn
         /// </summary>
         public static Host Boot(string firstScene = null, string dataFolder = null, string projectRoot = null)
         {
+            projectRoot = projectRoot ?? FindProjectRoot();
             if (booted) ResetStatics();
-            else TakeInitialStatics();
+            else
+            {
+                // The player's names and version are known before any of the game's statics.
+                Application.projectRoot = projectRoot;
+                TakeInitialStatics();
+            }
             booted = true;
-            Application.projectRoot = projectRoot ?? FindProjectRoot();
+            Application.projectRoot = projectRoot;
             Application.dataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "veldador-data");
             Directory.CreateDirectory(Application.dataFolder);
             // Timers resume async methods through the thread pool; a small pool on a busy machine

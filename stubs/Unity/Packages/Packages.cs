@@ -19,8 +19,6 @@ public class LTDescr
     public LTDescr setDelay(float d) { delay = d; return this; }
     public LTDescr setOnComplete(Action a) { onComplete = a; return this; }
     public LTDescr setEaseOutSine() { easeOutSine = true; return this; }
-    public LTDescr setEaseInOutQuad() => this;
-    public LTDescr setIgnoreTimeScale(bool ignore) => this;
 }
 
 /// <summary>Tweens advanced each frame; one of duration 0 lands at once.</summary>
@@ -67,7 +65,6 @@ public static class LeanTween
     }
 
     public static LTDescr descr(int id) => running.Find(d => d.id == id);
-    public static void cancel(GameObject go) { }
 
     internal static LTDescr alphaText(TMPro.TMP_Text text, float to, float time) =>
         Add(() => text.alpha, v => { if (text != null) text.alpha = v; }, to, time);
@@ -133,7 +130,7 @@ namespace Cinemachine
     {
         public Vector3 m_TrackedObjectOffset;
         public bool m_CenterOnActivate = true;
-        public float m_DeadZoneWidth, m_DeadZoneHeight, m_SoftZoneWidth = 0.8f, m_SoftZoneHeight = 0.8f;
+        public float m_DeadZoneWidth, m_SoftZoneWidth = 0.8f, m_SoftZoneHeight = 0.8f;
         public float m_HorizontalDamping = 0.5f, m_VerticalDamping = 0.5f;
     }
 
@@ -141,11 +138,10 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : MonoBehaviour
     {
         public int m_Priority = 10;
-        public Transform m_LookAt, m_Follow;
+        public Transform m_LookAt;
         readonly List<CinemachineComponentBase> pipeline = new List<CinemachineComponentBase>();
         public int Priority { get => m_Priority; set => m_Priority = value; }
         public Transform LookAt { get => m_LookAt; set => m_LookAt = value; }
-        public Transform Follow { get => m_Follow; set => m_Follow = value; }
         public GameObject VirtualCameraGameObject => gameObject;
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase => (T)pipeline.Find(c => c is T && c != null);
         public T AddCinemachineComponent<T>() where T : CinemachineComponentBase

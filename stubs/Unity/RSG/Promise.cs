@@ -10,9 +10,6 @@ namespace RSG
 {
     public interface IPromise
     {
-        IPromise Then(Action onResolved);
-        IPromise Then(Func<IPromise> onResolved);
-        IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved);
         IPromise Catch(Action<Exception> onRejected);
     }
 
@@ -44,36 +41,6 @@ namespace RSG
             return next;
         }
 
-        public IPromise Then(Func<IPromise> onResolved)
-        {
-            var next = new Promise();
-            settlement.Subscribe(
-                _ =>
-                {
-                    IPromise inner;
-                    try { inner = onResolved(); }
-                    catch (Exception ex) { next.Reject(ex); return; }
-                    Chain.Follow(inner, next);
-                },
-                next.Reject);
-            return next;
-        }
-
-        public IPromise<ConvertedT> Then<ConvertedT>(Func<IPromise<ConvertedT>> onResolved)
-        {
-            var next = new Promise<ConvertedT>();
-            settlement.Subscribe(
-                _ =>
-                {
-                    IPromise<ConvertedT> inner;
-                    try { inner = onResolved(); }
-                    catch (Exception ex) { next.Reject(ex); return; }
-                    Chain.Follow(inner, next);
-                },
-                next.Reject);
-            return next;
-        }
-
         public IPromise Catch(Action<Exception> onRejected)
         {
             var next = new Promise();
@@ -86,23 +53,6 @@ namespace RSG
                     next.Resolve();
                 });
             return next;
-        }
-    }
-
-    /// <summary>Settles a chained promise the way the promise a callback returned settles.</summary>
-    internal static class Chain
-    {
-        public static void Follow(IPromise inner, Promise next)
-        {
-            // A callback that returns null has nothing to wait for.
-            if (inner == null) { next.Resolve(); return; }
-            inner.Then(next.Resolve).Catch(next.Reject);
-        }
-
-        public static void Follow<T>(IPromise<T> inner, Promise<T> next)
-        {
-            if (inner == null) { next.Resolve(default(T)); return; }
-            inner.Then(next.Resolve).Catch(next.Reject);
         }
     }
 

@@ -9,9 +9,6 @@ namespace RSG
     public interface IPromise<PromisedT>
     {
         IPromise Then(Action<PromisedT> onResolved);
-        IPromise Then(Func<PromisedT, IPromise> onResolved);
-        IPromise<ConvertedT> Then<ConvertedT>(Func<PromisedT, IPromise<ConvertedT>> onResolved);
-        IPromise<ConvertedT> Then<ConvertedT>(Func<PromisedT, ConvertedT> transform);
         IPromise Catch(Action<Exception> onRejected);
     }
 
@@ -38,36 +35,6 @@ namespace RSG
                     try { onResolved(value); }
                     catch (Exception ex) { next.Reject(ex); return; }
                     next.Resolve();
-                },
-                next.Reject);
-            return next;
-        }
-
-        public IPromise Then(Func<PromisedT, IPromise> onResolved)
-        {
-            var next = new Promise();
-            settlement.Subscribe(
-                value =>
-                {
-                    IPromise inner;
-                    try { inner = onResolved(value); }
-                    catch (Exception ex) { next.Reject(ex); return; }
-                    Chain.Follow(inner, next);
-                },
-                next.Reject);
-            return next;
-        }
-
-        public IPromise<ConvertedT> Then<ConvertedT>(Func<PromisedT, IPromise<ConvertedT>> onResolved)
-        {
-            var next = new Promise<ConvertedT>();
-            settlement.Subscribe(
-                value =>
-                {
-                    IPromise<ConvertedT> inner;
-                    try { inner = onResolved(value); }
-                    catch (Exception ex) { next.Reject(ex); return; }
-                    Chain.Follow(inner, next);
                 },
                 next.Reject);
             return next;

@@ -11,16 +11,13 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
-    public enum TextAlignmentOptions { TopLeft = 257, Top = 258, TopRight = 260, Left = 513, Center = 514, Right = 516, Justified = 520, BottomLeft = 1025, Bottom = 1026, BottomRight = 1028, Midline = 4610, CenterGeoAligned = 4098 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
-    public class TMP_FontAsset : UnityEngine.Object { }
+    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
+    public enum TextAlignmentOptions { Top = 258, Left = 513, Center = 514, Right = 516, Bottom = 1026 }
+    public enum TextOverflowModes { ScrollRect = 4, Page = 5, Linked = 6 }
 
     public struct TMP_LinkInfo
     {
         internal string id, text;
-        public string GetLinkID() => id;
         public string GetLinkText() => text;
     }
 
@@ -41,29 +38,11 @@ namespace TMPro
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public FontStyles fontStyle { get; set; }
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public bool richText { get; set; } = true;
         public bool enableWordWrapping { get; set; } = true;
         public bool enableAutoSizing { get; set; }
-        public float fontSizeMin { get; set; } = 18;
-        public float fontSizeMax { get; set; } = 72;
-        public TextOverflowModes overflowMode { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int pageToDisplay { get; set; } = 1;
-        public float lineSpacing { get; set; }
         public float characterSpacing { get; set; }
-        public Vector4 margin { get; set; }
         public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
-        public bool havePropertiesChanged { get; set; }
-        public bool isTextOverflowing => false;
         public string GetParsedText() => Regex.Replace(m_text, "<[^>]+>", "");
-        public float preferredWidth => GetParsedText().Length * m_fontSize * 0.5f;
-        public float preferredHeight => m_fontSize * 1.2f * (1 + m_text.Count(c => c == '\n'));
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
-        public Vector2 GetPreferredValues(string t) => new Vector2(t.Length * m_fontSize * 0.5f, m_fontSize * 1.2f);
-        public Bounds textBounds => new Bounds(Vector3.zero, new Vector3(preferredWidth, preferredHeight, 0));
 
         /// <summary>Counts characters and reads the &lt;link&gt; tags, as a mesh update would.</summary>
         public TMP_TextInfo textInfo
@@ -81,19 +60,6 @@ namespace TMPro
             }
         }
         public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
-        public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, float arg0) => text = Format(sourceText, arg0);
-        public void SetText(string sourceText, float arg0, float arg1) => text = Format(sourceText, arg0, arg1);
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) => text = Format(sourceText, arg0, arg1, arg2);
-
-        /// <summary>TMP's {n} and {n:d} placeholders.</summary>
-        static string Format(string s, params float[] args) =>
-            Regex.Replace(s, @"\{(\d)(?::(\d+))?\}", m =>
-            {
-                float v = args[int.Parse(m.Groups[1].Value)];
-                return m.Groups[2].Success ? v.ToString("F" + m.Groups[2].Value) : ((double)v).ToString();
-            });
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -111,9 +77,8 @@ namespace TMPro
     public class TMP_InputField : Selectable, ISubmitHandler
     {
         public enum ContentType { Standard = 0, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
-        public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
-        public enum CharacterValidation { None = 0, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+        public enum InputType { Standard = 0, Password = 2 }
+        public enum CharacterValidation { None = 0, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
@@ -121,13 +86,9 @@ namespace TMPro
         [SerializeField] ContentType m_ContentType;
         public TMP_Text textComponent;
         public Graphic placeholder;
-        public RectTransform textViewport;
         public Scrollbar verticalScrollbar;
-        public LineType lineType;
         public InputType inputType;
-        public CharacterValidation characterValidation;
         public int characterLimit;
-        public bool readOnly;
         public bool richText = true;
         public bool onFocusSelectAll = true;
         public bool resetOnDeActivation = true;
@@ -139,17 +100,12 @@ namespace TMPro
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
         public int caretPosition { get; set; }
-        public int stringPosition { get => caretPosition; set => caretPosition = value; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
-        public bool isFocused => hasSelection;
         public ContentType contentType
         {
             get => m_ContentType;
             set { m_ContentType = value; inputType = value == ContentType.Password ? InputType.Password : InputType.Standard; Show(); }
         }
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string value, bool notify)
         {
@@ -166,10 +122,7 @@ namespace TMPro
             if (textComponent != null)
                 textComponent.text = m_ContentType == ContentType.Password || inputType == InputType.Password ? new string('*', m_Text.Length) : m_Text;
         }
-        public void ActivateInputField() => Select();
         public void DeactivateInputField(bool clearSelection = false) { if (hasSelection) onEndEdit.Invoke(m_Text); }
-        public void MoveTextEnd(bool shift) => caretPosition = m_Text.Length;
-        public void MoveTextStart(bool shift) => caretPosition = 0;
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); onSelect.Invoke(m_Text); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); onDeselect.Invoke(m_Text); }
         public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
@@ -184,20 +137,15 @@ namespace TMPro
             public Sprite image;
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
         public RectTransform template;
-        public TMP_Text captionText, itemText;
-        public Image captionImage, itemImage;
+        public TMP_Text captionText;
         public DropdownEvent onValueChanged = new DropdownEvent();
-        public bool IsExpanded => false;
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
         void Set(int v, bool notify)
         {
             v = Mathf.Clamp(v, 0, Math.Max(0, m_Options.Count - 1));
@@ -211,11 +159,7 @@ namespace TMPro
             if (captionText != null) captionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
         }
         public void AddOptions(List<string> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
         public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { }
-        public void Hide() { }
         public virtual void OnPointerClick(PointerEventData eventData) { }
     }
 }

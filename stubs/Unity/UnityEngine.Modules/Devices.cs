@@ -30,23 +30,17 @@ namespace UnityEngine
 namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0, Url = 1 }
-    public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
-    public enum VideoAspectRatio { NoScaling = 0, FitVertically = 1, FitHorizontally = 2, FitInside = 3, FitOutside = 4, Stretch = 5 }
+    public enum VideoRenderMode { RenderTexture = 2, APIOnly = 4 }
+    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, APIOnly = 3 }
 
     public sealed class VideoClip : Object
     {
         internal float m_Length = 1;
-        public double length => m_Length;
-        public double frameRate => 30;
-        public ulong frameCount => (ulong)(m_Length * 30);
     }
 
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
 
         [SerializeField] VideoClip m_Clip;
         [SerializeField] string m_Url = "";
@@ -60,10 +54,7 @@ namespace UnityEngine.Video
         public RenderTexture targetTexture;
         public Camera targetCamera;
         public VideoAudioOutputMode audioOutputMode;
-        public VideoAspectRatio aspectRatio;
-        public event EventHandler prepareCompleted, loopPointReached, started, seekCompleted;
-        public event ErrorEventHandler errorReceived;
-        public event FrameReadyEventHandler frameReady;
+        public event EventHandler prepareCompleted, loopPointReached;
 
         double length_ = -1;
         double position;
@@ -77,20 +68,15 @@ namespace UnityEngine.Video
         public VideoSource source { get => m_Source; set => m_Source = value; }
         public bool isPrepared => length_ >= 0;
         public bool isPlaying => playing;
-        public bool isPaused => !playing && isPrepared;
-        public bool canSetTime => true;
         public double length => Math.Max(length_, 0);
-        public double frameRate => 30;
         public ulong frameCount => (ulong)(length * 30);
         public long frame { get => (long)(position * 30); set => time = value / 30.0; }
         public double time
         {
             get => position;
-            set { position = Math.Max(0, Math.Min(value, length)); seekCompleted?.Invoke(this); }
+            set { position = Math.Max(0, Math.Min(value, length)); }
         }
-        public double clockTime => position;
         public Texture texture => isPrepared ? targetTexture ?? (Texture)new Texture2D(1920, 1080) { name = m_Url } : null;
-        public ushort controlledAudioTrackCount { get; set; } = 1;
 
         void Reset() { length_ = -1; position = 0; playing = false; preparing = false; }
 
@@ -110,7 +96,7 @@ namespace UnityEngine.Video
             }).ContinueWith(t => ctx.Post(_ =>
             {
                 if (u != m_Url || this == null) return;
-                if (t.IsFaulted) { preparing = false; errorReceived?.Invoke(this, t.Exception.GetBaseException().Message); }
+                if (t.IsFaulted) { preparing = false; }
                 else Prepared(t.Result);
             }, null));
         }
@@ -135,7 +121,6 @@ namespace UnityEngine.Video
         {
             lastTick = Time.time;
             if (tick == null) Devices.Register(tick = Advance);
-            started?.Invoke(this);
         }
 
         void Advance()
@@ -145,7 +130,6 @@ namespace UnityEngine.Video
             if (!playing || !isPrepared || !isActiveAndEnabled) { lastTick = now; return; }
             position += (now - lastTick) * playbackSpeed;
             lastTick = now;
-            frameReady?.Invoke(this, frame);
             if (position >= length)
             {
                 if (isLooping) position = 0;
@@ -156,20 +140,14 @@ namespace UnityEngine.Video
 
         public void Pause() { if (!isPrepared) Prepare(); playing = false; }
         public void Stop() { playing = false; position = 0; length_ = -1; preparing = false; }
-        public void StepForward() => frame++;
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
-        public AudioSource GetTargetAudioSource(ushort trackIndex) => GetComponent<AudioSource>();
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
         public void SetDirectAudioMute(ushort trackIndex, bool mute) => mutes[trackIndex] = mute;
-        public bool GetDirectAudioMute(ushort trackIndex) => mutes.TryGetValue(trackIndex, out var m) && m;
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
     }
 }
 
 namespace UnityEngine.AI
 {
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, HighQualityObstacleAvoidance = 4 }
-
     /// <summary>Walks in a straight line to its destination at its speed; every point is on the mesh.</summary>
     public sealed class NavMeshAgent : Behaviour
     {
@@ -179,21 +157,17 @@ namespace UnityEngine.AI
         public float stoppingDistance;
         public float radius = 0.5f;
         public float height = 2;
-        public float baseOffset;
         public bool autoBraking = true;
         public bool updatePosition = true;
         public bool updateRotation = true;
-        public ObstacleAvoidanceType obstacleAvoidanceType;
         Vector3 m_Destination;
         bool m_HasPath, m_Stopped;
         Vector3 m_Next;
         Action tick;
 
         public Vector3 destination { get => m_HasPath ? m_Destination : transform.position; set => SetDestination(value); }
-        public bool hasPath => m_HasPath;
         public bool pathPending => false;
         public bool isOnNavMesh => isActiveAndEnabled;
-        public bool isStopped { get => m_Stopped; set => m_Stopped = value; }
         public Vector3 velocity { get; set; }
         public Vector3 desiredVelocity => m_HasPath && !m_Stopped ? (m_Destination - Position).normalized * speed : Vector3.zero;
         public Vector3 nextPosition { get => Position; set => m_Next = value; }
@@ -208,8 +182,6 @@ namespace UnityEngine.AI
             return true;
         }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; m_Next = newPosition; m_HasPath = false; velocity = Vector3.zero; return true; }
-        public void ResetPath() { m_HasPath = false; velocity = Vector3.zero; }
-        public void Move(Vector3 offset) => transform.position += offset;
 
         void Walk()
         {
@@ -229,22 +201,13 @@ namespace UnityEngine.AI
         }
     }
 
-    public struct NavMeshHit { public Vector3 position; public bool hit; }
-    public static class NavMesh
-    {
-        public const int AllAreas = -1;
-        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
-        {
-            hit = new NavMeshHit { position = sourcePosition, hit = true };
-            return true;
-        }
-    }
+    public struct NavMeshHit { public Vector3 position; }
 }
 
 namespace UnityEngine.Playables
 {
     public enum PlayState { Paused = 0, Playing = 1 }
-    public enum DirectorWrapMode { Hold = 0, Loop = 1, None = 2 }
+    public enum DirectorWrapMode { Loop = 1, None = 2 }
 
     public class PlayableAsset : ScriptableObject
     {
@@ -258,7 +221,7 @@ namespace UnityEngine.Playables
         public PlayableAsset playableAsset;
         public DirectorWrapMode extrapolationMode = DirectorWrapMode.None;
         public bool playOnAwake;
-        public event Action<PlayableDirector> played, paused, stopped;
+        public event Action<PlayableDirector> stopped;
         public PlayState state { get; private set; }
         public double time { get; set; }
         public double duration => playableAsset?.duration ?? 0;
@@ -268,12 +231,10 @@ namespace UnityEngine.Playables
         {
             state = PlayState.Playing; time = 0;
             if (tick == null) Devices.Register(tick = Advance);
-            played?.Invoke(this);
         }
-        public void Pause() { state = PlayState.Paused; paused?.Invoke(this); }
+        public void Pause() { state = PlayState.Paused; }
         public void Resume() => state = PlayState.Playing;
         public void Stop() { if (state == PlayState.Playing || time > 0) { state = PlayState.Paused; time = 0; stopped?.Invoke(this); } }
-        public void Evaluate() { }
         void Advance()
         {
             if (this == null) { Devices.Unregister(tick); return; }
@@ -284,23 +245,10 @@ namespace UnityEngine.Playables
     }
 }
 
-namespace UnityEngine.Rendering
-{
-    public class Volume : MonoBehaviour { public float weight = 1; }
-}
-
 namespace UnityEngine.XR { internal static class XRNamespace { } }
 namespace UnityEngine.SocialPlatforms { internal static class SocialPlatformsNamespace { } }
 namespace UnityEngine.SocialPlatforms.Impl { internal static class SocialPlatformsImplNamespace { } }
-namespace UnityEngine.Assertions
-{
-    public static class Assert
-    {
-        public static void IsTrue(bool condition) { if (!condition) Debug.LogError("Assertion failed"); }
-        public static void IsTrue(bool condition, string message) { if (!condition) Debug.LogError("Assertion failed: " + message); }
-        public static void IsNotNull(object value) { if (value == null || value is Object o && o == null) Debug.LogError("Assertion failed: value is null"); }
-    }
-}
+namespace UnityEngine.Assertions { internal static class AssertionsNamespace { } }
 
 namespace UnityEngine
 {
@@ -309,13 +257,12 @@ namespace UnityEngine
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum BlendMode { Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5, OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10 }
+    public enum BlendMode { Zero = 0, One = 1, SrcAlpha = 5, OneMinusSrcAlpha = 10 }
 }
 
 namespace UnityEngine.SceneManagement
@@ -324,7 +271,6 @@ namespace UnityEngine.SceneManagement
     {
         public static string GetScenePathByBuildIndex(int buildIndex) =>
             buildIndex >= 0 && buildIndex < SceneManager.BuildList.Count ? "Assets/Scenes/" + SceneManager.BuildList[buildIndex] + ".unity" : "";
-        public static int GetBuildIndexByScenePath(string scenePath) => SceneManager.BuildList.IndexOf(System.IO.Path.GetFileNameWithoutExtension(scenePath));
     }
 }
 

@@ -22,7 +22,6 @@ namespace UnityEngine.Networking
     {
         internal string url;
         public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
         /// <summary>Named after its address (as a downloaded AudioClip is), so the host can tell pictures apart.</summary>
         public Texture2D texture { get { var t = new Texture2D(1, 1) { name = url ?? "" }; t.LoadImage(m_Data); return t; } }
         public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
@@ -32,11 +31,9 @@ namespace UnityEngine.Networking
         readonly string url;
         public DownloadHandlerAudioClip(string url, AudioType audioType) { this.url = url; }
         public bool streamAudio { get; set; }
-        public bool compressed { get; set; }
         public AudioClip audioClip => new AudioClip { name = url, length = Art.MediaLength(m_Data) ?? 0 };
-        public static AudioClip GetContent(UnityWebRequest www) => ((DownloadHandlerAudioClip)www.downloadHandler).audioClip;
     }
-    public class UploadHandler : IDisposable { internal byte[] m_Data; public string contentType { get; set; } public byte[] data => m_Data; public void Dispose() { } }
+    public class UploadHandler : IDisposable { internal byte[] m_Data; public string contentType { get; set; } public void Dispose() { } }
     public sealed class UploadHandlerRaw : UploadHandler { public UploadHandlerRaw(byte[] data) { m_Data = data; } }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -46,7 +43,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
+        public enum Result { Success = 1, ConnectionError = 2, ProtocolError = 3 }
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
         static readonly HttpClient http = new HttpClient();
         static List<(UnityWebRequest req, Task<(long, byte[], string)> task)> inFlight = new List<(UnityWebRequest, Task<(long, byte[], string)>)>();
@@ -65,26 +62,15 @@ namespace UnityEngine.Networking
         public bool isDone { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public float downloadProgress => isDone ? 1 : 0;
-        public float uploadProgress => isDone ? 1 : 0;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
         internal static int Pending => inFlight.Count;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
-        public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         { this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Put(string uri, string bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(bodyData)));
-        public static UnityWebRequest Post(string uri, string postData, string contentType) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData)) { contentType = contentType });
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetResponseHeader(string name) => null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -134,14 +120,12 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { }
         public void Dispose() { }
     }
 
     public static class UnityWebRequestTexture
     {
         public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerTexture { url = uri }, null);
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) => GetTexture(uri);
     }
 
     public static class UnityWebRequestMultimedia

@@ -10,18 +10,14 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { WorldSpace = 2 }
     public enum TextAnchor { UpperLeft = 0, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
     [Serializable]
     public class RectOffset
     {
         public int left, right, top, bottom;
         public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
         public int horizontal => left + right;
         public int vertical => top + bottom;
     }
@@ -31,14 +27,8 @@ namespace UnityEngine
         public RenderMode renderMode;
         public int sortingOrder;
         public bool overrideSorting;
-        public Camera worldCamera;
         public float planeDistance = 100;
         public string sortingLayerName = "Default";
-        public float scaleFactor { get; set; } = 1;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas { get { Canvas c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public static void ForceUpdateCanvases() { }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -53,10 +43,7 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         float alpha = 1;
-        public bool cull { get; set; }
         public void SetAlpha(float a) => alpha = a;
-        public float GetAlpha() => alpha;
-        public void SetColor(Color c) { }
     }
 
     public static class RectTransformUtility
@@ -66,9 +53,6 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(screenPoint);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => rect.rect.Contains((Vector2)rect.InverseTransformPoint(screenPoint));
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => RectangleContainsScreenPoint(rect, screenPoint);
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
     }
 }
 
@@ -77,61 +61,37 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
-        [SerializeField] protected Material m_Material;
         [SerializeField] bool m_RaycastTarget = true;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
-        public virtual Material materialForRendering => m_Material;
         public virtual Texture mainTexture => null;
         public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public RectTransform rectTransform => (RectTransform)transform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = m_Color; c.a = alpha; color = c; }
-        public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = targetColor;
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public virtual void SetNativeSize() { }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
+        public enum Type { Tiled = 2, Filled = 3 }
+        public enum FillMethod { Horizontal = 0, Vertical = 1 }
         public enum OriginHorizontal { Left = 0, Right = 1 }
         public enum OriginVertical { Bottom = 0, Top = 1 }
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Type m_Type;
         [SerializeField] float m_FillAmount = 1;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Sprite overrideSprite { get => m_Sprite; set => m_Sprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public FillMethod fillMethod { get; set; }
-        public int fillOrigin { get; set; }
-        public bool fillClockwise { get; set; } = true;
         public bool preserveAspect { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1;
         public override Texture mainTexture => m_Sprite?.texture;
-        public override void SetNativeSize()
-        {
-            if (m_Sprite != null) rectTransform.sizeDelta = new Vector2(m_Sprite.rect.width, m_Sprite.rect.height);
-        }
     }
 
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
         /// <summary>As in Unity, the white texture when no texture is set.</summary>
         public override Texture mainTexture => m_Texture != null ? m_Texture : Texture2D.whiteTexture;
     }
@@ -140,37 +100,24 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public FontStyle fontStyle { get; set; }
-        public TextAnchor alignment { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
-        public float lineSpacing { get; set; } = 1;
-        public float preferredWidth => m_Text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * 1.2f * (1 + m_Text.Count(c => c == '\n'));
     }
 
-    public class Outline : MonoBehaviour { public Color effectColor; public Vector2 effectDistance; }
-    public class Shadow : MonoBehaviour { public Color effectColor; public Vector2 effectDistance; }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
+    public class Shadow : MonoBehaviour { }
     public class RectMask2D : UIBehaviour { }
     public class GraphicRaycaster : BaseRaycaster { }
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+        public enum ScaleMode { ScaleWithScreenSize = 1 }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution = new Vector2(800, 600);
-        public float matchWidthOrHeight;
         public float scaleFactor = 1;
     }
 
     // ---- selectables ----
 
-    public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+    public enum Transition { None = 0, ColorTint = 1, Animation = 3 }
 
     [Serializable]
     public struct ColorBlock
@@ -185,17 +132,10 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-    }
-
-    [Serializable]
     public struct Navigation
     {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3 }
         public Mode mode;
-        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
@@ -206,20 +146,12 @@ namespace UnityEngine.UI
         [SerializeField] Graphic m_TargetGraphic;
         [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] SpriteState m_SpriteState;
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         protected bool hasSelection;
 
-        public static Selectable[] allSelectablesArray => all.ToArray();
-        public static List<Selectable> allSelectables => all;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Transition transition { get => m_Transition; set => m_Transition = value; }
-        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
-        public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
-        public Animator animator => GetComponent<Animator>();
 
         protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
         protected override void OnEnable() { all.Add(this); }
@@ -246,8 +178,6 @@ namespace UnityEngine.UI
             if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
-        public Selectable FindSelectableOnDown() => m_Navigation.selectOnDown;
-        public Selectable FindSelectableOnUp() => m_Navigation.selectOnUp;
         public virtual void OnPointerDown(PointerEventData eventData) { if (IsInteractable()) Select(); }
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
@@ -313,15 +243,6 @@ namespace UnityEngine.UI
                 if (t != toggle) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
         }
         internal bool AnyTogglesOn(Toggle except) => toggles.Any(t => t != except && t.isOn);
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff; m_AllowSwitchOff = true;
-            foreach (var t in toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
@@ -330,19 +251,11 @@ namespace UnityEngine.UI
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
         [SerializeField] bool m_WholeNumbers;
-        public RectTransform fillRect, handleRect;
         public Direction direction;
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get => m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
@@ -360,20 +273,16 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
         [SerializeField] float m_Value, m_Size = 0.2f;
-        public RectTransform handleRect;
         public Direction direction;
-        public int numberOfSteps;
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float value { get => m_Value; set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public void SetValueWithoutNotify(float input) => m_Value = Mathf.Clamp01(input);
         public virtual void OnDrag(PointerEventData eventData) { }
     }
 
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler, IInitializePotentialDragHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IInitializePotentialDragHandler
     {
-        public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
+        public enum MovementType { Elastic = 1, Clamped = 2 }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0, 1);
         public RectTransform content, viewport;
@@ -388,21 +297,17 @@ namespace UnityEngine.UI
             get => m_NormalizedPosition;
             set { if (m_NormalizedPosition == value) return; m_NormalizedPosition = value; onValueChanged.Invoke(value); }
         }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         public void StopMovement() => velocity = Vector2.zero;
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
-        public virtual void OnScroll(PointerEventData data) { }
     }
 
     public class InputField : Selectable, ISubmitHandler
     {
         public enum ContentType { Standard = 0, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
-        public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
@@ -410,17 +315,12 @@ namespace UnityEngine.UI
         public Text textComponent;
         public Graphic placeholder;
         public ContentType contentType;
-        public LineType lineType;
-        public InputType inputType;
         public int characterLimit;
-        public bool readOnly;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public EndEditEvent onEndEdit = new EndEditEvent();
         public SubmitEvent onSubmit = new SubmitEvent();
         public int caretPosition { get; set; }
-        public bool isFocused => hasSelection;
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
         void SetText(string value, bool notify)
         {
             value = value ?? "";
@@ -431,7 +331,6 @@ namespace UnityEngine.UI
             caretPosition = value.Length;
             if (notify) onValueChanged.Invoke(value);
         }
-        public void ActivateInputField() => Select();
         public void DeactivateInputField() { if (hasSelection) onEndEdit.Invoke(m_Text); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public virtual void OnSubmit(BaseEventData eventData) { onSubmit.Invoke(m_Text); }
@@ -445,20 +344,15 @@ namespace UnityEngine.UI
             public string text;
             public Sprite image;
             public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
         public RectTransform template;
-        public Text captionText, itemText;
-        public Image captionImage, itemImage;
+        public Text captionText;
         public DropdownEvent onValueChanged = new DropdownEvent();
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
         void Set(int v, bool notify)
         {
             v = Mathf.Clamp(v, 0, Math.Max(0, m_Options.Count - 1));
@@ -471,12 +365,6 @@ namespace UnityEngine.UI
         {
             if (captionText != null) captionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
         }
-        public void AddOptions(List<string> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> o) { m_Options.AddRange(o.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { }
-        public void Hide() { }
         public virtual void OnPointerClick(PointerEventData eventData) { }
     }
 
@@ -503,12 +391,6 @@ namespace UnityEngine.UI
     {
         public RectOffset padding = new RectOffset();
         public TextAnchor childAlignment;
-        public float preferredWidth => 0;
-        public float preferredHeight => 0;
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
 
         internal static void LayoutAll()
         {
@@ -538,7 +420,7 @@ namespace UnityEngine.UI
         public float spacing;
         public bool childForceExpandWidth = true, childForceExpandHeight = true;
         public bool childControlWidth = true, childControlHeight = true;
-        public bool childScaleWidth, childScaleHeight, reverseArrangement;
+        public bool reverseArrangement;
 
         internal override void Arrange()
         {
@@ -575,7 +457,7 @@ namespace UnityEngine.UI
     {
         public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+        public enum Constraint { FixedColumnCount = 1, FixedRowCount = 2 }
         public Vector2 cellSize = new Vector2(100, 100), spacing;
         public Corner startCorner;
         public Axis startAxis;
@@ -613,28 +495,15 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour, ILayoutController
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-        public FitMode horizontalFit, verticalFit;
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None = 0, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
-        public AspectMode aspectMode;
         public float aspectRatio = 1;
     }
 
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
-
-    public static class LayoutUtility
-    {
-        public static float GetPreferredHeight(RectTransform rect) => rect.GetComponent<LayoutElement>()?.preferredHeight ?? rect.rect.height;
-        public static float GetPreferredWidth(RectTransform rect) => rect.GetComponent<LayoutElement>()?.preferredWidth ?? rect.rect.width;
     }
 }

@@ -507,7 +507,6 @@ namespace UnityEngine
                 .Select(f => Load<T>((path.TrimEnd('/') + "/" + Path.GetFileNameWithoutExtension(f)).TrimStart('/')))
                 .Where(x => x != null).Distinct().ToArray();
         }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
         internal static IEnumerable<Object> LoadedAssets() => AssetFile.Loaded();
     }
 }

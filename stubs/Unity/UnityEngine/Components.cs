@@ -15,21 +15,14 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 1;
         public virtual int height { get; set; } = 1;
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-    public enum TextureFormat { ARGB32 = 5, RGB24 = 3, RGBA32 = 4 }
 
     public sealed class Texture2D : Texture
     {
         internal byte[] data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         internal Texture2D() { }
         public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "whiteTexture" };
-        public static Texture2D blackTexture => new Texture2D(4, 4) { name = "blackTexture" };
 
         /// <summary>Keeps the bytes and reads the size from a PNG or JPEG header.</summary>
         public bool LoadImage(byte[] bytes)
@@ -40,24 +33,12 @@ namespace UnityEngine
             width = size.Value.w; height = size.Value.h;
             return true;
         }
-        public byte[] EncodeToPNG() => data ?? new byte[0];
-        public byte[] EncodeToJPG() => data ?? new byte[0];
-        public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void SetPixel(int x, int y, Color color) { }
-        public Color GetPixel(int x, int y) => Color.white;
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public bool Reinitialize(int w, int h) { width = w; height = h; return true; }
     }
 
     public sealed class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
-        public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 24);
-        public static void ReleaseTemporary(RenderTexture t) { }
     }
 
     public sealed class Sprite : Object
@@ -65,64 +46,32 @@ namespace UnityEngine
         public Texture2D texture { get; internal set; }
         public Rect rect { get; internal set; }
         public Vector2 pivot { get; internal set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name ?? "" };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
-    }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source?.shader; color = source?.color ?? Color.white; }
         internal Material() { }
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; } = -1;
-        public Texture mainTexture { get; set; }
         public void SetColor(string name, Color value) => props[name] = value;
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) ? (Color)v : Color.white;
-        public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) ? (float)v : 0;
         public void SetInt(string name, int value) => props[name] = value;
-        public void SetTexture(string name, Texture value) => props[name] = value;
-        public bool HasProperty(string name) => true;
         public void EnableKeyword(string keyword) { }
         public void DisableKeyword(string keyword) { }
     }
 
-    public sealed class Mesh : Object { }
-    public class Font : Object { }
-    public class RuntimeAnimatorController : Object { }
     public sealed class TextAsset : Object
     {
         internal byte[] data = new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(data);
-        public byte[] bytes => data;
     }
 
-    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
+    public enum AudioType { UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
 
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int frequency { get; internal set; } = 44100;
-        public int channels { get; internal set; } = 1;
-        public int samples => (int)(length * frequency);
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
-        public bool GetData(float[] data, int offsetSamples) { Array.Clear(data, 0, data.Length); return true; }
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency, frequency = frequency, channels = channels };
     }
 
     /// <summary>Blank placeholders for art that has no file, and media lengths read from file headers.</summary>
@@ -229,18 +178,13 @@ namespace UnityEngine
         internal string state;
         public float normalizedTime { get; internal set; }
         public float length => 1f;
-        public bool IsName(string name) => state == name;
-        public int shortNameHash => state?.GetHashCode() ?? 0;
     }
-
-    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
 
     /// <summary>Keeps its parameters and the state it was told to play; no animation runs.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         string state = "";
-        public RuntimeAnimatorController runtimeAnimatorController;
         public bool applyRootMotion { get; set; }
         public float speed { get; set; } = 1;
         public void SetBool(string name, bool value) => parameters[name] = value;
@@ -250,29 +194,12 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => parameters[name] = value;
         public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void SetTrigger(string name) => parameters[name] = true;
         public void ResetTrigger(string name) => parameters.Remove(name);
-        public void Play(string stateName) => state = stateName;
-        public void Play(string stateName, int layer) => state = stateName;
-        public void Play(string stateName, int layer, float normalizedTime) => state = stateName;
-        public void CrossFade(string stateName, float duration) => state = stateName;
-        public void Rebind() => parameters.Clear();
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = state, normalizedTime = 1 };
         public bool IsInTransition(int layer) => false;
-        public void SetLookAtWeight(float weight) { }
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight) { }
         public void SetLookAtPosition(Vector3 position) { }
-        public void SetIKPosition(AvatarIKGoal goal, Vector3 position) { }
-        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
-    }
-
-    public class Animation : Behaviour
-    {
-        public bool isPlaying { get; private set; }
-        public bool Play() { isPlaying = true; return true; }
-        public bool Play(string name) { isPlaying = true; return true; }
-        public void Stop() { isPlaying = false; }
     }
 
     /// <summary>Plays for its clip's length, then stops (or starts over when looping).</summary>
@@ -310,54 +237,33 @@ namespace UnityEngine
             get => playing ? (paused ? pausedAt : Math.Min(Time.time - startedAt, m_Clip?.length ?? 0)) : 0;
             set { if (paused) pausedAt = value; startedAt = Time.time - value; }
         }
-        public int timeSamples => (int)(time * (m_Clip?.frequency ?? 44100));
 
         internal void OnEnable() { if (m_PlayOnAwake && m_Clip != null && !playing) Play(); }
         public void Play() { if (m_Clip == null) return; playing = true; paused = false; startedAt = Time.time; }
-        public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) { Play(); startedAt += delay; }
         public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { playing = false; paused = false; }
         public void Pause() { if (playing && !paused) { pausedAt = time; paused = true; } }
-        public void UnPause() { if (paused) { paused = false; startedAt = Time.time - pausedAt; } }
         public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
-        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
-    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
 
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1;
-        public static bool pause { get; set; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Color = 2, Nothing = 4 }
 
     public class Camera : Behaviour
     {
         public float fieldOfView = 60;
         public float nearClipPlane = 0.3f, farClipPlane = 1000;
-        public bool orthographic;
         public float orthographicSize = 5;
         public int cullingMask = -1;
-        public float depth;
         public Color backgroundColor = Color.black;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public RenderTexture targetTexture;
         public bool usePhysicalProperties;
         public static Camera main => GameObject.FindGameObjectWithTag("MainCamera")?.GetComponent<Camera>();
-        public static Camera current => main;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-        public float aspect => (float)Screen.width / Screen.height;
         public Ray ScreenPointToRay(Vector3 pos) => new Ray(transform.position, transform.forward);
-        public Vector3 ScreenToWorldPoint(Vector3 pos) => transform.position + transform.forward * pos.z;
-        public Vector3 WorldToScreenPoint(Vector3 pos) => new Vector3(Screen.width / 2f, Screen.height / 2f, Vector3.Distance(pos, transform.position));
-        public Vector3 ScreenToViewportPoint(Vector3 pos) => new Vector3(pos.x / Screen.width, pos.y / Screen.height, pos.z);
-        public Vector3 WorldToViewportPoint(Vector3 pos) => new Vector3(0.5f, 0.5f, Vector3.Distance(pos, transform.position));
-        public void Render() { }
     }
 
     public class Light : Behaviour
@@ -372,34 +278,15 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
         public Material material
         {
             get { if (m_Materials == null || m_Materials.Length == 0) m_Materials = new[] { new Material() { name = name } }; return m_Materials[0]; }
             set { if (m_Materials == null || m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
         }
-        public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] materials { get { var _ = material; return m_Materials; } set => m_Materials = value; }
-        public Material[] sharedMaterials { get => materials; set => materials = value; }
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
-        public bool shadowCastingMode { get; set; }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public void SetPosition(int index, Vector3 position) { }
-    }
-    public class MeshFilter : Component { public Mesh mesh; public Mesh sharedMesh; }
-
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-    }
 
     // ---- physics: trigger zones only ----
 
@@ -412,11 +299,7 @@ namespace UnityEngine
         public virtual Bounds bounds => new Bounds(transform.TransformPoint(center), transform.lossyScale);
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
-    public class BoxCollider : Collider
-    {
-        public Vector3 size = Vector3.one;
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
-    }
+    public class BoxCollider : Collider { }
     public class SphereCollider : Collider
     {
         public float radius = 0.5f;
@@ -427,48 +310,29 @@ namespace UnityEngine
         public float radius = 0.5f, height = 2;
         public override Bounds bounds => new Bounds(transform.TransformPoint(center), new Vector3(radius * 2, height, radius * 2));
     }
-    public class MeshCollider : Collider { public Mesh sharedMesh; public bool convex; }
+    public class MeshCollider : Collider { }
 
     public class Rigidbody : Component
     {
         public bool isKinematic;
         public bool useGravity = true;
-        public Vector3 velocity;
         public float mass = 1;
-        public void AddForce(Vector3 force) { }
-        public void MovePosition(Vector3 position) => transform.position = position;
     }
 
     public class CharacterController : Collider
     {
         public float height = 2, radius = 0.5f;
-        public bool isGrounded => true;
-        public Vector3 velocity { get; private set; }
-        public CollisionFlags Move(Vector3 motion)
-        {
-            transform.position += motion;
-            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
-            return CollisionFlags.None;
-        }
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return true; }
     }
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public struct LayerMask
     {
         public int value;
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names) => -1;
-        public static int NameToLayer(string name) => 0;
     }
 
     /// <summary>
@@ -499,37 +363,13 @@ namespace UnityEngine
             foreach (var mb in pair.other.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Engine.CallMethod(mb, message, pair.trigger);
         }
 
-        public static bool Raycast(Ray ray, out RaycastHit hit) { hit = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { hit = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) { hit = default; return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance) { hit = default; return false; }
         public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
     }
 
     [Serializable]
-    public class AnimationCurve
-    {
-        public Keyframe[] keys = new Keyframe[0];
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public static AnimationCurve Linear(float ts, float vs, float te, float ve) => new AnimationCurve(new Keyframe(ts, vs), new Keyframe(te, ve));
-        public static AnimationCurve EaseInOut(float ts, float vs, float te, float ve) => Linear(ts, vs, te, ve);
-        public float Evaluate(float t)
-        {
-            if (keys.Length == 0) return 0;
-            if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time)
-                    return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
-            return keys[keys.Length - 1].value;
-        }
-    }
-    [Serializable]
     public struct Keyframe
     {
-        public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
+        public float value;
     }
 }
 
@@ -538,8 +378,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
-        public bool SetFloat(string name, float value) { values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => new[] { new AudioMixerGroup { name = subPath } };
     }
     public class AudioMixerGroup : Object { }

@@ -24,23 +24,11 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -70,14 +58,6 @@ namespace UnityEngine
         }
 
         internal static void Stop(MonoBehaviour owner, Coroutine c) { if (c != null) Finish(c); }
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var c in running.Where(c => c.owner == (object)owner && c.root == routine).ToArray()) Finish(c);
-        }
-        internal static void StopNamed(MonoBehaviour owner, string method)
-        {
-            foreach (var c in running.Where(c => c.owner == (object)owner && c.root.GetType().Name.Contains("<" + method + ">")).ToArray()) Finish(c);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var c in running.Where(c => c.owner == (object)owner).ToArray()) Finish(c);
@@ -131,17 +111,11 @@ namespace UnityEngine
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double lastReal;
         public static float time { get; private set; }
-        public static float unscaledTime => (float)clock.Elapsed.TotalSeconds;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float timeScale { get; set; } = 1f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        public static float timeSinceLevelLoad => time;
 
         internal static void BeginFrame()
         {

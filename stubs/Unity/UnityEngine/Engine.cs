@@ -47,7 +47,6 @@ namespace UnityEngine
         static List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         static List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
-        internal static event Action EndOfFrame;
         internal static event Action Tick;
         /// <summary>The host's input for this frame, run after Input is read and before Start and Update.</summary>
         internal static List<Action> HostInput = new List<Action>();
@@ -257,8 +256,6 @@ namespace UnityEngine
             invokes.Add(new InvokeEntry { owner = mb, method = method, at = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour mb, string method) =>
             invokes.RemoveAll(i => i.owner == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-            invokes.Any(i => i.owner == (object)mb && (method == null || i.method == method));
 
         // ---- finding ----
 
@@ -319,7 +316,6 @@ namespace UnityEngine
             UI.LayoutGroup.LayoutAll();
 
             Coroutine.StepAll(true);
-            EndOfFrame?.Invoke();
             RunDestroyQueue();
             behaviours.RemoveAll(b => b.destroyed);
         }
@@ -346,6 +342,5 @@ namespace UnityEngine
         {
             foreach (var mb in Snapshot()) if (mb.awoken) CallIf(mb, "OnApplicationQuit");
         }
-
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>A call written in a scene or prefab: a method of the target's object, by name.</summary>
     [Serializable]
@@ -55,8 +54,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         internal readonly List<Delegate> listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].method;
         public void RemoveAllListeners() => listeners.Clear();
     }
 
@@ -76,23 +73,10 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(new object[] { arg0 });
             foreach (UnityAction<T0> d in listeners.ToArray()) d(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(new object[] { arg0, arg1 });
-            foreach (UnityAction<T0, T1> d in listeners.ToArray()) d(arg0, arg1);
         }
     }
 }

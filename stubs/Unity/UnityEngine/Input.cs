@@ -30,14 +30,10 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; internal set; } = new Vector3(960, 540, 0);
         public static Vector2 mouseScrollDelta { get; internal set; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
         public static string inputString { get; private set; } = "";
-        public static bool mousePresent => true;
 
         /// <summary>The host presses keys together, held for the given seconds (0: one frame).</summary>
         internal static void Press(KeyCode[] keys, float seconds) { lock (queued) queued.Add((keys, seconds)); }
-        internal static void SetAxis(string axis, float value) { if (value == 0) axesOverride.Remove(axis); else axesOverride[axis] = value; }
         internal static bool Idle { get { lock (queued) return queued.Count == 0 && held.Count == 0 && up.Count == 0; } }
 
         internal static void BeginFrame()
@@ -68,16 +64,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => GetKey(Parse(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string name) => name == "Fire1" ? GetMouseButton(0) : name == "Jump" && GetKey(KeyCode.Space);
-        public static bool GetButtonDown(string name) => name == "Fire1" ? GetMouseButtonDown(0) : name == "Jump" && GetKeyDown(KeyCode.Space);
-
-        static KeyCode Parse(string name) => Enum.TryParse(name, true, out KeyCode k) ? k : KeyCode.None;
 
         /// <summary>Horizontal and Vertical follow the arrow and WASD keys; other axes are what the host sets.</summary>
         public static float GetAxis(string axisName)
@@ -91,6 +80,5 @@ namespace UnityEngine
                 default: return 0;
             }
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
     }
 }

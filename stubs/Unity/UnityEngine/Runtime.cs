@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's runtime services: attributes, Debug (to standard error),
-// Application (paths, Quit, OpenURL), PlayerPrefs kept in a file, Screen, Cursor, JsonUtility,
-// and the editor-only helpers that do nothing in a build.
+// Application (paths, the names and version of ProjectSettings/ProjectSettings.json, Quit,
+// OpenURL), PlayerPrefs kept in a file, Screen, Cursor, JsonUtility, and the editor-only helpers
+// that do nothing in a build.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,14 +20,8 @@ namespace UnityEngine
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 
@@ -35,11 +30,9 @@ namespace UnityEngine
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
-    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1, AfterAssembliesLoaded = 2, BeforeSplashScreen = 3, SubsystemRegistration = 4 }
+    public enum RuntimeInitializeLoadType { AfterSceneLoad = 0, BeforeSceneLoad = 1 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
@@ -66,28 +59,10 @@ namespace UnityEngine
             lock (Output) Output.WriteLine(line);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static bool isDebugBuild => true;
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-    public enum SystemLanguage { French = 14, English = 10, Unknown = 43 }
 
     public static class Application
     {
@@ -97,34 +72,24 @@ namespace UnityEngine
         internal static bool quitRequested;
         internal static List<string> OpenedUrls = new List<string>();
 
-        public static string dataPath => Path.Combine(projectRoot, "Assets");
         public static string streamingAssetsPath => Path.Combine(projectRoot, "Assets", "StreamingAssets");
-        public static string persistentDataPath => dataFolder;
-        public static string temporaryCachePath => Path.Combine(dataFolder, "cache");
-        public static string consoleLogPath => Path.Combine(dataFolder, "Player.log");
-        public static string productName => "Veldador";
-        public static string companyName => "IXMETEC";
-        public static string version => "1.0.0";
-        public static string identifier => "com.ixmetec.veldador";
-        public static string unityVersion => "2021.3.0f1";
+        public static string productName => PlayerSettings["productName"];
+        public static string companyName => PlayerSettings["companyName"];
+        public static string version => PlayerSettings["bundleVersion"];
+
+        /// <summary>The player's names and version, read as Unity's player reads them from the project's settings: ProjectSettings/ProjectSettings.json.</summary>
+        static Dictionary<string, string> playerSettings;
+        static Dictionary<string, string> PlayerSettings => playerSettings ??=
+            JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(projectRoot, "ProjectSettings", "ProjectSettings.json")));
         public static bool isPlaying => true;
         public static bool IsPlaying(Object obj) => true;
-        public static bool isEditor => false;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; } = true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.French;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isMobilePlatform => false;
-        public static event Action quitting;
-        public static event Action<string, string, LogType> logMessageReceived;
 
         public static void Quit() { Quit(0); }
         public static void Quit(int exitCode)
         {
             if (quitRequested) return;
             quitRequested = true;
-            quitting?.Invoke();
             Engine.Quit();
         }
         public static void OpenURL(string url)
@@ -150,7 +115,6 @@ namespace UnityEngine
                 return prefs;
             }
         }
-        internal static void Reload() { prefs = null; }
         public static void Save()
         {
             Directory.CreateDirectory(Application.dataFolder);
@@ -159,22 +123,17 @@ namespace UnityEngine
         static void Set(string key, JToken v) { Prefs[key] = v; Save(); }
         public static void SetString(string key, string value) => Set(key, value);
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) =>
             Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v : defaultValue;
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) =>
             Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0);
-        public static float GetFloat(string key, float defaultValue) =>
-            Prefs.TryGetValue(key, out var v) && v.Type == JTokenType.Float ? (float)v : defaultValue;
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, Windowed = 3 }
 
     public struct Resolution
     {
@@ -192,49 +151,24 @@ namespace UnityEngine
     {
         public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
         public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
-        public static float dpi => 96;
         public static FullScreenMode fullScreenMode
         {
             get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
             set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value);
         }
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { (1280, 720), (1366, 768), (1600, 900), (1920, 1080) }
-            .Select(r => new Resolution { width = r.Item1, height = r.Item2, refreshRate = 60 }).ToArray();
-        public static void SetResolution(int w, int h, bool full) => SetResolution(w, h, full ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
             PlayerPrefs.SetInt("Screenmanager Resolution Width", w);
             PlayerPrefs.SetInt("Screenmanager Resolution Height", h);
             fullScreenMode = mode;
         }
-        public static void SetResolution(int w, int h, FullScreenMode mode, int refreshRate) => SetResolution(w, h, mode);
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
-    }
-
-    public static class QualitySettings
-    {
-        public static int vSyncCount { get; set; }
-        public static int GetQualityLevel() => 0;
-        public static void SetQualityLevel(int index) { }
-        public static string[] names => new[] { "Default" };
-    }
-
-    public static class SystemInfo
-    {
-        public static string deviceUniqueIdentifier => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static string deviceModel => "PC";
-        public static string deviceName => Environment.MachineName;
     }
 
     public static class Gizmos
@@ -242,8 +176,6 @@ namespace UnityEngine
         public static Color color { get; set; }
         public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
     }
 
     /// <summary>Unity's JsonUtility: public and [SerializeField] fields only, no properties.</summary>
@@ -266,7 +198,6 @@ namespace UnityEngine
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
@@ -276,7 +207,5 @@ namespace UnityEngine
             if (type.IsPrimitive || type == typeof(string) || type.IsArray) throw new ArgumentException("JSON must represent an object type.");
             return JsonConvert.DeserializeObject(json, type, settings);
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
-            JsonConvert.PopulateObject(json, objectToOverwrite, settings);
     }
 }

@@ -59,7 +59,6 @@ namespace UnityEngine
         public bool isDone => m_Done;
         public float progress => m_Done ? 1f : m_Progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {
             add { if (m_Done) value(this); else m_Completed += value; }
@@ -76,7 +75,6 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -85,12 +83,9 @@ namespace UnityEngine.SceneManagement
         SceneData Data => SceneData.ByHandle(m_Handle);
         public int handle => m_Handle;
         public string name => Data?.name;
-        public string path => Data == null ? null : "Assets/Scenes/" + Data.name + ".unity";
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data?.isLoaded ?? false;
-        public int rootCount => Data?.roots.Count(g => !g.destroyed) ?? 0;
         public bool IsValid() => Data != null;
-        public GameObject[] GetRootGameObjects() => Data?.roots.Where(g => !g.destroyed).ToArray() ?? new GameObject[0];
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene o) => m_Handle == o.m_Handle;
@@ -103,7 +98,6 @@ namespace UnityEngine.SceneManagement
         static List<string> buildList;
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         /// <summary>The build list is ProjectSettings/EditorBuildSettings.json: the scene names in build order.</summary>
         internal static List<string> BuildList
@@ -121,29 +115,21 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount => SceneData.Loaded.Count;
         public static int sceneCountInBuildSettings => BuildList.Count;
-        public static Scene GetActiveScene() => new Scene(SceneData.Active);
         public static bool SetActiveScene(Scene scene)
         {
             var d = SceneData.ByHandle(scene.handle);
             if (d == null || !d.isLoaded || d == SceneData.DontDestroy) return false;
-            var old = GetActiveScene();
             SceneData.Active = d;
-            activeSceneChanged?.Invoke(old, scene);
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(SceneData.Loaded[index]);
         public static Scene GetSceneByName(string name) =>
             new Scene(SceneData.Loaded.FirstOrDefault(s => s.name == name || s.name == Path.GetFileNameWithoutExtension(name ?? "")));
         public static Scene GetSceneByBuildIndex(int index) => new Scene(SceneData.Loaded.FirstOrDefault(s => s.buildIndex == index));
-        public static Scene GetSceneByPath(string path) => GetSceneByName(Path.GetFileNameWithoutExtension(path));
 
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
-        public static void LoadScene(int index) => LoadScene(NameOf(index), LoadSceneMode.Single);
         public static void LoadScene(string name, LoadSceneMode mode) => LoadSceneAsync(name, mode);
-        public static void LoadScene(int index, LoadSceneMode mode) => LoadSceneAsync(NameOf(index), mode);
 
-        public static AsyncOperation LoadSceneAsync(int index) => LoadSceneAsync(NameOf(index), LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode) => LoadSceneAsync(NameOf(index), mode);
         public static AsyncOperation LoadSceneAsync(string name) => LoadSceneAsync(name, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
         {
@@ -159,10 +145,7 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string name) => Unload(SceneData.Loaded.FirstOrDefault(s => s.name == Path.GetFileNameWithoutExtension(name ?? "")));
-        public static AsyncOperation UnloadSceneAsync(int index) => Unload(SceneData.Loaded.FirstOrDefault(s => s.buildIndex == index));
         public static AsyncOperation UnloadSceneAsync(Scene scene) => Unload(SceneData.ByHandle(scene.handle));
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options) => UnloadSceneAsync(scene);
 
         static AsyncOperation Unload(SceneData data)
         {
@@ -180,8 +163,6 @@ namespace UnityEngine.SceneManagement
             Pending.Add(new PendingOp { op = op, frames = 1, run = () => { DoUnload(data); op.Complete(); } });
             return op;
         }
-
-        static string NameOf(int index) => index >= 0 && index < BuildList.Count ? BuildList[index] : "#" + index;
 
         class PendingOp { public AsyncOperation op; public int frames; public Action run; }
         static List<PendingOp> Pending = new List<PendingOp>();
