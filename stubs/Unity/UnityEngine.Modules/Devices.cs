@@ -161,7 +161,7 @@ namespace UnityEngine.AI
         public bool updatePosition = true;
         public bool updateRotation = true;
         Vector3 m_Destination;
-        bool m_HasPath, m_Stopped;
+        bool m_HasPath;
         Vector3 m_Next;
         Action tick;
 
@@ -169,7 +169,7 @@ namespace UnityEngine.AI
         public bool pathPending => false;
         public bool isOnNavMesh => isActiveAndEnabled;
         public Vector3 velocity { get; set; }
-        public Vector3 desiredVelocity => m_HasPath && !m_Stopped ? (m_Destination - Position).normalized * speed : Vector3.zero;
+        public Vector3 desiredVelocity => m_HasPath ? (m_Destination - Position).normalized * speed : Vector3.zero;
         public Vector3 nextPosition { get => Position; set => m_Next = value; }
         public float remainingDistance => m_HasPath ? Vector3.Distance(Position, m_Destination) : 0;
         Vector3 Position => updatePosition ? transform.position : m_Next;
@@ -186,7 +186,7 @@ namespace UnityEngine.AI
         void Walk()
         {
             if (this == null) { Devices.Unregister(tick); return; }
-            if (!m_HasPath || m_Stopped || !isActiveAndEnabled || Time.deltaTime <= 0) { velocity = Vector3.zero; return; }
+            if (!m_HasPath || !isActiveAndEnabled || Time.deltaTime <= 0) { velocity = Vector3.zero; return; }
             Vector3 pos = Position, to = m_Destination - pos;
             float step = speed * Time.deltaTime, dist = to.magnitude;
             // As Unity's agent, it stops within stoppingDistance of the destination (halfway into

@@ -117,36 +117,10 @@ namespace UnityEngine.UI
 
     // ---- selectables ----
 
-    public enum Transition { None = 0, ColorTint = 1, Animation = 3 }
-
-    [Serializable]
-    public struct ColorBlock
-    {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1, fadeDuration = 0.1f
-        };
-    }
-
-    [Serializable]
-    public struct Navigation
-    {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3 }
-        public Mode mode;
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
-    }
-
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
-        static List<Selectable> all = new List<Selectable>();
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
-        [SerializeField] Transition m_Transition = Transition.ColorTint;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         protected bool hasSelection;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
@@ -154,8 +128,6 @@ namespace UnityEngine.UI
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
         protected override void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
-        protected override void OnEnable() { all.Add(this); }
-        protected override void OnDisable() { all.Remove(this); }
 
         /// <summary>Interactable, and no parent CanvasGroup (up to one that ignores its parents) forbids it.</summary>
         public virtual bool IsInteractable()
@@ -250,7 +222,6 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
-        [SerializeField] bool m_WholeNumbers;
         public Direction direction;
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
@@ -259,7 +230,6 @@ namespace UnityEngine.UI
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Math.Min(m_MinValue, m_MaxValue), Math.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             if (sendCallback) onValueChanged.Invoke(v);
