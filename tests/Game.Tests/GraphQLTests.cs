@@ -73,5 +73,49 @@ namespace Game.Tests
             Assert.DoesNotContain("logType :", query);
             Assert.Equal(1, result["insert_logs.affected_rows"].intValue);
         }
+
+        [GraphQLClass("door")]
+        public class Door
+        {
+            [GraphQLOnConflict]
+            [GraphQL("id", "edit|edit_conflict")] public string id;
+            [GraphQL("open", "edit|edit_conflict")] public bool Open;
+            [GraphQL("lock", "edit")] public Part Lock;
+            [GraphQL("parts", "edit", false, "short")] public Part[] Parts;
+        }
+
+        [GraphQLClass("part")]
+        public class Part
+        {
+            [GraphQL("name", "short")] public string Name;
+            [GraphQL("weight")] public float Weight;
+        }
+
+        static string Mutation(Func<RSG.Promise<ParsedJson>> send)
+        {
+            var (body, _, _, error) = Exchange(send, 200, "{\"data\":{}}");
+            Assert.Null(error);
+            string query = (string)Newtonsoft.Json.Linq.JObject.Parse(body)["query"];
+            GraphQLParser.Parser.Parse(query);
+            return System.Text.RegularExpressions.Regex.Replace(query, @"\s+", " ");
+        }
+
+        /// <summary>
+        /// An upsert and an update of a list: a bool as GraphQL's true, a null nested object left out,
+        /// an array of objects as a nested insert of plain objects with the field's internal preset,
+        /// on_conflict and returning from the item type.
+        /// </summary>
+        [Fact]
+        public void MutationsOfAListWriteValidGraphQL()
+        {
+            var door = new Door { id = "d1", Open = true, Parts = new[] { new Part { Name = "gond", Weight = 2 } } };
+            string upsert = Mutation(() => GraphQL.Upsert(new[] { door }, null, "edit"));
+            Assert.Contains("open: true", upsert);
+            Assert.Contains("parts : { data : [ { name: \"gond\" } ] }", upsert);
+            Assert.Contains("update_columns:[id open ]", upsert);
+            Assert.Contains("returning {id open lock{name weight }parts{name }}", upsert);
+            Assert.Contains("returning {id open", Mutation(() => GraphQL.Update(new System.Collections.Generic.List<Door> { door }, GraphQLArgs.WhereId("d1"), "edit")));
+        }
+
     }
 }

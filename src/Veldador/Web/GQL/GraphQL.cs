@@ -181,6 +181,8 @@ namespace Veldador.Web.GQL
         _obj.SetValue(obj, 0);
         obj = _obj;
       }
+      else // A collection's on_conflict and returning are those of its item type.
+        type = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
       // ArrayMutation ends its output with a comma, which would be invalid inside the brackets.
       str += "objects : [ " + ArrayMutation(null, obj, "", preset).TrimEnd(',') + " ]";
       // The conflict preset is the write preset plus "_conflict". For example, "edit" becomes
@@ -213,7 +215,7 @@ namespace Veldador.Web.GQL
       if (args != null)
         str += ", " + GraphQLArgs.ToString(args);
       str += " ) { affected_rows returning ";
-      str += ComplexQuery(type, null, "", returningPreset);
+      str += ComplexQuery(obj.GetType(), null, "", returningPreset);
       str += " } ";
       return str;
     }
@@ -283,7 +285,7 @@ namespace Veldador.Web.GQL
         else if (value.GetType() == typeof(float) || value.GetType() == typeof(double))
           valueStr = ": " + value.ToString().Replace(',', '.') + ",";
         else
-          valueStr = ": " + value + ",";
+          valueStr = ": " + (value is bool ? value.ToString().ToLower() : value) + ",";
       }
       else
         valueStr = ": null,";
@@ -320,7 +322,7 @@ namespace Veldador.Web.GQL
     /// Writes the items of a collection, each followed by a comma, with the last one trimmed. When
     /// field is null, obj is the collection itself and each item becomes " { ... }". A
     /// primitive-element field is written as name : "{ 1, 2 }", and an object-element field as
-    /// name{ data : [ ... ] }. A null collection yields "".
+    /// name : { data : [ ... ] }. A null collection yields "".
     /// </summary>
     static private string ArrayMutation(FieldInfo field, object obj, string fieldName = null, string preset = null)
     {
@@ -349,7 +351,7 @@ namespace Veldador.Web.GQL
         }
         else
         {
-          fieldName = GetFieldName(field) + "{ data : [ ";
+          fieldName = GetFieldName(field) + " : { data : [ ";
           br = " ] }";
         }
       }
@@ -378,7 +380,7 @@ namespace Veldador.Web.GQL
           if (fieldName == "")
             objStr += " " + ComplexMutation(item, "", preset : preset) + ",";
           else
-            objStr += " " + ComplexMutation(item, null, preset : preset) + ",";
+            objStr += " " + ComplexMutation(item, "", preset : preset) + ",";
         }
       }
 
@@ -453,7 +455,7 @@ namespace Veldador.Web.GQL
           }
           else if (field.FieldType.IsArray || (typeof(System.Collections.IList).IsAssignableFrom(field.FieldType)))
           {
-            str += ArrayMutation(field, obj, fieldName);
+            str += ArrayMutation(field, obj, fieldName, attr.InternalPreset);
           }
           else
           {
@@ -477,6 +479,7 @@ namespace Veldador.Web.GQL
     /// </summary>
     private static string ComplexMutation(object obj, string typeName = null, string preset = null)
     {
+      if (obj == null) return "";
       Type type = obj.GetType();
 
       string str = "";
