@@ -117,5 +117,15 @@ namespace Game.Tests
             Assert.Contains("returning {id open", Mutation(() => GraphQL.Update(new System.Collections.Generic.List<Door> { door }, GraphQLArgs.WhereId("d1"), "edit")));
         }
 
+        /// <summary>A filter's string value keeps its quote and backslash inside the literal; Not makes its own filters a _not field.</summary>
+        [Fact]
+        public void FiltersEscapeTheirValueAndNotNestsOwnFilters()
+        {
+            var filters = new GraphQLFilters().Add("name", "a\"b\\", GraphQLFilters.Operator.Equal);
+            filters.Not();
+            GraphQLParser.Parser.Parse("query { door(where: {" + filters + "}) { id } }");
+            Assert.Equal("_not : {name:{_eq:\"a\\\"b\\\\\" }} ", filters.ToString());
+        }
+
     }
 }

@@ -58,7 +58,7 @@ namespace Veldador.Web.GQL
             // String values get double quotes. Contains values go in as written, so the caller
             // must pass a ready literal.
             if (ope != Operator.Contains)
-                value = "\"" + value + "\"";
+                value = "\"" + value?.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
             Filters.Add(new Filter { Name = name, Value = value, Ope = ope });
             // Keeps filters sorted by name so names sharing a dotted prefix sit next to each
             // other; MutationOwnFiltersToString depends on that to merge nesting.
@@ -147,7 +147,7 @@ namespace Veldador.Web.GQL
             }
             filters = OwnFiltersToString();
             if (IsNot)
-                return "_not : { " + filters + " } ";
+                return "_not :" + filters + " ";
             return filters;
         }
 
