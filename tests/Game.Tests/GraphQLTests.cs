@@ -127,5 +127,15 @@ namespace Game.Tests
             Assert.Equal("_not : {name:{_eq:\"a\\\"b\\\\\" }} ", filters.ToString());
         }
 
+        /// <summary>The game logs of a scenario are the player's "game" logs whose data holds that scenario id.</summary>
+        [Fact]
+        public void GameLogsOfAScenarioAreThePlayersGameLogsOfIt()
+        {
+            var (body, _, _, error) = Exchange(() => { PlayerPrefs.SetString("user.id", "u1"); return Log.GetGameLogs("s1"); }, 200, "{\"data\":{\"logs\":[]}}");
+            Assert.Null(error);
+            string query = (string)Newtonsoft.Json.Linq.JObject.Parse(body)["query"];
+            Assert.Contains("where:{logType:{slug:{_eq:\"game\"}},user_id:{_eq:\"u1\"},data:{_contains:{scenario_id:\"s1\"}}}", query);
+        }
+
     }
 }

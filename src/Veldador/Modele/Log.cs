@@ -224,7 +224,9 @@ namespace Veldador.Modele
       {
           where = new
           {
-            data = new { _contains = scenarioID }
+            logType = new { slug = new { _eq = type } },
+            user_id = new { _eq = PlayerPrefs.GetString("user.id") },
+            data = new { _contains = new { scenario_id = scenarioID } }
           },
           order_by = new { created_at = GraphQLArgs.OrderByAsc }
       };
