@@ -28,8 +28,8 @@ namespace Game.Tests
             return (body, auth);
         }
 
-        /// <summary>Sends through the game's GraphQL to a local listener; returns what it sent and what it settled with.</summary>
-        static (string body, string auth, T result, Exception error) Exchange<T>(Func<RSG.Promise<T>> send, int status, string reply)
+        /// <summary>Sends through the game's GraphQL to a local listener; returns what it sent last and what it settled with.</summary>
+        static (string body, string auth, T result, Exception error) Exchange<T>(Func<RSG.Promise<T>> send, int status, string reply, int requests = 1)
         {
             using var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:8080/");
@@ -39,7 +39,7 @@ namespace Game.Tests
             T rows = default;
             Exception error = null;
             bool settled = false;
-            var answered = Task.Run(() => Answer(listener, status, reply));
+            var answered = Task.Run(() => { var last = Answer(listener, status, reply); for (int n = 1; n < requests; n++) last = Answer(listener, status, reply); return last; });
             send().Then(r => { rows = r; settled = true; }).Catch(e => { error = e; settled = true; });
             for (int i = 0; i < 300 && !settled; i++) host.Frame();
             Assert.True(settled);
@@ -137,5 +137,18 @@ namespace Game.Tests
             Assert.Contains("where:{logType:{slug:{_eq:\"game\"}},user_id:{_eq:\"u1\"},data:{_contains:{scenario_id:\"s1\"}}}", query);
         }
 
+        /// <summary>A second InitCache rebuilds the revisions of a scenario instead of adding them again.</summary>
+        [Fact]
+        public void ReloadingTheScenariosKeepsOneEntryPerRevision()
+        {
+            var (_, _, count, error) = Exchange(() =>
+            {
+                var counted = new RSG.Promise<int>();
+                Scenario.InitCache().Then(() => Scenario.InitCache().Then(() => counted.Resolve(Scenario.Revisions["s1"].Count)));
+                return counted;
+            }, 200, "{\"data\":{\"scenario\":[{\"id\":\"r1\",\"scenarioType\":{\"slug\":\"revision\"},\"linked_scenario_id\":\"s1\"}]}}", 2);
+            Assert.Null(error);
+            Assert.Equal(1, count);
+        }
     }
 }

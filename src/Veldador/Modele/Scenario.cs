@@ -117,6 +117,7 @@ namespace Veldador.Modele
             GetAll()
             .Then(scenarios => {
                 Scenarios.Clear();
+                Revisions.Clear();
                 for (int i = 0; i < scenarios.Length; i++)
                 {
                     if (!Scenarios.ContainsKey(scenarios[i].id))
