@@ -103,5 +103,16 @@ namespace Game.Tests
             Assert.Equal(2, run.Logs("video_start").Count(l => (string)l["data_key"] == Video));
             Assert.Equal(Video, (string)run.Logs("video_end").Single()["data_key"]);
         }
+
+        /// <summary>SRT cues keep their times and two text lines; a file cut after a number or a time line ends the list.</summary>
+        [Theory]
+        [InlineData("\n\n3")]
+        [InlineData("\n\n3\n00:00:06,000 --> 00:00:07,000")]
+        public void SrtCuesAreReadUpToACutEnd(string cut)
+        {
+            var srt = Veldador.Modele.SrtData.Parse("1\n00:00:01,500 --> 00:00:03,000\nPremière ligne\nSeconde ligne\n\n2\n00:00:04,000 --> 00:00:05,250\nSuite" + cut);
+            Assert.Equal(new[] { "Première ligne\nSeconde ligne", "Suite" }, srt.Entries.Select(e => e.Text));
+            Assert.Equal(5.25, srt.Entries[1].EndTime.TotalSeconds);
+        }
     }
 }

@@ -26,7 +26,8 @@ namespace Veldador.Modele
             for (int i = 0; i < data.Length; i++)
             {
                 data[i] = IXMETEC.Tools.Utilities.NormalizeStringForComparison(data[i]);
-                if (int.TryParse(data[i], out int id))
+                // A file may end after an id or a time line, with no line left to read.
+                if (int.TryParse(data[i], out int id) && i + 1 < data.Length)
                 {
                     // data[i] is the id.
                     i++;
@@ -38,7 +39,7 @@ namespace Veldador.Modele
                         data[i] = data[i].Replace(",", ".");
                         string[] time = data[i].Split(TimeSeparator, StringSplitOptions.None);
                         if (time.Length == 2 && TimeSpan.TryParse(time[0], out TimeSpan start)
-                            && TimeSpan.TryParse(time[1], out TimeSpan end))
+                            && TimeSpan.TryParse(time[1], out TimeSpan end) && i + 1 < data.Length)
                         {
                             // data[i] is time description.
                             i++;
