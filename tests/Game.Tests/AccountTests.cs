@@ -69,6 +69,7 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The new password holds a backslash, which its JSON body has to escape.</summary>
         [Fact]
         public void AForgottenPasswordIsResetWithTheMailedCodeAndSignsIn()
         {
@@ -83,13 +84,13 @@ namespace Game.Tests
             string code = run.Server.CodeSentTo("joueur@example.fr");
             Assert.NotNull(code);
             run.Do("type \"Code temporaire\" " + code);
-            run.Do("type \"Nouveau mot de passe\" Nouveau2!mdp");
-            run.Do("type \"Confirmation du mot de passe\" Nouveau2!mdp");
+            run.Do("type \"Nouveau mot de passe\" Nouveau2!m\\dp");
+            run.Do("type \"Confirmation du mot de passe\" Nouveau2!m\\dp");
             run.Do("click \"Changer le mot de passe\"");
             Assert.Contains("Le mot de passe a été modifié.", run.Screen());
 
             run.Do("click \"Retour à l'écran de connexion\"");
-            run.SignIn(password: "Nouveau2!mdp");
+            run.SignIn(password: "Nouveau2!m\\dp");
             Assert.Contains("Conditions générales d'utilisation", run.Screen());
         }
 

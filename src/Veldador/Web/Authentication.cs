@@ -168,7 +168,7 @@ namespace Veldador.Web
       resParam.ContentType = "application/json";
       // Double quotes in the password are backslash-escaped so the JSON string stays closed. For
       // example, a"b is sent as a\"b.
-      resParam.BodyString = "{\"uid\":\"" + resetToken + "\",\"newPassword\":\"" + password.Replace("\"", "\\\"") + "\"}";
+      resParam.BodyString = "{\"uid\":\"" + resetToken + "\",\"newPassword\":\"" + password.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
 
       RestClient.Put(resParam)
       .Then((signInResponse) =>
