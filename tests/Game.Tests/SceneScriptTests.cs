@@ -84,6 +84,55 @@ namespace Game.Tests
             Assert.InRange(Vector3.Distance(npc.transform.position, new Vector3(4, 0, 3)), 0, 0.6f);
         }
 
+        /// <summary>An NPC paused on its way walks on after Resume; its interaction fires once per approach while enabled, never while disabled.</summary>
+        [Fact]
+        public void APausedNpcWalksOnAndInteractsOnlyWhileEnabled()
+        {
+            var host = Empty();
+            Host.Spawn(@"[{""name"":""Npc"",""components"":{""Animator"":{},""NavMeshAgent"":{""speed"":0},
+                ""NPCMove"":{""state"":""PATROL"",""PatrolContainer"":""Points"",""speed"":6}}},
+                {""name"":""Points"",""children"":[{""name"":""P0"",""components"":{""Transform"":{""position"":[6,0,0]},""PatrolPointController"":{""m_Type"":""STOP"",""ToTrigger"":""AtP0""}}}]}]");
+            var npc = GameObject.Find("Npc");
+            var move = npc.GetComponent<NPCMove>();
+            bool atP0 = false;
+            SignalManager.Register("AtP0", () => atP0 = true);
+            host.Wait(0.3f);
+            move.Pause();
+            host.Wait(0.3f);
+            move.Resume();
+            host.Wait(1.5f);
+            Assert.True(atP0);
+
+            var interact = npc.GetComponent<NPCInteract>();
+            var player = Host.Spawn("{\"name\":\"Player\",\"components\":{\"Transform\":{\"position\":[6,0,1]}}}").transform;
+            int interactions = 0;
+            interact.Interactions.AddListener(() => interactions++);
+            interact.enabled = false;
+            move.Follow(player);
+            host.Wait(0.1f);
+            Assert.Equal(0, interactions);
+            interact.enabled = true;
+            move.Follow(player);
+            host.Wait(0.1f);
+            Assert.Equal(1, interactions);
+        }
+
+        /// <summary>A door opened by 90 degrees turns a quarter turn; a duplicate of its id that goes leaves it registered.</summary>
+        [Fact]
+        public void ADoorTurnsByItsAngleAndADuplicateLeavesItRegistered()
+        {
+            var host = Empty();
+            string door(string name) => "{\"name\":\"" + name + "\",\"components\":{\"DoorController\":{\"PlaceName\":\"Alizee\",\"DoorID\":\"103\"}}}";
+            var first = Host.Spawn(door("Door"));
+            UnityEngine.Object.Destroy(Host.Spawn(door("Copy")));
+            host.Frame();
+            bool opened = false;
+            AlizeeController.Doors["103"].Open(90, () => opened = true);
+            host.Wait(2.5f);
+            Assert.True(opened);
+            Assert.InRange(Vector3.Angle(Vector3.forward, first.transform.forward), 89f, 91f);
+        }
+
         /// <summary>The Alizee hall registers its room like every interior, so the elevator's MoveTo walks the player to it.</summary>
         [Fact]
         public void TheAlizeeHallRegistersItsRoomForMoveTo()

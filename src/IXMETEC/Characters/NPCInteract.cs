@@ -11,8 +11,8 @@ namespace IXMETEC.Characters
         protected NPCMove move;
 
         /// <summary>
-        /// Interactions fires each time NPCMove reports the target within triggerDistance. With no
-        /// NPCMove, it never fires.
+        /// While enabled, Interactions fires each time NPCMove reports the target within
+        /// triggerDistance. With no NPCMove, it never fires.
         /// </summary>
         private void OnEnable()
         {
@@ -21,6 +21,12 @@ namespace IXMETEC.Characters
             {
                 move.OnTooClose += OnTooCloseEvent;
             }
+        }
+
+        private void OnDisable()
+        {
+            if (move)
+                move.OnTooClose -= OnTooCloseEvent;
         }
 
         private void OnTooCloseEvent()

@@ -250,6 +250,9 @@ namespace IXMETEC.Characters
         public void Resume()
         {
             state = oldState;
+            // IDLE set the agent's speed to 0; a patrol walks on at its speed.
+            if (state == NPCState.PATROL)
+                agent.speed = speed;
         }
     }
 }

@@ -110,8 +110,8 @@ namespace IXMETEC.Places
         {
             this.startingAngle = transform.rotation.y;
             this.enabled = true;
-            // The angle in degrees is divided by 360 to give the target y value. 90 becomes 0.25.
-            this.aimedAngle = angle / 360f;
+            // The target y value is the sine of half the angle in degrees. 90 becomes 0.707.
+            this.aimedAngle = Mathf.Sin(angle * Mathf.Deg2Rad / 2f);
             this.OnEnd = onEnd;
         }
 
@@ -137,7 +137,8 @@ namespace IXMETEC.Places
         {
             if (string.IsNullOrWhiteSpace(DoorID)) return;
 
-            if (PlaceControllerDoors[this.PlaceName].ContainsKey(this.DoorID))
+            // A duplicate door leaves the first door's entry in place.
+            if (PlaceControllerDoors[this.PlaceName].ContainsKey(this.DoorID) && PlaceControllerDoors[PlaceName][DoorID] == this)
             {
                 PlaceControllerDoors[PlaceName].Remove(DoorID);
             }

@@ -136,10 +136,13 @@ namespace UnityStandIn
                 .Where(t => t != typeof(Host) && !t.IsGenericTypeDefinition && !t.IsInterface).ToList();
             foreach (var t in types)
                 try { RuntimeHelpers.RunClassConstructor(t.TypeHandle); } catch (Exception) { }
+            // One map for all fields, so statics that share an object (a table and the lookup that
+            // holds it) still share its copy.
+            var copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             initialStatics = types
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Where(f => !f.IsLiteral && !f.IsInitOnly)
-                .Select(f => (f, Copy(f.GetValue(null), new Dictionary<object, object>(ReferenceEqualityComparer.Instance))))
+                .Select(f => (f, Copy(f.GetValue(null), copies)))
                 .ToList();
         }
 
