@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using IXMETEC.Audio;
+using IXMETEC.Media;
+using UnityEngine;
+using UnityStandIn;
 using Veldador.Runner;
 using Xunit;
 
@@ -113,6 +117,33 @@ namespace Game.Tests
             var srt = Veldador.Modele.SrtData.Parse("1\n00:00:01,500 --> 00:00:03,000\nPremière ligne\nSeconde ligne\n\n2\n00:00:04,000 --> 00:00:05,250\nSuite" + cut);
             Assert.Equal(new[] { "Première ligne\nSeconde ligne", "Suite" }, srt.Entries.Select(e => e.Text));
             Assert.Equal(5.25, srt.Entries[1].EndTime.TotalSeconds);
+        }
+
+        /// <summary>A sound plays at the volume asked for, as the scenes' proxy asks for 0.3.</summary>
+        [Fact]
+        public void ASoundPlaysAtTheVolumeAskedFor()
+        {
+            Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media"));
+            SoundManager.EnableSounds();
+            Assert.Equal(0.3f, SoundManager.PlaySound("NOTIF", 0.3f).volume, 3);
+        }
+
+        /// <summary>
+        /// Players kept by id: a video player with a taken id goes and leaves the first one; a voice
+        /// player replaced by a newer one leaves the newer one when it goes.
+        /// </summary>
+        [Fact]
+        public void APlayerThatGoesLeavesTheOneKeptUnderItsId()
+        {
+            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media"));
+            var video = Host.Spawn("{\"name\":\"Tv\",\"components\":{\"CYOPPlayer\":{\"id\":\"Tv\"}}}").GetComponent<CYOPPlayer>();
+            Host.Spawn("{\"name\":\"Tv2\",\"components\":{\"CYOPPlayer\":{\"id\":\"Tv\"}}}");
+            var older = Host.Spawn("{\"name\":\"Karim\",\"components\":{\"AudioSource\":{},\"AudioPlayer\":{\"ID\":\"Karim\"}}}");
+            var newer = Host.Spawn("{\"name\":\"Karim2\",\"components\":{\"AudioSource\":{},\"AudioPlayer\":{\"ID\":\"Karim\"}}}");
+            UnityEngine.Object.Destroy(older);
+            host.Frame();
+            Assert.Same(video, CYOPPlayer.GetCYOP("Tv"));
+            Assert.Same(newer.GetComponent<AudioSource>(), AudioPlayer.GetPlayer("Karim"));
         }
     }
 }

@@ -111,6 +111,7 @@ namespace IXMETEC.Audio
                     var source = audioSourceList.Last();
                     // On baisse un peu car trop fort x)
                     AdjustSongAudio(source, soundName);
+                    source.volume *= audio;
                     source.PlayOneShot(audioList[soundName]);
                     StartCoroutine(AfterSoundStop(source, audioList[soundName], prematureStop));
                     return source;
@@ -126,7 +127,7 @@ namespace IXMETEC.Audio
         private void AdjustSongAudio(AudioSource source, string soundName)
         {
             // Only these two names are adjusted. Every other sound keeps the source's default
-            // volume.
+            // volume, before the volume asked for scales it.
             switch (soundName)
             {
                 case "OBJECT-ON":

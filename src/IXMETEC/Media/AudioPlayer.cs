@@ -82,12 +82,11 @@ namespace IXMETEC.Media
         }
 
         /// <summary>
-        /// Removes the entry under the old ID, whichever player it maps to, before registering
-        /// under the new one.
+        /// Removes its own entry under the old ID, before registering under the new one.
         /// </summary>
         public void SetID(string id)
         {
-            if (Players.ContainsKey(ID))
+            if (Players.ContainsKey(ID) && Players[ID] == this)
                 Players.Remove(ID);
 
             ID = id;
@@ -106,7 +105,7 @@ namespace IXMETEC.Media
 
         private void OnDestroy()
         {
-            if (Players != null && Players.ContainsKey(ID))
+            if (Players != null && Players.ContainsKey(ID) && Players[ID] == this)
                 Players.Remove(ID);
         }
     }

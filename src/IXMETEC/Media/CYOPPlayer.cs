@@ -457,11 +457,11 @@ namespace IXMETEC.Media
 		}
 
 		/// <summary>
-		/// Frees the id so a later player can register it.
+		/// Frees the id so a later player can register it. A duplicate frees nothing.
 		/// </summary>
 		private void OnDestroy()
 		{
-			if (!string.IsNullOrWhiteSpace(id) && dictionary.ContainsKey(id))
+			if (!string.IsNullOrWhiteSpace(id) && dictionary.ContainsKey(id) && dictionary[id] == this)
 			{
 				dictionary.Remove(id);
 			}
@@ -486,7 +486,7 @@ namespace IXMETEC.Media
 		/// </summary>
 		public void SetID(string _id)
 		{
-			if (_id != id && dictionary.ContainsKey(id))
+			if (_id != id && dictionary.ContainsKey(id) && dictionary[id] == this)
 			{
 				dictionary.Remove(id);
 			}
