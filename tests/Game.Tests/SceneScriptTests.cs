@@ -6,6 +6,7 @@ using IXMETEC.Characters;
 using IXMETEC.MiniGame;
 using IXMETEC.Places;
 using IXMETEC.Tools.Signal;
+using IXMETEC.UI;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityStandIn;
@@ -131,6 +132,31 @@ namespace Game.Tests
             host.Wait(2.5f);
             Assert.True(opened);
             Assert.InRange(Vector3.Angle(Vector3.forward, first.transform.forward), 89f, 91f);
+        }
+
+        /// <summary>A panel under an inactive parent turns on and off all the same, and takes its linked panel with it.</summary>
+        [Fact]
+        public void APanelUnderAnInactiveParentTurnsOnAndOffWithItsLinkedPanel()
+        {
+            var host = Empty();
+            string panel(string name, string tweens) => "{\"name\":\"" + name + "\",\"prefab\":\"Resources/UI/InteractionPanel/NamePanel\",\"components\":{\"InteractionPanelScript\":{\"panelText\":\"" + name + "\",\"Tweens\":[" + tweens + "]}}}";
+            var linked = Host.Spawn("[" + panel("Linked", "") + ",{\"name\":\"Parent\",\"children\":[" + panel("A", "\"Linked\"") + "]}]").GetComponent<InteractionPanelScript>();
+            var parent = GameObject.Find("Parent");
+            var a = parent.transform.Find("A").GetComponent<InteractionPanelScript>();
+            host.Frame();
+            parent.SetActive(false);
+            a.Activate();
+            host.Wait(0.7f);
+            Assert.True(a.IsActivate);
+            Assert.True(linked.IsActivate);
+            parent.SetActive(true);
+            host.Frame();
+            Assert.True(a.GetComponent<Canvas>().enabled);
+
+            parent.SetActive(false);
+            a.Deactivate();
+            host.Wait(0.7f);
+            Assert.False(linked.IsActivate);
         }
 
         /// <summary>The Alizee hall registers its room like every interior, so the elevator's MoveTo walks the player to it.</summary>

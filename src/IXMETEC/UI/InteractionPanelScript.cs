@@ -348,13 +348,15 @@ namespace IXMETEC.UI
             // Stopping coroutines cancels any fade in progress. A promise from an interrupted
             // Deactivate is never resolved, so signals waiting on it are not sent.
             StopAllCoroutines();
-            if (gameObject.activeSelf)
+            if (gameObject.activeInHierarchy)
             {
                 StartCoroutine(ShowWithFade());
             }
             else
             {
-                // Inactive objects cannot run coroutines, so alpha is set directly.
+                // Inactive objects cannot run coroutines, so the end of ShowWithFade is set
+                // directly.
+                enabled = true;
                 m_CanvasGroup.alpha = 1;
             }
 
@@ -390,7 +392,7 @@ namespace IXMETEC.UI
             {
                 m_CanvasGroup.alpha = 0;
                 // Returns null here instead of a resolved promise, so callers must check for null.
-                return null;
+                promise = null;
             }
 
             if (!triggeredByTween)
