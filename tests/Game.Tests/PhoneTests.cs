@@ -120,5 +120,40 @@ namespace Game.Tests
             Assert.True(closed);
             Assert.DoesNotContain("Méthodologie", run.Screen());
         }
+
+        /// <summary>
+        /// A video message played while the phone is closed opens the phone on its screen, and
+        /// each set of choices it then shows has its buttons, which lead on.
+        /// </summary>
+        [Fact]
+        public void AVideoMessageOpensThePhoneAndEachSetOfChoicesShows()
+        {
+            using var run = GameRun.SignedIn();
+            var visio = Phone.Instance.visioMessageScreen;
+            visio.cyopPlayer.Play(new Veldador.Modele.VeldadorMedia { Path = "assets/videos/visio_sophie.mp4" }, null);
+            run.Host.Frame();
+            Assert.Equal(Phone.PhoneScreen.VISIO, Phone.Instance.currentScreen);
+            visio.Show();
+            string chosen = null;
+            visio.Display(new[] { "Oui", "Non" }, new System.Action<VisioMessage>[] { v => chosen = "Oui", v => chosen = "Non" });
+            run.Host.Frame();
+            visio.Display(new[] { "Demain", "Ce soir" }, new System.Action<VisioMessage>[] { v => chosen = "Demain", v => chosen = "Ce soir" });
+            run.Host.Frame();
+            run.Do("click \"Ce soir\"");
+            Assert.Equal("Ce soir", chosen);
+        }
+
+        /// <summary>A second minimap, as a scene loaded again brings, goes and leaves the first one counting the notifications.</summary>
+        [Fact]
+        public void ASecondMinimapLeavesTheFirstOneInPlace()
+        {
+            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-hud"));
+            Minimap.Initialize();
+            Object.Instantiate(Resources.Load<GameObject>("UI/Minimap"));
+            host.Frame();
+            Minimap.Show();
+            Minimap.UpdateNotifCount(2);
+            Assert.Contains("Notifications 2", host.Screen());
+        }
     }
 }

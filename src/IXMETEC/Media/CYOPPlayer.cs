@@ -186,7 +186,7 @@ namespace IXMETEC.Media
 
 		public void Play(VideoPart part, System.Action onEnd)
 		{
-			Show();
+			Show(part);
 			TakeFocus();
 			// Part times are in milliseconds, so StartTime 1500 seeks to 1.5 s. Setting
 			// TimeEndPortion after this call is safe, because _Play enables Update only after a
@@ -205,7 +205,7 @@ namespace IXMETEC.Media
 
 		public void Play(VeldadorMedia media, System.Action onEnd)
 		{
-			Show();
+			Show(new VideoPart { m_Media = media });
 			TakeFocus();
 			StartCoroutine(_Play(0));
 			this.TimeEndPortion = -1;

@@ -240,8 +240,10 @@ public class Minimap : MonoBehaviour
     
     private void OnDestroy()
     {
-        // After this, Show and Hide do nothing until a new minimap wakes.
-        _instance = null;
+        // After this, Show and Hide do nothing until a new minimap wakes. A duplicate leaves the
+        // live minimap in place.
+        if (_instance == this)
+            _instance = null;
     }
     
 }

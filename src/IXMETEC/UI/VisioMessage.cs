@@ -76,6 +76,8 @@ namespace IXMETEC.UI
             for (int i = 0; i < text.Length; i++)
             {
                 GameObject currentChoice = Instantiate(buttonObj, buttonHolder);
+                // The template may be hidden by an earlier call, and its clones with it.
+                currentChoice.SetActive(true);
                 currentChoice.GetComponentInChildren<TextMeshProUGUI>().text = text[i];
                 // A for-loop variable is shared by all the lambdas, so without this copy every
                 // button would invoke buttons[text.Length].
