@@ -135,5 +135,29 @@ namespace Game.Tests
             run.Do("click Envoyer");
             Assert.Equal(2, received);
         }
+
+        /// <summary>
+        /// A fade started from a fade's end keeps its own end; a fade-out started during a fade-in
+        /// runs the fade-in's end, or keeps the fader through the default one, and comes to its own.
+        /// </summary>
+        [Fact]
+        public void AFadeOutDuringAFadeInRunsBothEnds()
+        {
+            using var run = GameRun.Start();
+            bool inEnded = false, outEnded = false;
+            IXMETEC.UI.SceneTransition.FadeOut(10f, () => IXMETEC.UI.SceneTransition.FadeIn(2f, () => inEnded = true));
+            run.Host.Wait(0.3f);
+            IXMETEC.UI.SceneTransition.FadeOut(10f, () => outEnded = true);
+            run.Host.Wait(0.3f);
+            Assert.True(inEnded);
+            Assert.True(outEnded);
+
+            outEnded = false;
+            IXMETEC.UI.SceneTransition.FadeIn(2f);
+            run.Host.Wait(0.2f);
+            IXMETEC.UI.SceneTransition.FadeOut(10f, () => outEnded = true);
+            run.Host.Wait(0.3f);
+            Assert.True(outEnded);
+        }
     }
 }

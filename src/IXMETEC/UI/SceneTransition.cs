@@ -133,6 +133,10 @@ namespace IXMETEC.UI
                 case State.None:
                     
                     break;
+                // A fade-in still running has its pending callback run now, before it is replaced.
+                case State.In:
+                    Instance.OnEnd();
+                    break;
                 // A FadeOut during a FadeOut chains the callbacks, old first. It continues from
                 // the current alpha with the new speed and loading flag.
                 case State.Out:
@@ -172,11 +176,12 @@ namespace IXMETEC.UI
         }
 
         /// <summary>
-        /// After destruction, the next fade rebuilds the fader through Init.
+        /// After destruction, the next fade rebuilds the fader through Init. A fade still running
+        /// (a pending callback run early) keeps the fader.
         /// </summary>
         public static void StopFading()
         {
-            if (Instance != null)
+            if (Instance != null && Instance.m_State == State.None)
             {
                 Destroy(Instance.gameObject);
             }
@@ -245,8 +250,11 @@ namespace IXMETEC.UI
                     }
                     else
                     {
-                        m_OnEnd();
+                        // Cleared before it runs, so it runs at most once, even if it throws, and a
+                        // fade that it starts keeps its own callback.
+                        Action onEnd = m_OnEnd;
                         m_OnEnd = null; 
+                        onEnd();
                     }
 
                 }
@@ -254,8 +262,6 @@ namespace IXMETEC.UI
                 {
                     Debug.LogError("[Loading Scene] Error in the final callback of the loading" + e);
                 }
-                // The callback is cleared so it runs at most once, even if it throws.
-                m_OnEnd = null;
             }
         }
 
