@@ -184,5 +184,17 @@ namespace Game.Tests
             var rule = typeof(AuthManager).GetMethod("ValidPassword", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             Assert.Equal(valid, rule.Invoke(auth, new object[] { password }));
         }
+
+        /// <summary>A Custom form sets its fields on the children it already has, and keeps them.</summary>
+        [Fact]
+        public void ACustomFormSetsItsFieldsOnItsOwnChildren()
+        {
+            var host = UnityStandIn.Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-form"));
+            var form = UnityStandIn.Host.Spawn("{\"name\":\"Form\",\"components\":{\"Canvas\":{},\"Form\":{\"Custom\":true},\"TabSelect\":{}},"
+                + "\"children\":[{\"name\":\"Title\",\"components\":{\"LayoutElement\":{}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{}}}]}]}").GetComponent<IXMETEC.UI.Form>();
+            form.SetForm(new[] { new IXMETEC.UI.Form.Field { type = IXMETEC.UI.Form.FieldType.Title, text = "Connexion" } });
+            host.Frame();
+            Assert.Contains("Connexion", host.Screen());
+        }
     }
 }

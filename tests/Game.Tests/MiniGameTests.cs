@@ -185,5 +185,41 @@ namespace Game.Tests
             run.Do("click \"Passer le jeu\"");
             Assert.True(result);
         }
+
+        /// <summary>A gauge shows the points before each new gain, gain after gain.</summary>
+        [Fact]
+        public void AGaugeShowsThePointsBeforeEachGain()
+        {
+            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-gauge"));
+            var gauge = UnityStandIn.Host.Spawn("{\"name\":\"Gauge\",\"components\":{\"ProgressionGaugeUI\":{\"m_Slider\":\"Gauge/Slider\",\"maxPoints\":100,\"UserPoints\":40}},"
+                + "\"children\":[{\"name\":\"Slider\",\"components\":{\"Slider\":{}}}]}");
+            var points = gauge.GetComponent<IXMETEC.UI.ProgressionGaugeUI>();
+            var slider = gauge.GetComponentInChildren<UnityEngine.UI.Slider>();
+            points.AnimatedSetValue(10);
+            host.Wait(0.3f);
+            Assert.Equal(0.3f, slider.value, 3);
+            points.UserPoints = 50;
+            points.AnimatedSetValue(10);
+            host.Wait(0.3f);
+            Assert.Equal(0.4f, slider.value, 3);
+        }
+
+        /// <summary>A timer run once in real time, then started again in game time, counts its whole time.</summary>
+        [Fact]
+        public void ATimerStartedAgainInGameTimeCountsItsWholeTime()
+        {
+            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-timer"));
+            var timer = UnityStandIn.Host.Spawn("{\"name\":\"Timer\",\"components\":{\"Timer\":{}}}").GetComponent<IXMETEC.UI.Timer>();
+            timer.StartTimer(1, true);
+            timer.Cancel();
+            host.Wait(1.2f);
+            bool ended = false;
+            timer.AddOnEndTimer(() => ended = true);
+            timer.StartTimer(1);
+            host.Wait(0.5f);
+            Assert.False(ended);
+            host.Wait(0.7f);
+            Assert.True(ended);
+        }
     }
 }

@@ -82,8 +82,8 @@ namespace IXMETEC.UI
 
         public void SetForm(Field[] fields)
         {
-            // Delete old elements
-            for (int i = MainForm.childCount - 1; i >= 0; i--)
+            // Delete old elements. A Custom form keeps its children, which the fields bind to.
+            for (int i = MainForm.childCount - 1; i >= 0 && !Custom; i--)
             {
                 // Destroy only takes effect at the end of the frame, so the old children still
                 // exist until then.

@@ -100,6 +100,10 @@ namespace IXMETEC.UI
             // Evolution du temps d'écoute du dernier audio en cours d'écoute
             if( lastTimeListened < AudioSource.time )
                 lastTimeListened = AudioSource.time ;
+            // At its end the clip stops and its time goes back to 0, while the button still shows
+            // pause: it was heard to the end.
+            else if( lastTimeListened > 0 && !AudioSource.isPlaying && PausePlayButton.image.sprite == pauseImage )
+                lastTimeListened = AudioSource.clip.length ;
 
             if (AudioSource.isPlaying)
             {

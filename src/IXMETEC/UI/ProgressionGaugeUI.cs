@@ -74,7 +74,7 @@ namespace IXMETEC.UI
         /// <summary>
         /// Calls made within 0.1 s add up in additionalValue; the delayed callback then shows the
         /// value before the gain. E.g. UserPoints 40 and two calls of 5 show 30. Skipped if that
-        /// would be negative.
+        /// would be negative. The next call starts a new gain.
         /// </summary>
         public void AnimatedSetValue(int value)
         {
@@ -88,6 +88,8 @@ namespace IXMETEC.UI
                         SetValue(UserPoints - additionalValue, maxPoints);
                     if (IncrementCoroutine != null)
                         StopCoroutine(IncrementCoroutine);
+                    additionalValue = 0;
+                    delayer = false;
                 }));
             }
         }

@@ -72,9 +72,9 @@ namespace IXMETEC.UI
             if (m_IsRunning)
                 return;
 
+            TrueTime = trueTime;
             if (trueTime)
             {
-                TrueTime = true;
                 lastDateTime = DateTime.Now;
             }
 
