@@ -31,6 +31,12 @@ public class Draggable : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
         // dragging.
         placeHolder = new GameObject();
         placeHolder.transform.SetParent(this.transform.parent);
+        // It gets the label's size, both as its rect and as its layout size.
+        RectTransform slot = placeHolder.AddComponent<RectTransform>();
+        slot.sizeDelta = ((RectTransform)this.transform).rect.size;
+        UnityEngine.UI.LayoutElement slotLayout = placeHolder.AddComponent<UnityEngine.UI.LayoutElement>();
+        slotLayout.preferredWidth = slot.sizeDelta.x;
+        slotLayout.preferredHeight = slot.sizeDelta.y;
         placeHolder.transform.SetSiblingIndex(this.transform.GetSiblingIndex());
 
         parentToReturnTo = this.transform.parent;

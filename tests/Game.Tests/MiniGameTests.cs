@@ -133,6 +133,34 @@ namespace Game.Tests
             Assert.Equal(1, play.Score);
         }
 
+        /// <summary>
+        /// Vocabulary labels and zones: a filled zone shows its filled state; a drag cut short by the
+        /// end puts its label back as it was; a placed label tried after the end keeps its correction.
+        /// </summary>
+        [Fact]
+        public void VocabularyLabelsKeepTheirStateAcrossTheEnd()
+        {
+            using var play = new Play(8);
+            play.Do("click Valider");
+            play.Do("click Commencer");
+            play.Drop("zone", ("Compteur d'eau", 0));
+            var zone = UnityEngine.Object.FindObjectsOfType<Veldador.MiniGame.UIDropZone>().Single(z => z.transform.childCount > 0);
+            Assert.True(zone.GetComponent<UnityEngine.Animator>().GetBool("Filled"));
+            var words = UnityEngine.Object.FindObjectsOfType<Veldador.MiniGame.UIWord>();
+            var placed = words.Single(w => w.GetName() == "Compteur d'eau");
+            var held = words.Single(w => w.GetName() == "Vanne d'arrêt");
+            var list = held.transform.parent;
+            held.OnDrag(null);
+            play.Do("click Valider");
+            held.OnEndDrag(null);
+            Assert.Same(list, held.transform.parent);
+            Assert.False(held.GetComponent<UnityEngine.UI.LayoutElement>().ignoreLayout);
+            Assert.True(held.GetComponent<UnityEngine.UI.Image>().raycastTarget);
+            var corrected = placed.GetComponentInChildren<TMPro.TextMeshProUGUI>().color;
+            play.Do($"drag {play.Items("draggable \"Compteur")[0]} {play.Items("zone \"DropZone")[0]}");
+            Assert.Equal(corrected, placed.GetComponentInChildren<TMPro.TextMeshProUGUI>().color);
+        }
+
         /// <summary>Gap fill: a blank picked by click, the next ones by Tab, any answer of a blank's list.</summary>
         [Fact]
         public void GapFillWonThroughClickAndTab()
@@ -170,6 +198,22 @@ namespace Game.Tests
             play.Do("click Terminer");
             Assert.True(play.Result);
             Assert.Equal(1, play.Score);
+        }
+
+        /// <summary>A label dragged out of a layout row leaves a placeholder of its size, so the next label keeps its place.</summary>
+        [Fact]
+        public void ADraggedLabelKeepsItsSlotInTheRow()
+        {
+            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-scenes"));
+            string label(string name) => "{\"name\":\"" + name + "\",\"components\":{\"RectTransform\":{\"sizeDelta\":[150,40]},\"CanvasGroup\":{},\"Draggable\":{\"Table\":\"Table\"}}}";
+            var table = UnityStandIn.Host.Spawn("{\"name\":\"Table\",\"children\":[{\"name\":\"Row\",\"components\":{\"RectTransform\":{\"sizeDelta\":[450,40]},\"HorizontalLayoutGroup\":{}},\"children\":["
+                + label("A") + "," + label("B") + "," + label("C") + "]}]}");
+            host.Frame();
+            var next = (UnityEngine.RectTransform)table.transform.Find("Row/B");
+            var before = next.anchoredPosition;
+            table.transform.Find("Row/A").GetComponent<Draggable>().OnBeginDrag(null);
+            host.Frame();
+            Assert.Equal(before, next.anchoredPosition);
         }
 
         /// <summary>A game of an unknown type offers to skip it, and skipping counts as passed.</summary>

@@ -125,6 +125,7 @@ namespace Veldador.MiniGame
             ColorAnimator.ResetTrigger("Highlight");
             ColorAnimator.ResetTrigger("Lowlight");
             ColorAnimator.ResetTrigger("Blink");
+            ColorAnimator.SetTrigger("Filled");
             // Callbacks run in registration order each time the zone is filled.
             if (CallOnFilled == null) return;
             foreach (Action a in CallOnFilled)

@@ -224,14 +224,14 @@ namespace Veldador.MiniGame
 
         public void OnDrag(PointerEventData eventData)
         {
-            // Cleared on every drag event, even when dragging is disabled. Only a later
-            // SetInDropZone call, made before OnEndDrag, makes the drop count as inside a zone.
-            IsInDropZone = false;
-
             if (!CanBeDragged)
             {
                 return;
             }
+
+            // Cleared on every drag event while dragging is allowed. Only a later SetInDropZone
+            // call, made before OnEndDrag, makes the drop count as inside a zone.
+            IsInDropZone = false;
 
             if (!IsDragging)
             {
@@ -257,11 +257,19 @@ namespace Veldador.MiniGame
         public void OnEndDrag(PointerEventData eventData)
         {
             // Dragging was disabled mid-drag, so the label goes back to its previous parent and
-            // slot.
+            // slot, with the colours, raycasts and layout it had before the drag.
             if(!CanBeDragged)
             {
                 transform.SetParent(InitialParent);
                 transform.SetSiblingIndex(InitialSiblingPosition);
+                if (IsDragging)
+                {
+                    OnUpdate();
+                    SetColors(IsInDropZone ? VocabularyLabelColorStates.InDropZoneColorState : VocabularyLabelColorStates.NormalColorState);
+                    BackgroundImage.raycastTarget = true;
+                    IsDragging = false;
+                    m_LayoutElement.ignoreLayout = false;
+                }
                 return;
             }
 
