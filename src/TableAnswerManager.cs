@@ -347,14 +347,13 @@ private bool ShowSolutionDropDown()
 #endregion
 
     /// <summary>
-    /// Runs ToCallOnCheck or ToCallOnUncheck according to this object's Toggle. Both must be
-    /// assigned, or invoking them throws.
+    /// Runs ToCallOnCheck or ToCallOnUncheck according to this object's Toggle, when assigned.
     /// </summary>
     public void isCheck()
     {
         if (this.GetComponent<Toggle>().isOn)
-            ToCallOnCheck();
+            ToCallOnCheck?.Invoke();
         else
-            ToCallOnUncheck();
+            ToCallOnUncheck?.Invoke();
     }
 }

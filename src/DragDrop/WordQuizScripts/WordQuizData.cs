@@ -27,7 +27,7 @@ namespace DragDrop.WordQuizScripts
 		public void SaveToPath(string path)
 		{
 			var json = JsonUtility.ToJson(this, true);
-			if(!Directory.Exists(Path.GetDirectoryName(path)))
+			if(Path.GetDirectoryName(path) != "" && !Directory.Exists(Path.GetDirectoryName(path)))
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 			}

@@ -109,6 +109,7 @@ namespace IXMETEC.MiniGame
         IEnumerator Start()
         {
             QuestionsContainer = transform.Find("Screen/ScrollView/Viewport/QuestionBlocksContainer").gameObject;
+            QuestionScrollRect = transform.Find("Screen/ScrollView").GetComponent<ScrollRect>();
 
             TitleField = transform.Find("Screen/Header").gameObject;
             TitleText = TitleField.GetComponentInChildren<TextMeshProUGUI>();
@@ -171,7 +172,6 @@ namespace IXMETEC.MiniGame
             }
 
             IXMETEC.UI.FitterScrollView fsv = transform.Find("Screen/ScrollView").GetComponent<IXMETEC.UI.FitterScrollView>();
-            QuestionScrollRect = fsv.GetComponent<ScrollRect>();
             VerticalLayoutGroup vlg = transform.Find("Screen").GetComponent<VerticalLayoutGroup>();
             fsv.VerticalFitter = true;
 
