@@ -38,6 +38,13 @@ namespace Game.Tests
             Assert.DoesNotContain("Outdoor", LoadedScenes());
             Assert.True(loadings > 0);
             Assert.Equal("sent", fromTo);
+
+            // A scene swap with nothing to load nor unload lets its loading screen go.
+            UnityStandIn.Host.Spawn("{\"name\":\"Swap\",\"components\":{\"ReplaceScenesSignalCatcher\":{\"SignalID\":\"Swap\"}}}");
+            SignalManager.SendSignal("Swap");
+            Assert.True(LoadingScreen.IsLoading);
+            run.Host.Settle();
+            Assert.False(LoadingScreen.IsLoading);
         }
 
         /// <summary>Places of one building share the elevator scene and need no loading screen between them.</summary>

@@ -20,7 +20,7 @@ namespace Game.Tests
     {
         static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-scenes"));
 
-        /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists act, and a delay acts once it has passed.</summary>
+        /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists act, a delay acts once it has passed and no delay at once.</summary>
         [Fact]
         public void SignalCatchersRegisterAndAct()
         {
@@ -39,7 +39,10 @@ namespace Game.Tests
             SignalManager.SendSignal("P");
             Assert.Equal(1, resolved);
 
-            int replaced = 0, delayed = 0;
+            int replaced = 0, delayed = 0, now = 0;
+            Host.Spawn("{\"name\":\"Z\",\"components\":{\"DelaySignalCatcher\":{\"SignalID\":\"Z\",\"DelayTime\":0}}}").GetComponent<SignalCatcher>().AddListener(() => now++);
+            SignalManager.SendSignal("Z");
+            Assert.Equal(1, now);
             Host.Spawn("{\"name\":\"R\",\"components\":{\"ReplaceScenesSignalCatcher\":{\"SignalID\":\"R\",\"WithourLoadingScreen\":true}}}").GetComponent<SignalCatcher>().AddListener(() => replaced++);
             Host.Spawn("{\"name\":\"D\",\"components\":{\"DelaySignalCatcher\":{\"SignalID\":\"D\",\"DelayTime\":50}}}").GetComponent<SignalCatcher>().AddListener(() => delayed++);
             SignalManager.SendSignal("R");
@@ -60,6 +63,25 @@ namespace Game.Tests
             host.Frame();
             SpawnPoint.Teleport("Spawn");
             Assert.Equal(5f, newer.transform.Find("Target").position.x);
+        }
+
+        /// <summary>A trigger set not to hide on enter stays on after the player walks in, and fires its exit action as the player leaves.</summary>
+        [Fact]
+        public void ATriggerSetToStayFiresItsExitAction()
+        {
+            var host = Empty();
+            var zone = Host.Spawn("{\"name\":\"Zone\",\"components\":{\"BoxCollider\":{\"isTrigger\":true},\"Trigger\":{\"ID\":\"Zone\"}}}");
+            var player = Host.Spawn("{\"name\":\"Player\",\"tag\":\"Player\",\"components\":{\"Transform\":{\"position\":[5,0,0]},\"CharacterController\":{}}}");
+            int entered = 0, exited = 0;
+            IXMETEC.UI.Canvas720p.Get();
+            IXMETEC.Module.TriggerManager.SetTrigger("Zone", () => entered++, () => exited++, HideOnEnter: false);
+            player.transform.position = Vector3.zero;
+            host.Frame();
+            player.transform.position = new Vector3(5, 0, 0);
+            host.Frame();
+            Assert.Equal(1, entered);
+            Assert.Equal(1, exited);
+            Assert.True(zone.activeSelf);
         }
 
         /// <summary>An NPC walks its patrol in order, waits at a WAIT point, then goes on to the next point at its speed.</summary>

@@ -7,7 +7,7 @@ namespace IXMETEC.Module
 {
     /// <summary>
     /// Zone keyed by a global ID. It starts inactive and, once activated, fires on the player's
-    /// first entry and then deactivates.
+    /// first entry and then deactivates, unless SetTrigger was told not to hide it on enter.
     /// </summary>
     public class Trigger : MonoBehaviour
     {
@@ -76,8 +76,10 @@ namespace IXMETEC.Module
                 Tools.Signal.SignalManager.SendSignal(ID + "_activated");
             }
 
-            // Runs after every player entry, whatever the enter action did.
-            Deactivate();
+            // Without an enter action the trigger deactivates after the player entry; one set by
+            // SetTrigger hides it itself when HideOnEnter asks.
+            if (OnEnter == null)
+                Deactivate();
         }
         void OnTriggerExit(Collider other)
         {

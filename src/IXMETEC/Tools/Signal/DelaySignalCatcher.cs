@@ -10,15 +10,13 @@ namespace IXMETEC.Tools.Signal
         [SerializeField] private string[] SignalsToSend;
 
         public override void TriggerSelf(){
-            // DelayTime is in milliseconds. At 0 a trigger does nothing at all, neither actions
-            // nor signals.
-            if(DelayTime != 0){
-                StartCoroutine(Delay(DelayTime));
-            }
+            // DelayTime is in milliseconds. At 0 the actions and signals run at once.
+            StartCoroutine(Delay(DelayTime));
         }
 
         public IEnumerator Delay(float time){
-            yield return new WaitForSeconds(time/1000);
+            if(time != 0)
+                yield return new WaitForSeconds(time/1000);
 
             // Actions run before the follow-up signals.
             base.TriggerSelf();
