@@ -59,7 +59,7 @@ namespace Game.Tests
             finally { Environment.SetEnvironmentVariable("HOME", home); }
         }
 
-        /// <summary>A game's two documents: tabs that switch with the header, a "pdf" log for each, Escape closes.</summary>
+        /// <summary>A game's two documents: tabs that switch with the header, a "pdf" log for each, Escape closes; a set that skips a media without id switches to the next one and logs none for it.</summary>
         [Fact]
         public void ADocumentSetSwitchesTabsLogsAndClosesOnEscape()
         {
@@ -80,6 +80,15 @@ namespace Game.Tests
             Assert.Contains(Plan, logged);
             run.Do("key Escape");
             Assert.DoesNotContain("Document 02", run.Screen());
+
+            Veldador.Modele.VeldadorMedia media(string id, string path, string slug) => new Veldador.Modele.VeldadorMedia
+                { id = id, Title = id, Path = path, mediaType = new Veldador.Modele.VeldadorMedia.MediaType { Slug = slug } };
+            IXMETEC.Module.DocumentReader.DisplayMultiple(new[] { media(Procedure, "assets/documents/procedure_releve_compteurs.pdf", "file_pdf"),
+                media(" ", "", "file_pdf"), media(Plan, "assets/images/plan_local_technique.png", "file_image") }, true, null);
+            run.Host.Settle();
+            run.Do("click \"Document 02\"");
+            Assert.Contains("plan_local_technique.png)", run.Screen());
+            Assert.All(run.Logs("pdf"), l => Assert.NotEqual(UnityEngine.PlayerPrefs.GetString("user.id"), (string)l["data_key"]));
         }
 
         /// <summary>

@@ -165,10 +165,11 @@ namespace IXMETEC.Module
             CurrentlyDisplayed.Images = new List<Sprite>();
 
             // Every media id is logged once here. Later views go through the LogSent flags
-            // instead.
+            // instead. A media without id is not shown, and would be logged under the user's id.
             for (int i = 0; i < medias.Length; i++)
             {
-                Log.Send(Log.LogTypeEnum.Pdf, medias[i].id);
+                if (!string.IsNullOrWhiteSpace(medias[i].id))
+                    Log.Send(Log.LogTypeEnum.Pdf, medias[i].id);
             }
             return CurrentlyDisplayed;
         }
@@ -322,6 +323,9 @@ namespace IXMETEC.Module
 
                     if (string.IsNullOrWhiteSpace(Medias[i].id)) continue;
                     VeldadorMedia filePage = Medias[i];
+                    // A skipped media gets no container nor flag, so documents are counted apart
+                    // from i; each closure keeps its own copy of the index.
+                    int index = PdfIDs.Count;
                     PdfIDs.Add(filePage.id);
                     LogSent.Add(false);
 
@@ -335,7 +339,7 @@ namespace IXMETEC.Module
 
                     // Containers are cloned as siblings of ImageList. Loaders later find a
                     // document's container as child number index of ImageList.parent.
-                    if (i > 0)
+                    if (index > 0)
                     {
                         buttonSwitch = Instantiate(DefaultButtonSwitch, DocumentButtonsHolder).GetComponent<Button>();
                         fill = buttonSwitch.transform.Find("Fill").gameObject;
@@ -359,14 +363,11 @@ namespace IXMETEC.Module
                         btnTextGUI.color = selectedColor;
                     }
 
-                    // Example: i = 0 gives "Document 01", i = 8 gives "Document 09", i = 9 gives
-                    // "Document 10".
-                    btnTextGUI.text = "Document " + (i < 9 ? "0" + (i + 1) : (i + 1).ToString());
+                    // Example: index = 0 gives "Document 01", index = 8 gives "Document 09",
+                    // index = 9 gives "Document 10".
+                    btnTextGUI.text = "Document " + (index < 9 ? "0" + (index + 1) : (index + 1).ToString());
                     // The header names the document shown: the first, then the one switched to.
-                    if (i == 0) HeaderTitle.text = filePage.Title;
-                    // The for variable is shared by all iterations, so each closure needs its own
-                    // copy of the index.
-                    int index = i;
+                    if (index == 0) HeaderTitle.text = filePage.Title;
                     buttonSwitch.onClick.AddListener(() =>
                     {
 
