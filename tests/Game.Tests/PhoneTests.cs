@@ -111,6 +111,8 @@ namespace Game.Tests
         {
             using var run = GameRun.SignedIn();
             bool closed = false;
+            int closes = 0;
+            BinderManager.OnClose += () => closes++;
             BinderManager.Display(BinderManager.Tab.Revision, () => closed = true);
             run.Host.Settle();
             run.Do("click Méthodologie");
@@ -119,6 +121,8 @@ namespace Game.Tests
             run.Do("click Oui");
             Assert.True(closed);
             Assert.DoesNotContain("Méthodologie", run.Screen());
+            BinderManager.Hide();
+            Assert.Equal(1, closes);
         }
 
         /// <summary>

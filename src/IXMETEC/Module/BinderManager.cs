@@ -170,7 +170,9 @@ namespace IXMETEC.Module
         }
         public static void Hide()
         {
-            CurrentlyDisplayed?.Close();
+            // A binder closed through its dialog is destroyed, which ?. would not see.
+            if (CurrentlyDisplayed != null)
+                CurrentlyDisplayed.Close();
         }
     }
 }
