@@ -8,6 +8,7 @@ using Veldador.Debugage;
 using Veldador.Runner;
 using Veldador.Settings;
 using Xunit;
+using Rework = IXMETEC.Module.SmartPhoneRework;
 
 namespace Game.Tests
 {
@@ -158,6 +159,53 @@ namespace Game.Tests
             Minimap.Show();
             Minimap.UpdateNotifCount(2);
             Assert.Contains("Notifications 2", host.Screen());
+        }
+
+        /// <summary>
+        /// The second phone: the home screen lists the apps that wake, pages past six icons and
+        /// turns pages with its arrows; screens show and hide; a ring whose callback rings again
+        /// waits for the next press.
+        /// </summary>
+        [Fact]
+        public void TheReworkedPhoneListsItsAppsPagesShowsScreensAndRings()
+        {
+            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-phone"));
+            string button(string name, string children = "") => "{\"name\":\"" + name + "\",\"components\":{\"Image\":{},\"Button\":{}" + (name == "BlueHomeButton" ? ",\"Animator\":{}" : "") + "},\"children\":[" + children + "]}";
+            var phone = Host.Spawn("{\"name\":\"Phone\",\"components\":{\"Animator\":{},\"PhoneRework\":{}},\"children\":["
+                + button("Outside") + "," + button("BlueHomeButton") + ",{\"name\":\"SmartPhone\",\"children\":[{\"name\":\"Bottom\",\"children\":[" + button("HomeButton") + "]}]},"
+                + "{\"name\":\"Home\",\"components\":{\"RectTransform\":{\"sizeDelta\":[400,800]},\"Animator\":{},\"HomeScreen\":{}},\"children\":["
+                + "{\"name\":\"Pages\",\"components\":{\"RectTransform\":{}},\"children\":[{\"name\":\"Page\",\"children\":[" + button("App", "{\"name\":\"Icon\",\"components\":{\"Image\":{}}},{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{}}}") + "]}]},"
+                + "{\"name\":\"Arrows\",\"children\":[" + button("Left") + "," + button("Right") + "]}]},"
+                + "{\"name\":\"Default\",\"components\":{\"Animator\":{},\"DefaultScreen\":{}}},"
+                + "{\"name\":\"Library\",\"components\":{\"Animator\":{},\"IXMETEC.Module.SmartPhoneRework.Library\":{\"Title\":\"Bibliothèque\"}},\"children\":[{\"name\":\"Rotation\",\"children\":["
+                + "{\"name\":\"SearchBar\",\"children\":[" + button("VideoFilter") + "," + button("DocumentFilter") + ",{\"name\":\"TextField\",\"children\":[{\"name\":\"Text\",\"components\":{\"TMP_InputField\":{}}}]}]},"
+                + "{\"name\":\"List\",\"children\":[{\"name\":\"Viewport\",\"children\":[{\"name\":\"Content\"}]}]}]}]}]}");
+            host.Frame();
+            var pages = phone.transform.Find("Home/Pages");
+            Assert.Equal("Bibliothèque", pages.GetChild(0).GetChild(1).Find("Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+            for (int i = 0; i < 6; i++) Rework.HomeScreen.AddApp(typeof(Rework.DefaultScreen), null, Color.white, "App " + i);
+            Assert.Equal(2, pages.childCount);
+            Assert.Equal(2, pages.GetChild(1).childCount);
+            phone.transform.Find("Home/Arrows/Right").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(400, pages.GetComponent<RectTransform>().anchoredPosition.x);
+
+            Rework.PhoneRework.ShowScreen(typeof(Rework.Library));
+            Assert.True(phone.transform.Find("Library").GetComponent<Animator>().GetBool("Shown"));
+            var videoFilter = phone.transform.Find("Library/Rotation/SearchBar/VideoFilter");
+            videoFilter.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.EndsWith("VideoIcon_Unselected", videoFilter.GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Rework.PhoneRework.ShowScreen(typeof(Rework.DefaultScreen));
+            Assert.False(phone.transform.Find("Library").GetComponent<Animator>().GetBool("Shown"));
+            Assert.True(phone.transform.Find("Default").GetComponent<Animator>().GetBool("Shown"));
+
+            int rings = 0;
+            void ring() { Assert.Equal(1, ++rings); Rework.PhoneRework.Ring(ring); }
+            Rework.PhoneRework.Ring(ring);
+            var blue = phone.transform.Find("BlueHomeButton");
+            blue.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(1, rings);
+            Assert.True(blue.GetComponent<Animator>().GetBool("Ring"));
+            Assert.True(Rework.PhoneRework.IsHome);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace IXMETEC.Module.SmartPhoneRework
         /// Each app adds its icon to the home screen when it wakes. The call does nothing while no
         /// home screen instance is set.
         /// </summary>
-        private void Awake()
+        protected virtual void Awake()
         {
             HomeScreen.AddApp(GetType(), Icon, Color, Title);
         }

@@ -5,6 +5,10 @@ namespace IXMETEC.Module.SmartPhoneRework
     public class DefaultScreen : AScreen
     {
         private Animator Animator;
+        private void Awake()
+        {
+            Animator = GetComponent<Animator>();
+        }
         /// <summary>
         /// Visibility is driven by the animator's "Shown" bool.
         /// </summary>

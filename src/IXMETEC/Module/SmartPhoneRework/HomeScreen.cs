@@ -26,6 +26,7 @@ namespace IXMETEC.Module.SmartPhoneRework
 
         private void Awake()
         {
+            Instance = this;
             Animator = GetComponent<Animator>();
             Pages = transform.Find("Pages");
             rtPages = Pages.GetComponent<RectTransform>();
@@ -37,6 +38,8 @@ namespace IXMETEC.Module.SmartPhoneRework
 
         void Start()
         {
+            PreviousPage.onClick.AddListener(ToPreviousPage);
+            NextPage.onClick.AddListener(ToNextPage);
         }
 
         /// <summary>
@@ -102,7 +105,8 @@ namespace IXMETEC.Module.SmartPhoneRework
                 page = Instantiate(page, Pages, false);
                 for (int i = 5; i > 0; i--)
                 {
-                    Destroy(page.GetChild(i).gameObject);
+                    // At once, so an app added in the same frame counts this page's single icon.
+                    DestroyImmediate(page.GetChild(i).gameObject);
                 }
                 iconButton = page.GetChild(0);
             }

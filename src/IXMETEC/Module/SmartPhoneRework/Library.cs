@@ -61,9 +61,11 @@ namespace IXMETEC.Module.SmartPhoneRework
             Prefab = Resources.Load<GameObject>("UI/Phone/Library/LibraryItem");
         }
 
-        private void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             Init();
+            GetResources();
             SetVideoFilter();
             SetDocumentFilter();
 
@@ -77,6 +79,7 @@ namespace IXMETEC.Module.SmartPhoneRework
 
         private void GetResources()
         {
+            Animator = GetComponent<Animator>();
             VideoSprite = Resources.Load<Sprite>("Modules/Phone/LibraryScreen/Icons/VideoIcon");
             VideoSpriteUnselected = Resources.Load<Sprite>("Modules/Phone/LibraryScreen/Icons/VideoIcon_Unselected");
 

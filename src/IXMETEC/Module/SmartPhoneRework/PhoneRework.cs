@@ -76,6 +76,11 @@ namespace IXMETEC.Module.SmartPhoneRework
             BlueHomeButtonAnimator = BlueHomeButton.GetComponent<Animator>();
 
             HomeButton = transform.Find("SmartPhone/Bottom/HomeButton").GetComponent<Button>();
+
+            // The screens are the phone's own children, one of each type.
+            Screens = new Dictionary<Type, AScreen>();
+            foreach (var screen in GetComponentsInChildren<AScreen>())
+                Screens.Add(screen.GetType(), screen);
         }
 
         void Start()
@@ -166,6 +171,7 @@ namespace IXMETEC.Module.SmartPhoneRework
             {
                 Instance.Screens[screen].Show(data);
             }
+            Instance.CurrentScreen = screen;
         }
         void OnHomeButton()
         {
@@ -211,15 +217,15 @@ namespace IXMETEC.Module.SmartPhoneRework
 
         /// <summary>
         /// Only one ring is held at a time, and a new call replaces the previous action. The stored
-        /// action runs the callback and then stops the ringing.
+        /// action stops the ringing and then runs the callback, which may ring again.
         /// </summary>
         static public void Ring(Action callback, string notification = null)
         {
             Instance.BlueHomeButtonAnimator.SetBool("Ring", true);
             Instance.OnRing = () =>
             {
-                callback();
                 Instance.StopRinging();
+                callback();
             };
         }
         /// <summary>
