@@ -56,13 +56,14 @@ namespace Game.Tests
         public void ANewerSpawnPointKeepsItsIdWhenAnOlderOneGoes()
         {
             var host = Empty();
-            string point(string name, float x) => "{\"name\":\"" + name + "\",\"components\":{\"Transform\":{\"position\":[" + x + ",0,0]},\"SpawnPoint\":{\"SignalID\":\"Spawn\",\"Always\":true,\"ObjectToMove\":\"" + name + "/Target\"}},\"children\":[{\"name\":\"Target\"}]}";
+            // The object to move sits beside the point, not under it, so only a teleport moves it.
+            string point(string name, float x) => "[{\"name\":\"" + name + "\",\"components\":{\"Transform\":{\"position\":[" + x + ",0,0]},\"SpawnPoint\":{\"SignalID\":\"Spawn\",\"Always\":true,\"ObjectToMove\":\"Target" + name + "\"}}},{\"name\":\"Target" + name + "\"}]";
             var older = Host.Spawn(point("Old", 1));
-            var newer = Host.Spawn(point("New", 5));
+            Host.Spawn(point("New", 5));
             UnityEngine.Object.Destroy(older);
             host.Frame();
             SpawnPoint.Teleport("Spawn");
-            Assert.Equal(5f, newer.transform.Find("Target").position.x);
+            Assert.Equal(5f, GameObject.Find("TargetNew").transform.position.x);
         }
 
         /// <summary>A trigger set not to hide on enter stays on after the player walks in, and fires its exit action as the player leaves.</summary>
