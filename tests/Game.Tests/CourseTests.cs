@@ -170,6 +170,29 @@ namespace Game.Tests
             Assert.Contains("Prise de poste", run.Screen());
         }
 
+        /// <summary>
+        /// Ended scenarios logged without a sequence id (a free and an ordered one), a game logged
+        /// without a scenario id and a map point without coordinates: the course still starts, the
+        /// point takes its default place and the progression screen is computed.
+        /// </summary>
+        [Fact]
+        public void LogsAndAMapPointWithoutTheirIdsLetTheCourseStart()
+        {
+            using var run = GameRun.Start();
+            string log(string type, string key, string data) => "{user_id: \"11111111-1111-4111-8111-000000000001\", log_type_id: \"22222222-2222-4222-8222-0000000000" + type + "\", data_key: \"" + key + "\", data: {" + data + "}}";
+            const string course = "promotion_id: \"33333333-3333-4333-8333-000000000001\", parcours_id: \"44444444-4444-4444-8444-000000000001\"";
+            run.Gql("mutation { insert_logs(objects: [" + log("03", M01, course) + ", " + log("03", "aaaaaaaa-aaaa-4aaa-8aaa-000000000004", course)
+                + ", " + log("08", "eeeeeeee-eeee-4eee-8eee-000000000003", "value: 1") + "]) { affected_rows } }");
+            run.Gql("mutation { update_entity(where: {id: {_eq: \"ffffffff-ffff-4fff-8fff-000000000002\"}}, _set: {coordinates: null}) { affected_rows } }");
+            run.SignIn();
+            run.Do("click Accepter");
+            Assert.Equal(3, run.Screen().Split('\n').Count(l => l.Contains("\"Point de la carte\"")));
+            Assert.Contains(Object.FindObjectsOfType<MapSelectorPoint>(), p => ((RectTransform)p.transform).anchorMin == new Vector2(0.585f, 0.15f));
+            run.Do("click Téléphone");
+            run.Do("click Progression");
+            Assert.DoesNotContain("Calcul de votre progression", run.Screen());
+        }
+
         /// <summary>Scenario.Init takes as first node the one that no trigger leads to, wherever it is listed.</summary>
         [Fact]
         public void TheFirstNodeIsTheOneNoTriggerLeadsTo()

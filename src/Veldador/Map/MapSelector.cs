@@ -77,7 +77,7 @@ namespace Veldador.Map
         private void AddScenario(Scenario scenario)
         {
             Vector2 point = scenario.MapPoint.Coordinates;
-            if (point == Vector2.negativeInfinity)
+            if (point.Equals(Vector2.negativeInfinity))
                 point = new Vector2(0.585f, 0.15f);
             // Several scenarios at the same coordinates share one point, which keeps all their
             // ids.
@@ -90,7 +90,7 @@ namespace Veldador.Map
         private void AddScenario(Scenario scenario, Level level)
         {
             Vector2 point = scenario.MapPoint.Coordinates;
-            if (point == Vector2.negativeInfinity)
+            if (point.Equals(Vector2.negativeInfinity))
                 point = new Vector2(0.585f, 0.15f);
             if (!PointsByLevel.ContainsKey(level))
                 PointsByLevel.Add(level, new Dictionary<Vector2, List<string>>());

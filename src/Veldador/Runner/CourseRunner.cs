@@ -292,7 +292,7 @@ namespace Veldador.Runner
             {
                 for (int i = 0; i < level.Scenarios.Length; i++)
                 {
-                    if (!string.IsNullOrWhiteSpace(logs[l].id) && logs[l].DataKey == level.Scenarios[i].ScenarioId && !scenarioDone.Contains(level.Scenarios[i]) && level.SequenceById.ContainsKey(logs[l].Data["sequence_id"].stringValue))
+                    if (!string.IsNullOrWhiteSpace(logs[l].id) && logs[l].DataKey == level.Scenarios[i].ScenarioId && !scenarioDone.Contains(level.Scenarios[i]) && logs[l].Data["sequence_id"] != null && level.SequenceById.ContainsKey(logs[l].Data["sequence_id"].stringValue))
                     {
                         scenarioDone.Add(level.Scenarios[i]);
                         level.ScenarioDone.Add(level.Scenarios[i]);
@@ -333,7 +333,7 @@ namespace Veldador.Runner
             {
                 for (int i = 0; i < sequence.OrderedScenarios.Length; i++) 
                 {
-                    if (!string.IsNullOrWhiteSpace(logs[l].id) && logs[l].DataKey == sequence.OrderedScenarios[i].ScenarioId && !scenarioDone.Contains(sequence.OrderedScenarios[i]) && logs[l].Data["sequence_id"].stringValue == sequence.id)
+                    if (!string.IsNullOrWhiteSpace(logs[l].id) && logs[l].DataKey == sequence.OrderedScenarios[i].ScenarioId && !scenarioDone.Contains(sequence.OrderedScenarios[i]) && logs[l].Data["sequence_id"] != null && logs[l].Data["sequence_id"].stringValue == sequence.id)
                     { 
                         scenarioDone.Add(sequence.OrderedScenarios[i]);
                     }

@@ -338,7 +338,7 @@ namespace Veldador.Screens
                         score = game.GameScores[j];
                         // The key format here is what SetGauges splits on ',' to find the gauge
                         // id.
-                        string key = GameLogs[i].Data["scenario_id"].stringValue + ";" + game.id + "," + score.jauge_id;
+                        string key = GameLogs[i].Data["scenario_id"]?.stringValue + ";" + game.id + "," + score.jauge_id;
 
                         maxScores[key] = score.score;
 
