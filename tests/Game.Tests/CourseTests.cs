@@ -124,7 +124,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The node skipper passes over the welcome modal to the quiz, a forced next node follows
-        /// the quiz's first trigger to the video, and a forced end ends the scenario.
+        /// the quiz's first trigger to the video, and a forced end ends the scenario with the
+        /// force-end marker and no end log. A revision scenario then runs in revision mode.
         /// </summary>
         [Fact]
         public void TheNodeSkipperAndForcedNextMoveOnWithoutThePlayer()
@@ -145,23 +146,30 @@ namespace Game.Tests
             Assert.Null(ended);
             ScenarioRunner.ForceEnd();
             run.Host.Settle();
-            Assert.Equal(M01, ended);
-            Assert.Single(run.Logs("scenario_end"));
+            Assert.Equal("*** Force End ***", ended);
+            Assert.Empty(run.Logs("scenario_end"));
             Assert.Equal(PlaceName.Outdoor, PlaceManager.CurrentPlace);
+
+            ScenarioRunner.Run("aaaaaaaa-aaaa-4aaa-8aaa-000000000006");
+            run.Host.Settle();
+            Assert.True(IXMETEC.Places.Loge_LocalTechniqueController.Revision);
         }
 
-        /// <summary>Once the free scenarios the sequence asks for are done, the course runs the ordered ones, starting with the preset.</summary>
+        /// <summary>
+        /// Once the free scenarios the sequence asks for are done (played through with every node
+        /// skipped), the course runs the ordered ones, starting with the preset.
+        /// </summary>
         [Fact]
         public void AfterTheFreeScenariosTheCourseRunsTheOrderedOnes()
         {
             using var run = GameRun.SignedIn();
             var started = new List<string>();
-            ScenarioRunner.ScenarioStarting += id => started.Add(id);
+            void skip(bool on) { foreach (Node.Type type in System.Enum.GetValues(typeof(Node.Type))) ScenarioRunner.SetNodeSkipper(type, on); }
+            ScenarioRunner.ScenarioStarting += id => { started.Add(id); if (id == "aaaaaaaa-aaaa-4aaa-8aaa-000000000004") skip(false); };
+            skip(true);
             foreach (var id in new[] { M01, M02 })
             {
                 ScenarioRunner.Run(id);
-                run.Host.Settle();
-                ScenarioRunner.ForceEnd();
                 run.Host.Settle();
             }
             run.Host.Wait(2);
@@ -191,6 +199,38 @@ namespace Game.Tests
             run.Do("click Téléphone");
             run.Do("click Progression");
             Assert.DoesNotContain("Calcul de votre progression", run.Screen());
+        }
+
+        /// <summary>
+        /// Content that fails to load moves the scenario on: an SMS whose sender is missing still
+        /// rings, a video call without its video goes on, and a speech without its sound and a
+        /// video part without its video are passed over.
+        /// </summary>
+        [Fact]
+        public void ContentThatFailsToLoadMovesTheScenarioOn()
+        {
+            using var run = GameRun.SignedIn();
+            run.Gql("mutation { update_message(where: {id: {_eq: \"cccccccc-cccc-4ccc-8ccc-100000000001\"}}, _set: {character_id: \"cccccccc-cccc-4ccc-8ccc-200000000099\"}) { affected_rows } }");
+            run.Gql("mutation { delete_media(where: {id: {_eq: \"dddddddd-dddd-4ddd-8ddd-000000000006\"}}) { affected_rows } }");
+            run.Gql("mutation { update_media(where: {id: {_eq: \"dddddddd-dddd-4ddd-8ddd-000000000005\"}}, _set: {path: \"assets/audio/absente.wav\"}) { affected_rows } }");
+            run.Gql("mutation { update_video_part(where: {id: {_eq: \"cccccccc-cccc-4ccc-8ccc-400000000001\"}}, _set: {media_id: null}) { affected_rows } }");
+            string ended = null;
+            ScenarioRunner.ScenarioEnding += id => ended = id;
+            ScenarioRunner.SetNodeSkipper(Node.Type.AudioMessage, true);
+            ScenarioRunner.Run(M02);
+            run.Host.Settle();
+            run.Do("click Téléphone");
+            Assert.Contains("Pensez à relever les compteurs", run.Screen());
+            run.Do("click Accueil");
+            run.Do("click Accueil");
+            Assert.Equal(M02, ended);
+
+            ScenarioRunner.Run(M03);
+            run.Host.Settle();
+            run.Do("click \"Robinet de la salle de bain\"");
+            run.Host.Wait(3);
+            run.Host.Settle();
+            Assert.Contains("Fuite maîtrisée", run.Screen());
         }
 
         /// <summary>Scenario.Init takes as first node the one that no trigger leads to, wherever it is listed.</summary>

@@ -311,8 +311,8 @@ namespace Veldador.Runner
         /// <returns></returns>
         private async Task PreRun()
         {
-            // The soft clear keeps the title that Run set just before this call, along with the
-            // MES indication.
+            // The soft clear keeps the title and the revision flag that Run set just before this
+            // call, along with the MES indication.
             this.ClearModules(true);
             this.Counting();
 
@@ -593,18 +593,28 @@ namespace Veldador.Runner
         {
             VideoPart.Get(node.NodeContentID).Then(async (part) =>
             {
-                // The subtitles are fetched before playback starts, so they are ready when the
-                // video begins.
-                await this.Subtitles(part.m_Media.SubtitlesFullPath, () =>
+                // The async handler's own errors never reach the Catch below, so they are caught
+                // here.
+                try
                 {
-                    return VeldadorVideoPlayer.IntegratedVideoPlayer.Time;
-                });
+                    // The subtitles are fetched before playback starts, so they are ready when the
+                    // video begins.
+                    await this.Subtitles(part.m_Media.SubtitlesFullPath, () =>
+                    {
+                        return VeldadorVideoPlayer.IntegratedVideoPlayer.Time;
+                    });
 
-                VeldadorVideoPlayer.IntegratedVideoPlayer.Play(part.m_Media.FullPath, part.StartTime, part.EndTime, part.Frame.Slug).Then(() =>
+                    VeldadorVideoPlayer.IntegratedVideoPlayer.Play(part.m_Media.FullPath, part.StartTime, part.EndTime, part.Frame.Slug).Then(() =>
+                    {
+                        Subtitle.Hide();
+                        this.NextNode();
+                    });
+                }
+                catch (Exception err)
                 {
-                    Subtitle.Hide();
+                    Debug.LogError("Failed to play a Video Part\n"+err);
                     this.NextNode();
-                });
+                }
             }).Catch((err) =>
             {
                 Debug.LogError("Failed to load a Video Part\n"+err);
@@ -701,6 +711,8 @@ namespace Veldador.Runner
                     }).Catch((err)=>
                     {
                         Debug.LogError(err);
+                        // The text is shown without the content that failed to load.
+                        makePhoneRing();
                     });
                 }
                 else
@@ -731,6 +743,10 @@ namespace Veldador.Runner
                     message.MediaContent != null ? message.MediaContent.FullPath : ""
                     );
                 Phone.OnClose += this.NextNodeOnPhoneClose;
+                }).Catch((err) =>
+                {
+                    Debug.LogError(err);
+                    this.NextNode();
                 });
             });
         }
@@ -741,15 +757,25 @@ namespace Veldador.Runner
         {
             VeldadorMedia.Get(node.node_content).Then(async (media) =>
             {
-                await this.Subtitles(media.SubtitlesFullPath, () => VisioCall.Time);
-                Phone.Instance.PlayVisioCall(media.FullPath).Then(() =>
+                // As for a video part, the async handler catches its own errors.
+                try
                 {
-                    Subtitle.Hide();
-                    this.EndCall(node);
-                });
+                    await this.Subtitles(media.SubtitlesFullPath, () => VisioCall.Time);
+                    Phone.Instance.PlayVisioCall(media.FullPath).Then(() =>
+                    {
+                        Subtitle.Hide();
+                        this.EndCall(node);
+                    });
+                }
+                catch (Exception err)
+                {
+                    Debug.LogError(err);
+                    this.NextNode();
+                }
             }).Catch((err) =>
             {
                 Debug.LogError(err);
+                this.NextNode();
             });
         }
 
@@ -858,6 +884,7 @@ namespace Veldador.Runner
                 Subtitle.Display(subtitles).Then(this.NextNode).Catch((error) =>
                 {
                     TaggedLog.LogError(TaggedLog.LogTag.Scenario, "Failed to play audio with subtitles\n"+error.Message);
+                    this.NextNode();
                 });
             }).Catch((error) =>
             {
@@ -1117,10 +1144,10 @@ namespace Veldador.Runner
         {
             if (Instance != null)
             {
-                // Clearing the flag makes End run the full ending instead of starting the main
-                // scenario after a preset.
+                // Clearing the flag makes the ending run in full instead of starting the main
+                // scenario after a preset. No end log is sent, and listeners get the force-end marker.
                 Instance.RunningPreset = false;
-                Instance.End();
+                _ = Instance.EndSendingLog(false);
             }
         }
 
@@ -1150,7 +1177,8 @@ namespace Veldador.Runner
         {
             TaggedLog.Log(TaggedLog.LogTag.Scenario, "Clearing scenario modules.");
 
-            IXMETEC.Places.Loge_LocalTechniqueController.Revision = false;
+            if (!softClear)
+                IXMETEC.Places.Loge_LocalTechniqueController.Revision = false;
             Phone.Instance?.Clear();
             if (this.signalHandler != null)
             {
@@ -1164,7 +1192,7 @@ namespace Veldador.Runner
 
             VeldadorPlayer.Instance?.UnlookSecondTarget();
 
-            // A soft clear keeps the session title and the MES indication.
+            // A soft clear keeps the session title, the MES indication and the revision flag.
             if (!softClear)
             {
                 SessionMenu.SetTitle("");

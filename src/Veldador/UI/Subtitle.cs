@@ -36,7 +36,7 @@ namespace Veldador.UI
 
         /// <summary>
         /// The promise is settled by StartSubtitle once the lines finish, or rejected when the
-        /// character or its player is missing.
+        /// character or its player is missing or the clip fails to load.
         /// </summary>
         public static Promise Display(SubtitleData sub)
         {
@@ -91,6 +91,7 @@ namespace Veldador.UI
             }).Catch(error =>
             {
                 TaggedLog.LogError(TaggedLog.LogTag.Scenario, "Failed to play audio subtitle");
+                promise.Reject(error);
             });
         }
 
