@@ -100,7 +100,8 @@ namespace Veldador
 			Player.source = VideoSource.Url;
 			Player.url = media.FullPath;
 			Player.Prepare();
-			// PrepareCompleted unsubscribes itself, so repeated Show calls don't stack handlers.
+			// PrepareCompleted unsubscribes itself, and Stop unsubscribes it when the video is closed
+			// before it is prepared, so repeated Show calls don't stack handlers.
 			Player.prepareCompleted += PrepareCompleted;
 			
 			ShowLoadingHourGlass();
@@ -154,6 +155,7 @@ namespace Veldador
 		private void ShowScreenCastSelf(string filePath)
 		{
 			LeanTween.alphaCanvas(Panel, 1, 0.5f);
+			Panel.interactable = Panel.blocksRaycasts = true;
 
 			Windowed_Title.text = FullScreen_Title.text = "";
 			PlayHoverIcon.alpha = 1;
@@ -236,6 +238,8 @@ namespace Veldador
 		{
 			OnClose = null;
 			enabled = false;
+			Player.prepareCompleted -= PrepareCompleted;
+			Player.prepareCompleted -= PrepareCompletedForScreenCast;
 			LeanTween.alphaCanvas(Panel, 0, 0.5f);
 			Panel.interactable = Panel.blocksRaycasts = false;
 

@@ -5,7 +5,12 @@ using IXMETEC.Audio;
 using IXMETEC.Media;
 using UnityEngine;
 using UnityStandIn;
+using Veldador;
+using Veldador.Media;
+using Veldador.Modele;
+using Veldador.Player;
 using Veldador.Runner;
+using Veldador.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -153,6 +158,86 @@ namespace Game.Tests
             host.Frame();
             Assert.Same(video, CYOPPlayer.GetCYOP("Tv"));
             Assert.Same(newer.GetComponent<AudioSource>(), AudioPlayer.GetPlayer("Karim"));
+        }
+
+        /// <summary>
+        /// A teaching video closed while it prepares stays stopped, and shown again it plays; a
+        /// screen cast shown after it takes clicks.
+        /// </summary>
+        [Fact]
+        public void AVideoClosedWhilePreparingStaysStoppedAndAScreenCastTakesClicks()
+        {
+            using var run = GameRun.Start();
+            Host.Spawn("{\"name\":\"Subtitle\",\"prefab\":\"Prefabs/Subtitle\"}");
+            var video = Host.Spawn("{\"name\":\"Video\",\"prefab\":\"Prefabs/VideoPedagogique\"}").GetComponent<VideoPedagogique>();
+            var close = video.transform.Find("Windowed/Close").GetComponent<UnityEngine.UI.Button>();
+            var media = new VeldadorMedia { id = Video, Title = "Le métier de gardien", Path = "assets/videos/metier_gardien.mp4" };
+            video.Show(media);
+            close.onClick.Invoke();
+            run.Host.Wait(1);
+            Assert.False(VideoPedagogique.IsPlaying);
+            video.Show(media);
+            close.onClick.Invoke();
+            video.Show(media);
+            run.Host.Wait(1);
+            Assert.True(VideoPedagogique.IsPlaying);
+
+            close.onClick.Invoke();
+            VideoPedagogique.ShowScreenCast(Path.Combine(Veldador.Server.BackEnd.SeedFolder(), "storage", "assets", "videos", "metier_gardien.mp4"));
+            run.Host.Wait(1);
+            var panel = video.GetComponent<CanvasGroup>();
+            Assert.True(panel.interactable && panel.blocksRaycasts);
+        }
+
+        static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media-" + Guid.NewGuid().ToString("N")));
+
+        /// <summary>Subtitles without a fixed length hide between two lines, show the next one, and stop once hidden.</summary>
+        [Fact]
+        public void SubtitlesHideBetweenTheirLinesAndStopOnceHidden()
+        {
+            var host = Empty();
+            var overlay = Host.Spawn("{\"name\":\"Subtitle\",\"prefab\":\"Prefabs/Subtitle\"}").GetComponent<CanvasGroup>();
+            Veldador.Settings.GameSettings.AreSubtitlesEnabled = true;
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Subtitle.Display("1\n00:00:00,000 --> 00:00:00,400\nUn\n\n2\n00:00:01,200 --> 00:00:09,000\nDeux\n", () => (float)clock.Elapsed.TotalSeconds);
+            host.Wait(0.8f);
+            Assert.Equal(0, overlay.alpha);
+            host.Wait(1);
+            Assert.Equal(1, overlay.alpha);
+            Assert.Equal("Deux", overlay.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Subtitle.Hide();
+            host.Wait(0.3f);
+            Assert.Equal(0, overlay.alpha);
+        }
+
+        /// <summary>
+        /// An integrated video range frees the player when it ends: one past the clip's end once the
+        /// clip stops, and one shorter than the walk to its frame once the player arrives.
+        /// </summary>
+        [Fact]
+        public void AnIntegratedVideoRangeFreesThePlayerWhenItEnds()
+        {
+            var host = Empty();
+            // A clip without a header plays for one second.
+            string clip = Path.Combine(Path.GetTempPath(), "veldador-clip-" + Guid.NewGuid().ToString("N") + ".mp4");
+            File.WriteAllText(clip, "clip");
+            Host.Spawn("{\"name\":\"Player\",\"prefab\":\"Prefabs/Player\"}");
+            Host.Spawn("{\"name\":\"Video\",\"prefab\":\"Prefabs/VeldadorVideoPlayer\"}");
+            Host.Spawn(@"[{""name"":""Near"",""components"":{""VideoFrame"":{""FrameID"":""Near"",""m_PlayerPosition"":""Near/At""}},""children"":[{""name"":""At""}]},
+                {""name"":""Far"",""components"":{""VideoFrame"":{""FrameID"":""Far"",""m_PlayerPosition"":""Far/At""}},""children"":[{""name"":""At"",""components"":{""Transform"":{""position"":[8,0,0]}}}]}]");
+            var player = VeldadorPlayer.Instance;
+            bool ended = false;
+            VeldadorVideoPlayer.IntegratedVideoPlayer.Play(clip, 0, 5000, "Near").Then(() => ended = true);
+            host.Wait(0.5f);
+            Assert.True(player.FreezeMovement);
+            host.Wait(1.5f);
+            Assert.True(ended);
+            Assert.False(player.FreezeMovement);
+
+            VeldadorVideoPlayer.IntegratedVideoPlayer.Play(clip, 0, 200, "Far");
+            host.Wait(3);
+            Assert.False(player.FreezeMovement);
+            File.Delete(clip);
         }
     }
 }

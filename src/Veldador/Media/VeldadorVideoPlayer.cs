@@ -89,11 +89,12 @@ namespace Veldador.Media
                 VideoTwo.GetComponent<UnityEngine.UI.RawImage>().texture = VideoTwo.texture;
             }
 
-            Runner.ScenarioRunner.ScenarioEnding += (string s) =>
-            {
-                Clear();
-            };
+            Runner.ScenarioRunner.ScenarioEnding += ClearOnEnding;
         }
+
+        private void ClearOnEnding(string s) => Clear();
+
+        private void OnDestroy() => Runner.ScenarioRunner.ScenarioEnding -= ClearOnEnding;
 
 
         VideoPlayer Video
@@ -180,6 +181,8 @@ namespace Veldador.Media
 
         IEnumerator Play_Coroutine(string url, float from, float to, string frameID , Promise promise)
         {
+            // Set once the range has played, so a walk that ends later does not freeze the player.
+            bool played = false;
             if (VideoIntegree)
             {
                 SetFrame(frameID);
@@ -202,7 +205,8 @@ namespace Veldador.Media
                     Vector3 playerVector = VeldadorPlayer.Instance.transform.position;
                     Vector3 position = playerVector;
                     // Only horizontal distance counts. The walk runs fire-and-forget, so playback
-                    // does not wait for the player to arrive before freezing.
+                    // does not wait for the player to arrive before freezing, and the freeze is
+                    // skipped if playback has already ended.
                     position.y = 0;
                     Vector3 pivotVector = PlayerPosition.position;
                     pivotVector.y = 0;
@@ -210,7 +214,8 @@ namespace Veldador.Media
                         new Action(async () =>
                         {
                             await VeldadorPlayer.Instance.SetDestination(PlayerPosition);
-                            VeldadorPlayer.Instance.FreezePlayer(true);
+                            if (!played)
+                                VeldadorPlayer.Instance.FreezePlayer(true);
                         }).Invoke();
                     else
                         VeldadorPlayer.Instance.FreezePlayer(true);
@@ -287,6 +292,10 @@ namespace Veldador.Media
                 }
                 yield return 0;
             }
+            played = true;
+            // A to past the clip's end is never reached: the clip stops on its own.
+            if (to > Video.length)
+                VeldadorPlayer.Instance.UnfreezePlayer(false);
 
             if (VideoIntegree)
             {

@@ -16,6 +16,10 @@ namespace Veldador.UI
         private static Subtitle Instance;
         [SerializeField] private CanvasGroup CanvasGroup;
         [SerializeField] private TextMeshProUGUI Text;
+        /// <summary>
+        /// Cleared by Hide only, so lines without a fixed length go on through the gaps between them.
+        /// </summary>
+        private bool Running;
 
         /// <summary>
         /// Only the first instance survives and persists across scene loads, so the static calls
@@ -51,7 +55,7 @@ namespace Veldador.UI
         }
 
         /// <summary>
-        /// timeLength of -1 means no fixed length: the lines run until the overlay is hidden.
+        /// timeLength of -1 means no fixed length: the lines run until Hide is called.
         /// </summary>
         public static void Display(string rawSrt, Func<float> timer, float timeLength = -1)
         {
@@ -111,9 +115,10 @@ namespace Veldador.UI
             float time = timer();
 
             Show();
+            Running = true;
             // With a clip of 3.0 s, the loop stops once the timer reaches 2.9 s. The timer is
             // polled every 50 ms, so a line can show up to 50 ms late.
-            while ((timeLength == -1 && CanvasGroup.alpha == 1) || (timeLength != -1 && time < timeLength - 0.1f))
+            while ((timeLength == -1 && Running) || (timeLength != -1 && time < timeLength - 0.1f))
             {
                 SrtData.SubtitleEntry entry = srt.Entries[currentEntry];
                 if (!IsEntryTimeValid(entry, time))
@@ -165,7 +170,7 @@ namespace Veldador.UI
         {
             if (string.IsNullOrWhiteSpace(text))
             {
-                Hide();
+                Instance.CanvasGroup.alpha = 0;
                 return;
             }
 
@@ -186,6 +191,7 @@ namespace Veldador.UI
         public static void Hide()
         {
             Instance.CanvasGroup.alpha = 0;
+            Instance.Running = false;
         }
 
     }
