@@ -166,5 +166,28 @@ namespace Game.Tests
             run.Host.Wait(0.3f);
             Assert.True(outEnded);
         }
+
+        /// <summary>
+        /// The player starts at its walking speed; the elevator's outer button slows it and turns its
+        /// look to the buttons while it walks in, and gives both back once it is inside.
+        /// </summary>
+        [Fact]
+        public void TheElevatorGivesThePlayerBackItsSpeedAndLookOnceInside()
+        {
+            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-scenes"));
+            UnityStandIn.Host.Spawn("{\"name\":\"Player\",\"prefab\":\"Prefabs/Player\",\"components\":{\"NavMeshAgent\":{\"speed\":3.5}}}");
+            Assert.Equal(6, VeldadorPlayer.GetSpeed());
+            string button(string name) => "{\"name\":\"" + name + "\",\"components\":{\"LabeledButton\":{\"Button\":\"Elevator/" + name + "/Button\",\"ButtonLabel\":\"Elevator/" + name
+                + "/Button/Text\",\"WantedShow\":true}},\"children\":[{\"name\":\"Button\",\"components\":{\"Button\":{}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{}}}]}]}";
+            var elevator = UnityStandIn.Host.Spawn("{\"name\":\"Elevator\",\"components\":{\"Transform\":{\"position\":[3,0,0]},\"Animator\":{},\"AnimateLiftDoors\":{\"anim\":\"Elevator\"},"
+                + "\"ElevatorController\":{\"InnerOpenDoorsButtons\":\"Elevator/Inner\",\"OuterOpenDoorsButtons\":\"Elevator/Outer\",\"DoorsAnimation\":\"Elevator\",\"LookAtButtons\":\"Elevator/Buttons\"}},"
+                + "\"children\":[" + button("Inner") + "," + button("Outer") + ",{\"name\":\"Buttons\"}]}");
+            elevator.transform.Find("Outer/Button").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(2, VeldadorPlayer.GetSpeed());
+            Assert.True(VeldadorPlayer.Instance.PlayerEyes.freeze);
+            host.Wait(2.5f);
+            Assert.Equal(4, VeldadorPlayer.GetSpeed());
+            Assert.False(VeldadorPlayer.Instance.PlayerEyes.freeze);
+        }
     }
 }

@@ -99,6 +99,8 @@ namespace Veldador.Debugage
 
             bool searchIsEmpty = string.IsNullOrWhiteSpace(SearchField.text);
 
+            // The cards are reused or destroyed below, so the list is built again.
+            Cards.Clear();
             Utilities.InstantiateFromTemplate(ScenarioCardTemplate, length, (index, card) =>
             {
                 // Cleared first so a click runs only the handler added below.

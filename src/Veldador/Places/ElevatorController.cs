@@ -105,6 +105,7 @@ namespace Veldador.Places
             VeldadorPlayer.SetSpeed(2f);
             VeldadorPlayer.Instance.SmoothLookAt(LookAtButtons, true);
             await VeldadorPlayer.Instance.SetDestination(transform);
+            ReleasePlayer();
 
             await DoorsAnimation.Close();
         }

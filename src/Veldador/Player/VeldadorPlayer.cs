@@ -64,8 +64,8 @@ namespace Veldador.Player
             LastClicTime = DateTime.Now;
             DontDestroyOnLoad(this);
 
-            SetSpeed(6);
             Instance = this;
+            SetSpeed(6);
         }
 
         private void OnEnable()
