@@ -189,7 +189,7 @@ namespace Game.Tests
         [Fact]
         public void ACustomFormSetsItsFieldsOnItsOwnChildren()
         {
-            var host = UnityStandIn.Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-form"));
+            var host = GameRun.Empty();
             var form = UnityStandIn.Host.Spawn("{\"name\":\"Form\",\"components\":{\"Canvas\":{},\"Form\":{\"Custom\":true},\"TabSelect\":{}},"
                 + "\"children\":[{\"name\":\"Title\",\"components\":{\"LayoutElement\":{}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{}}}]}]}").GetComponent<IXMETEC.UI.Form>();
             form.SetForm(new[] { new IXMETEC.UI.Form.Field { type = IXMETEC.UI.Form.FieldType.Title, text = "Connexion" } });

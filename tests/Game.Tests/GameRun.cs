@@ -84,6 +84,9 @@ namespace Game.Tests
             return numbers;
         }
 
+        /// <summary>The host booted on no scene, with a data folder of its own, for the objects a test builds itself.</summary>
+        public static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-test-" + Guid.NewGuid().ToString("N")));
+
         public string Screen() => Host.Do("screen");
         public string Do(string command) => Host.Do(command);
 

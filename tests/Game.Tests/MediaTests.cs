@@ -137,7 +137,7 @@ namespace Game.Tests
         [Fact]
         public void ASoundPlaysAtTheVolumeAskedFor()
         {
-            Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media"));
+            GameRun.Empty();
             SoundManager.EnableSounds();
             Assert.Equal(0.3f, SoundManager.PlaySound("NOTIF", 0.3f).volume, 3);
         }
@@ -149,7 +149,7 @@ namespace Game.Tests
         [Fact]
         public void APlayerThatGoesLeavesTheOneKeptUnderItsId()
         {
-            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media"));
+            var host = GameRun.Empty();
             var video = Host.Spawn("{\"name\":\"Tv\",\"components\":{\"CYOPPlayer\":{\"id\":\"Tv\"}}}").GetComponent<CYOPPlayer>();
             Host.Spawn("{\"name\":\"Tv2\",\"components\":{\"CYOPPlayer\":{\"id\":\"Tv\"}}}");
             var older = Host.Spawn("{\"name\":\"Karim\",\"components\":{\"AudioSource\":{},\"AudioPlayer\":{\"ID\":\"Karim\"}}}");
@@ -189,13 +189,11 @@ namespace Game.Tests
             Assert.True(panel.interactable && panel.blocksRaycasts);
         }
 
-        static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-media-" + Guid.NewGuid().ToString("N")));
-
         /// <summary>Subtitles without a fixed length hide between two lines, show the next one, and stop once hidden.</summary>
         [Fact]
         public void SubtitlesHideBetweenTheirLinesAndStopOnceHidden()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             var overlay = Host.Spawn("{\"name\":\"Subtitle\",\"prefab\":\"Prefabs/Subtitle\"}").GetComponent<CanvasGroup>();
             Veldador.Settings.GameSettings.AreSubtitlesEnabled = true;
             var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -217,7 +215,7 @@ namespace Game.Tests
         [Fact]
         public void AnIntegratedVideoRangeFreesThePlayerWhenItEnds()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             // A clip without a header plays for one second.
             string clip = Path.Combine(Path.GetTempPath(), "veldador-clip-" + Guid.NewGuid().ToString("N") + ".mp4");
             File.WriteAllText(clip, "clip");

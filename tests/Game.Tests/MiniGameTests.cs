@@ -204,7 +204,7 @@ namespace Game.Tests
         [Fact]
         public void ADraggedLabelKeepsItsSlotInTheRow()
         {
-            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-scenes"));
+            var host = GameRun.Empty();
             string label(string name) => "{\"name\":\"" + name + "\",\"components\":{\"RectTransform\":{\"sizeDelta\":[150,40]},\"CanvasGroup\":{},\"Draggable\":{\"Table\":\"Table\"}}}";
             var table = UnityStandIn.Host.Spawn("{\"name\":\"Table\",\"children\":[{\"name\":\"Row\",\"components\":{\"RectTransform\":{\"sizeDelta\":[450,40]},\"HorizontalLayoutGroup\":{}},\"children\":["
                 + label("A") + "," + label("B") + "," + label("C") + "]}]}");
@@ -234,7 +234,7 @@ namespace Game.Tests
         [Fact]
         public void AGaugeShowsThePointsBeforeEachGain()
         {
-            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-gauge"));
+            var host = GameRun.Empty();
             var gauge = UnityStandIn.Host.Spawn("{\"name\":\"Gauge\",\"components\":{\"ProgressionGaugeUI\":{\"m_Slider\":\"Gauge/Slider\",\"maxPoints\":100,\"UserPoints\":40}},"
                 + "\"children\":[{\"name\":\"Slider\",\"components\":{\"Slider\":{}}}]}");
             var points = gauge.GetComponent<IXMETEC.UI.ProgressionGaugeUI>();
@@ -252,7 +252,7 @@ namespace Game.Tests
         [Fact]
         public void ATimerStartedAgainInGameTimeCountsItsWholeTime()
         {
-            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-timer"));
+            var host = GameRun.Empty();
             var timer = UnityStandIn.Host.Spawn("{\"name\":\"Timer\",\"components\":{\"Timer\":{}}}").GetComponent<IXMETEC.UI.Timer>();
             timer.StartTimer(1, true);
             timer.Cancel();

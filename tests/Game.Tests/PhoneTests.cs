@@ -152,7 +152,7 @@ namespace Game.Tests
         [Fact]
         public void ASecondMinimapLeavesTheFirstOneInPlace()
         {
-            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-hud"));
+            var host = GameRun.Empty();
             Minimap.Initialize();
             Object.Instantiate(Resources.Load<GameObject>("UI/Minimap"));
             host.Frame();
@@ -169,7 +169,7 @@ namespace Game.Tests
         [Fact]
         public void TheReworkedPhoneListsItsAppsPagesShowsScreensAndRings()
         {
-            var host = Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-phone"));
+            var host = GameRun.Empty();
             string button(string name, string children = "") => "{\"name\":\"" + name + "\",\"components\":{\"Image\":{},\"Button\":{}" + (name == "BlueHomeButton" ? ",\"Animator\":{}" : "") + "},\"children\":[" + children + "]}";
             var phone = Host.Spawn("{\"name\":\"Phone\",\"components\":{\"Animator\":{},\"PhoneRework\":{}},\"children\":["
                 + button("Outside") + "," + button("BlueHomeButton") + ",{\"name\":\"SmartPhone\",\"children\":[{\"name\":\"Bottom\",\"children\":[" + button("HomeButton") + "]}]},"

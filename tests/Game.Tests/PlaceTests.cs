@@ -174,7 +174,7 @@ namespace Game.Tests
         [Fact]
         public void TheElevatorGivesThePlayerBackItsSpeedAndLookOnceInside()
         {
-            var host = UnityStandIn.Host.Boot(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "veldador-scenes"));
+            var host = GameRun.Empty();
             UnityStandIn.Host.Spawn("{\"name\":\"Player\",\"prefab\":\"Prefabs/Player\",\"components\":{\"NavMeshAgent\":{\"speed\":3.5}}}");
             Assert.Equal(6, VeldadorPlayer.GetSpeed());
             string button(string name) => "{\"name\":\"" + name + "\",\"components\":{\"LabeledButton\":{\"Button\":\"Elevator/" + name + "/Button\",\"ButtonLabel\":\"Elevator/" + name

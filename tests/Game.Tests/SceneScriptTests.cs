@@ -18,13 +18,11 @@ namespace Game.Tests
     /// <summary>Scripts that live in the game's scenes, built here as a scene holds them and driven through the host.</summary>
     public class SceneScriptTests
     {
-        static Host Empty() => Host.Boot(null, Path.Combine(Path.GetTempPath(), "veldador-scenes"));
-
         /// <summary>Signal registration: a rejected duplicate leaves the holder, a catcher's promise settles once, a newer spawn point keeps its id, empty scene lists act, a delay acts once it has passed and no delay at once.</summary>
         [Fact]
         public void SignalCatchersRegisterAndAct()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             int first = 0;
             Host.Spawn("{\"name\":\"A\",\"components\":{\"SignalCatcher\":{\"SignalID\":\"S\",\"m_Actions\":[]}}}").GetComponent<SignalCatcher>().AddListener(() => first++);
             var duplicate = Host.Spawn("{\"name\":\"B\",\"components\":{\"SignalCatcher\":{\"SignalID\":\"S\"}}}");
@@ -55,7 +53,7 @@ namespace Game.Tests
         [Fact]
         public void ANewerSpawnPointKeepsItsIdWhenAnOlderOneGoes()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             // The object to move sits beside the point, not under it, so only a teleport moves it.
             string point(string name, float x) => "[{\"name\":\"" + name + "\",\"components\":{\"Transform\":{\"position\":[" + x + ",0,0]},\"SpawnPoint\":{\"SignalID\":\"Spawn\",\"Always\":true,\"ObjectToMove\":\"Target" + name + "\"}}},{\"name\":\"Target" + name + "\"}]";
             var older = Host.Spawn(point("Old", 1));
@@ -70,7 +68,7 @@ namespace Game.Tests
         [Fact]
         public void ATriggerSetToStayFiresItsExitAction()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             var zone = Host.Spawn("{\"name\":\"Zone\",\"components\":{\"BoxCollider\":{\"isTrigger\":true},\"Trigger\":{\"ID\":\"Zone\"}}}");
             var player = Host.Spawn("{\"name\":\"Player\",\"tag\":\"Player\",\"components\":{\"Transform\":{\"position\":[5,0,0]},\"CharacterController\":{}}}");
             int entered = 0, exited = 0;
@@ -89,7 +87,7 @@ namespace Game.Tests
         [Fact]
         public void AnNpcPatrolsInOrderThroughAWaitPoint()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             Host.Spawn(@"[{""name"":""Npc"",""components"":{""Animator"":{},""NavMeshAgent"":{""speed"":0},
                 ""NPCMove"":{""state"":""PATROL"",""PatrolContainer"":""Points"",""speed"":6}}},
                 {""name"":""Points"",""children"":[
@@ -112,7 +110,7 @@ namespace Game.Tests
         [Fact]
         public void APausedNpcWalksOnAndInteractsOnlyWhileEnabled()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             Host.Spawn(@"[{""name"":""Npc"",""components"":{""Animator"":{},""NavMeshAgent"":{""speed"":0},
                 ""NPCMove"":{""state"":""PATROL"",""PatrolContainer"":""Points"",""speed"":6}}},
                 {""name"":""Points"",""children"":[{""name"":""P0"",""components"":{""Transform"":{""position"":[6,0,0]},""PatrolPointController"":{""m_Type"":""STOP"",""ToTrigger"":""AtP0""}}}]}]");
@@ -145,7 +143,7 @@ namespace Game.Tests
         [Fact]
         public void ADoorTurnsByItsAngleAndADuplicateLeavesItRegistered()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             string door(string name) => "{\"name\":\"" + name + "\",\"components\":{\"DoorController\":{\"PlaceName\":\"Alizee\",\"DoorID\":\"103\"}}}";
             var first = Host.Spawn(door("Door"));
             UnityEngine.Object.Destroy(Host.Spawn(door("Copy")));
@@ -161,7 +159,7 @@ namespace Game.Tests
         [Fact]
         public void APanelUnderAnInactiveParentTurnsOnAndOffWithItsLinkedPanel()
         {
-            var host = Empty();
+            var host = GameRun.Empty();
             string panel(string name, string tweens) => "{\"name\":\"" + name + "\",\"prefab\":\"Resources/UI/InteractionPanel/NamePanel\",\"components\":{\"InteractionPanelScript\":{\"panelText\":\"" + name + "\",\"Tweens\":[" + tweens + "]}}}";
             var linked = Host.Spawn("[" + panel("Linked", "") + ",{\"name\":\"Parent\",\"children\":[" + panel("A", "\"Linked\"") + "]}]").GetComponent<InteractionPanelScript>();
             var parent = GameObject.Find("Parent");
