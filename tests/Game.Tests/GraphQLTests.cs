@@ -56,6 +56,17 @@ namespace Game.Tests
             Assert.NotNull(Query(200, "{\"errors\":[{\"message\":\"field 'log_type' not found\"}]}").error);
             Assert.NotNull(Query(500, "oops").error);
         }
+
+        /// <summary>A query of an array type asks for the fields of its item type.</summary>
+        [Fact]
+        public void AQueryOfAnArrayTypeAsksForItsItemType()
+        {
+            var (body, _, _, error) = Exchange(() => GraphQL.Query<Log.LogType[]>(), 200, "{\"data\":{\"log_type\":[]}}");
+            Assert.Null(error);
+            string query = (string)Newtonsoft.Json.Linq.JObject.Parse(body)["query"];
+            GraphQLParser.Parser.Parse(query);
+            Assert.StartsWith("query { log_type{id name description slug", query);
+        }
     
         /// <summary>A log insert with the "insert" preset: no id or logType written, and a raw jsonb line break escaped for JSON.</summary>
         [Fact]

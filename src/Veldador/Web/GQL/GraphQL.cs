@@ -152,10 +152,9 @@ namespace Veldador.Web.GQL
     {
       Type type = typeof(T);
 
+      // A collection is queried as its item type: with no field, ArrayQuery has no type to read.
       if (type.IsArray || (typeof(System.Collections.IList).IsAssignableFrom(type)))
-      {
-        return ArrayQuery(null, args : args, preset : preset);
-      }
+        type = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 
       return ComplexQuery(type, args : args, preset : preset);
     }
