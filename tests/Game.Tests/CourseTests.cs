@@ -233,6 +233,17 @@ namespace Game.Tests
             Assert.Contains("Fuite maîtrisée", run.Screen());
         }
 
+        /// <summary>A proposal with a gif and no text, as the end of a level shows with its text, shows its button and plays the gif.</summary>
+        [Fact]
+        public void AProposalWithAGifAndNoTextPlaysIt()
+        {
+            var host = GameRun.Empty();
+            var proposal = IXMETEC.UI.Toaster.Proposal.Display("Bravo !", IXMETEC.UI.Toaster.Proposal.Gifs.Applause, new[] { "Valider" }, new System.Action<IXMETEC.UI.Toaster.Proposal>[] { p => p.Hide() });
+            host.Wait(0.2f);
+            Assert.True(proposal.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().isPlaying);
+            Assert.Contains("button \"Valider\"", host.Screen());
+        }
+
         /// <summary>Scenario.Init takes as first node the one that no trigger leads to, wherever it is listed.</summary>
         [Fact]
         public void TheFirstNodeIsTheOneNoTriggerLeadsTo()

@@ -200,7 +200,10 @@ namespace Game.Tests
             Assert.Equal(1, play.Score);
         }
 
-        /// <summary>A label dragged out of a layout row leaves a placeholder of its size, so the next label keeps its place.</summary>
+        /// <summary>
+        /// A label dragged out of a layout row leaves a placeholder of its size, so the next label
+        /// keeps its place; a table cell given no action to run on its toggle runs none.
+        /// </summary>
         [Fact]
         public void ADraggedLabelKeepsItsSlotInTheRow()
         {
@@ -214,6 +217,25 @@ namespace Game.Tests
             table.transform.Find("Row/A").GetComponent<Draggable>().OnBeginDrag(null);
             host.Frame();
             Assert.Equal(before, next.anchoredPosition);
+
+            var cell = UnityStandIn.Host.Spawn("{\"name\":\"Cell\",\"components\":{\"Toggle\":{},\"TableAnswerManager\":{}}}").GetComponent<TableAnswerManager>();
+            cell.isCheck();
+            cell.GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            cell.isCheck();
+        }
+
+        /// <summary>The simple quiz, from a prefab without CanvasScaler, scrolls down to the correction of a validated question.</summary>
+        [Fact]
+        public void AQuizWithoutCanvasScalerScrollsToTheCorrection()
+        {
+            using var run = GameRun.SignedIn();
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Resources.Load<UnityEngine.GameObject>("Prefabs/MiniGames/ABCQuizz/ABCQuizzPrefab").GetComponent<UnityEngine.UI.CanvasScaler>());
+            GameRunner.Run("eeeeeeee-eeee-4eee-8eee-000000000002", null);
+            run.Host.Settle();
+            run.Do("click \"Je réceptionne le colis et je le note dans le registre\"");
+            run.Do("click Valider");
+            Assert.Contains("Correction", run.Screen());
+            Assert.Equal(0, UnityEngine.Object.FindObjectsOfType<IXMETEC.MiniGame.QuizzABC>().Single().GetComponentInChildren<UnityEngine.UI.ScrollRect>().verticalNormalizedPosition);
         }
 
         /// <summary>A game of an unknown type offers to skip it, and skipping counts as passed.</summary>

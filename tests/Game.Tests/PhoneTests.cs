@@ -128,7 +128,8 @@ namespace Game.Tests
 
         /// <summary>
         /// A video message played while the phone is closed opens the phone on its screen, and
-        /// each set of choices it then shows has its buttons, which lead on.
+        /// each set of choices it then shows has its buttons, which lead on; choices shown while
+        /// the message's screen is not on resume the message first.
         /// </summary>
         [Fact]
         public void AVideoMessageOpensThePhoneAndEachSetOfChoicesShows()
@@ -138,10 +139,10 @@ namespace Game.Tests
             visio.cyopPlayer.Play(new Veldador.Modele.VeldadorMedia { Path = "assets/videos/visio_sophie.mp4" }, null);
             run.Host.Frame();
             Assert.Equal(Phone.PhoneScreen.VISIO, Phone.Instance.currentScreen);
-            visio.Show();
             string chosen = null;
             visio.Display(new[] { "Oui", "Non" }, new System.Action<VisioMessage>[] { v => chosen = "Oui", v => chosen = "Non" });
             run.Host.Frame();
+            visio.Show();
             visio.Display(new[] { "Demain", "Ce soir" }, new System.Action<VisioMessage>[] { v => chosen = "Demain", v => chosen = "Ce soir" });
             run.Host.Frame();
             run.Do("click \"Ce soir\"");

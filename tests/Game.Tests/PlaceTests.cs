@@ -169,7 +169,8 @@ namespace Game.Tests
 
         /// <summary>
         /// The player starts at its walking speed; the elevator's outer button slows it and turns its
-        /// look to the buttons while it walks in, and gives both back once it is inside.
+        /// look to the buttons while it walks in, and gives both back once it is inside. The
+        /// buttons fade in to the end.
         /// </summary>
         [Fact]
         public void TheElevatorGivesThePlayerBackItsSpeedAndLookOnceInside()
@@ -177,7 +178,7 @@ namespace Game.Tests
             var host = GameRun.Empty();
             UnityStandIn.Host.Spawn("{\"name\":\"Player\",\"prefab\":\"Prefabs/Player\",\"components\":{\"NavMeshAgent\":{\"speed\":3.5}}}");
             Assert.Equal(6, VeldadorPlayer.GetSpeed());
-            string button(string name) => "{\"name\":\"" + name + "\",\"components\":{\"LabeledButton\":{\"Button\":\"Elevator/" + name + "/Button\",\"ButtonLabel\":\"Elevator/" + name
+            string button(string name) => "{\"name\":\"" + name + "\",\"components\":{\"CanvasGroup\":{\"alpha\":0},\"LabeledButton\":{\"CanvasGroup\":\"Elevator/" + name + "\",\"Button\":\"Elevator/" + name + "/Button\",\"ButtonLabel\":\"Elevator/" + name
                 + "/Button/Text\",\"WantedShow\":true}},\"children\":[{\"name\":\"Button\",\"components\":{\"Button\":{}},\"children\":[{\"name\":\"Text\",\"components\":{\"TextMeshProUGUI\":{}}}]}]}";
             var elevator = UnityStandIn.Host.Spawn("{\"name\":\"Elevator\",\"components\":{\"Transform\":{\"position\":[3,0,0]},\"Animator\":{},\"AnimateLiftDoors\":{\"anim\":\"Elevator\"},"
                 + "\"ElevatorController\":{\"InnerOpenDoorsButtons\":\"Elevator/Inner\",\"OuterOpenDoorsButtons\":\"Elevator/Outer\",\"DoorsAnimation\":\"Elevator\",\"LookAtButtons\":\"Elevator/Buttons\"}},"
@@ -188,6 +189,7 @@ namespace Game.Tests
             host.Wait(2.5f);
             Assert.Equal(4, VeldadorPlayer.GetSpeed());
             Assert.False(VeldadorPlayer.Instance.PlayerEyes.freeze);
+            Assert.Equal(1, elevator.transform.Find("Inner").GetComponent<CanvasGroup>().alpha);
         }
     }
 }
