@@ -57,7 +57,7 @@ namespace Game.Tests
             Assert.NotNull(Query(500, "oops").error);
         }
 
-        /// <summary>A query of an array type asks for the fields of its item type.</summary>
+        /// <summary>A query or a delete of an array type asks for the fields of its item type.</summary>
         [Fact]
         public void AQueryOfAnArrayTypeAsksForItsItemType()
         {
@@ -66,6 +66,7 @@ namespace Game.Tests
             string query = (string)Newtonsoft.Json.Linq.JObject.Parse(body)["query"];
             GraphQLParser.Parser.Parse(query);
             Assert.StartsWith("query { log_type{id name description slug", query);
+            Assert.Contains("returning {id name description slug", Mutation(() => GraphQL.Delete<Log.LogType[]>(GraphQLArgs.WhereId("t1"))));
         }
     
         /// <summary>A log insert with the "insert" preset: no id or logType written, and a raw jsonb line break escaped for JSON.</summary>

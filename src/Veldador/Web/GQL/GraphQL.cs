@@ -222,6 +222,9 @@ namespace Veldador.Web.GQL
     static private string WriteDelete<T>(object args, string preset = null, string returningPreset = null)
     {
       Type type = typeof(T);
+      // As for a query, a collection's returning is that of its item type.
+      if (type.IsArray || (typeof(System.Collections.IList).IsAssignableFrom(type)))
+        type = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 
       if (type.IsPrimitive || type == typeof(string))
       {
