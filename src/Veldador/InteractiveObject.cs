@@ -115,19 +115,19 @@ namespace Veldador
 
                     InteractiveObject childInt = child.GetComponent<InteractiveObject>();
 
-                    bool canSetAsChild = false;
+                    bool lacksComponent = false;
                     if (UseMeshRenderer)
                     {
-                        canSetAsChild = child.GetComponent<MeshRenderer>() == null;
+                        lacksComponent = child.GetComponent<MeshRenderer>() == null;
                     }
                     else
                     {
-                        canSetAsChild = child.GetComponent<Collider>() == null;
+                        lacksComponent = child.GetComponent<Collider>() == null;
                     }
 
                     // Skips children that already have an InteractiveObject or that lack the
                     // renderer or collider the mode needs.
-                    if (childInt != null || canSetAsChild)
+                    if (childInt != null || lacksComponent)
                         continue;
 
 

@@ -81,7 +81,7 @@ namespace Veldador.Debugage
             if (InputKeys.Shift)
             {
                 // Shift+Ctrl/Cmd+R restarts the scenario and Shift+Ctrl/Cmd+F forces it to end.
-                if (InputKeys.ControlOrCommandDown)
+                if (InputKeys.ControlOrCommand)
                 {
                     if (Input.GetKeyDown(KeyCode.R))
                     {

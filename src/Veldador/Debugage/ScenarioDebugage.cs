@@ -60,7 +60,7 @@ namespace Veldador.Debugage
         {
             // Shift+Ctrl/Cmd+N skips to the next node. It only works while the panel is active,
             // because Update does not run once Hide deactivates the object.
-            if(InputKeys.Shift && InputKeys.ControlOrCommandDown && Input.GetKeyDown(KeyCode.N))
+            if(InputKeys.Shift && InputKeys.ControlOrCommand && Input.GetKeyDown(KeyCode.N))
             {
                 Runner.ScenarioRunner.ForceNextNode();
             }

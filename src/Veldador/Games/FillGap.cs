@@ -141,9 +141,9 @@ namespace Veldador.Games{
             for (int i = 0; i < GameData.Questions[0].Answers.Length; i++){
                 // The result is stored before being combined with &=, so every answer's correction
                 // is displayed even after a wrong one.
-                bool tmpTrue =_body.DisplayCorrection(i);
-                Success &= tmpTrue;
-                if(tmpTrue){CorrectAnswers+=1;}
+                bool isCorrect =_body.DisplayCorrection(i);
+                Success &= isCorrect;
+                if(isCorrect){CorrectAnswers+=1;}
             }
             EndButton.GetComponentInChildren<TextMeshProUGUI>().text = "Continuer";
             return;

@@ -128,8 +128,7 @@ namespace Veldador.Map
                 List<Vector2> keys = new List<Vector2>(PointsByLevel[level].Keys);
                 Utilities.InstantiateFromTemplate(DebugagePointTemplate, keys.Count, (int index, MapSelectorPoint point) =>
                 {
-                    Level levelCopy = level;
-                    point.SetPoint(keys[index], (Vector2 position) => SelectPoint(position, levelCopy));
+                    point.SetPoint(keys[index], (Vector2 position) => SelectPoint(position, level));
                     if (!PointGameObjectsByLevel.ContainsKey(level))
                         PointGameObjectsByLevel.Add(level, new List<Transform>());
                     PointGameObjectsByLevel[level].Add(point.transform);
@@ -292,8 +291,7 @@ namespace Veldador.Map
                     // Add ifs in order to not crash. Should not be needed if all is ok.
                     if (Scenario.Scenarios.ContainsKey(scenarios[i]))
                     {
-                        Scenario scenario = Scenario.Scenarios[scenarios[i]];
-                        AddScenario(scenario, level);
+                        AddScenario(Scenario.Scenarios[scenarios[i]], level);
                     }
                 }
             }

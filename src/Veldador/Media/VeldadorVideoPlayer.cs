@@ -202,15 +202,14 @@ namespace Veldador.Media
                 }
                 if (PlayerPosition != null)
                 {
-                    Vector3 playerVector = VeldadorPlayer.Instance.transform.position;
-                    Vector3 position = playerVector;
+                    Vector3 position = VeldadorPlayer.Instance.transform.position;
                     // Only horizontal distance counts. The walk runs fire-and-forget, so playback
                     // does not wait for the player to arrive before freezing, and the freeze is
                     // skipped if playback has already ended.
                     position.y = 0;
-                    Vector3 pivotVector = PlayerPosition.position;
-                    pivotVector.y = 0;
-                    if ((position - pivotVector).magnitude > 0.1f)
+                    Vector3 destination = PlayerPosition.position;
+                    destination.y = 0;
+                    if ((position - destination).magnitude > 0.1f)
                         new Action(async () =>
                         {
                             await VeldadorPlayer.Instance.SetDestination(PlayerPosition);

@@ -176,28 +176,28 @@ namespace Veldador.Modele
     /// </summary>
     public static Promise<Log[]> GetTypeLogs(string type)
     {
-      Promise<Log[]> getGames = new Promise<Log[]>();
+      Promise<Log[]> getLogs = new Promise<Log[]>();
       Get(Where(type)).Then(logs =>
       {
-        getGames.Resolve(logs);
+        getLogs.Resolve(logs);
       }).Catch(err =>
       {
-        getGames.Reject(err);
+        getLogs.Reject(err);
       });
-      return getGames;
+      return getLogs;
     }
 
     public static Promise<Log[]> GetTypeLogs(object args)
     {
-      Promise<Log[]> getGames = new Promise<Log[]>();
+      Promise<Log[]> getLogs = new Promise<Log[]>();
       Get(args).Then(logs =>
       {
-        getGames.Resolve(logs);
+        getLogs.Resolve(logs);
       }).Catch(err =>
       {
-        getGames.Reject(err);
+        getLogs.Reject(err);
       });
-      return getGames;
+      return getLogs;
     }
 
 
@@ -372,15 +372,15 @@ namespace Veldador.Modele
     /// </summary>
     public static Promise<ParsedJson> ScenarioStart(string scenarioID)
     {
-      Promise<ParsedJson> scenarioEnd = new Promise<ParsedJson>();
+      Promise<ParsedJson> scenarioStart = new Promise<ParsedJson>();
       GraphQL.Insert(new Log(LogTypeEnum.ScenarioStart, PlayerPrefs.GetString("user.id"), "{scenario_id:\"" + ScenarioRunner.CurrentScenarioID + string.Format("\",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID), null, "insert").Then(res =>
       {
-        scenarioEnd.Resolve(res);
+        scenarioStart.Resolve(res);
       }).Catch(err =>
       {
-        scenarioEnd.Reject(err);
+        scenarioStart.Reject(err);
       });
-      return scenarioEnd;
+      return scenarioStart;
     }
 
     /// <summary>
@@ -389,7 +389,7 @@ namespace Veldador.Modele
     /// </summary>
     public static Promise<ParsedJson> Scenario(string logID, string scenarioID, string nodes, string stats, float progress, float progressPdf, float progressMedia, bool scenarioEnd)
     {
-      Promise<ParsedJson> gameEnd = new Promise<ParsedJson>();
+      Promise<ParsedJson> scenarioLog = new Promise<ParsedJson>();
 
       Log log = new Log(LogTypeEnum.Scenario, PlayerPrefs.GetString("user.id"), "{nodes:" + nodes + ",stats:" + stats + ",progress:" + progress.ToString().Replace(",", ".") + ",progressPDF:" + progressPdf.ToString().Replace(",", ".") + ",scenarioEnd:" + scenarioEnd.ToString().ToLower() + ",progressMedia:" + progressMedia.ToString().Replace(",", ".") + string.Format(",promotion_id:\"{0}\"",CourseRunner.CurrentPromotionID) + string.Format(",scenario_id:\"{0}\"",ScenarioRunner.CurrentScenarioID) + string.Format(",parcours_id:\"{0}\"",CourseRunner.CurrentCourseID) + string.Format(",sequence_id:\"{0}\"",CourseRunner.CurrentSequenceID) + "}", scenarioID);
 
@@ -398,20 +398,20 @@ namespace Veldador.Modele
       if (string.IsNullOrWhiteSpace(logID))
         GraphQL.Insert(log, null, "insert").Then(res =>
         {
-          gameEnd.Resolve(res);
+          scenarioLog.Resolve(res);
         }).Catch(err =>
         {
-          gameEnd.Reject(err);
+          scenarioLog.Reject(err);
         });
       else
         GraphQL.Update(log, GraphQLArgs.WhereId(logID), "update").Then(res =>
         {
-          gameEnd.Resolve(res);
+          scenarioLog.Resolve(res);
         }).Catch(err =>
         {
-          gameEnd.Reject(err);
+          scenarioLog.Reject(err);
         });
-      return gameEnd;
+      return scenarioLog;
     }
 
     public static Promise<ParsedJson> ScenarioEnd(string scenarioID)

@@ -76,7 +76,6 @@ namespace Veldador.Player
         {
             if (!HasTarget) return false;
 
-            var dest = agent.destination;
             LastMovementTime = DateTime.Now;
             // if not totally Unfreeze, enable it
             if (IsFreezed) agent.enabled = true;

@@ -290,10 +290,10 @@ namespace Veldador.Player
             if (Instance == null || target == null)
                 return null;
 
-            Promise uhOui = new Promise();
-            Instance.StartCoroutine(Instance.TurnHead_Coroutine(target, uhOui));
+            Promise promise = new Promise();
+            Instance.StartCoroutine(Instance.TurnHead_Coroutine(target, promise));
 
-            return uhOui;
+            return promise;
         }
 
         IEnumerator TurnHead_Coroutine(Transform target, Promise promise)

@@ -161,7 +161,6 @@ namespace Veldador.Player
         void _centerCameraWhenMoving()
         {
             LastMovementTime = DateTime.Now;
-            Quaternion rot = transform.rotation;
             float forcedAlignmentSpeed = alignmentSpeed;
 
             Vector3 rotTemp = transform.eulerAngles;

@@ -20,9 +20,9 @@ namespace Veldador.Runner
         {
             Promise prom = new Promise();
 
-            Game.Get(id).Then(scenario =>
+            Game.Get(id).Then(game =>
             {
-                GameData = scenario;
+                GameData = game;
                 prom.Resolve();
             }).Catch(err =>
             {
@@ -36,9 +36,9 @@ namespace Veldador.Runner
         {
             Promise prom = new Promise();
 
-            Game.GetByName(name).Then(scenario =>
+            Game.GetByName(name).Then(game =>
             {
-                GameData = scenario;
+                GameData = game;
                 prom.Resolve();
             }).Catch(err =>
             {

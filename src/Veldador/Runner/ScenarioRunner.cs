@@ -1334,9 +1334,9 @@ namespace Veldador.Runner
 
         #region DEV METHOD
 
-        public static void Next(string triggerName)
+        public static void Next(string triggeredNodeID)
         {
-            Instance.NextNode(triggerName);
+            Instance.NextNode(triggeredNodeID);
         }
 
         public static void ForceNextNode()

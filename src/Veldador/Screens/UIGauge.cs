@@ -36,7 +36,7 @@ namespace Veldador.Screens
         }
 
         /// <summary>A gauge that no game scores into has nothing to fill: 0.</summary>
-        static float Ratio(Jauge jauge) => jauge.MaxUserScore > 0 ? jauge.UserScore / (float)jauge.MaxUserScore : 0f;
+        static float Ratio(Jauge jauge) => jauge.MaxUserScore > 0 ? jauge.UserScore / jauge.MaxUserScore : 0f;
 
         public void SetValues(Jauge jauge)
         {

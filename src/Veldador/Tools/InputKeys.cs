@@ -26,11 +26,11 @@ namespace Veldador.Tools
         /// <summary>
         /// Reports whether the key is held, like Alt, not just the frame it was pressed.
         /// </summary>
-        public static bool ControlDown { get { return Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl); } }
+        public static bool Control { get { return Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl); } }
 
-        public static bool CommandDown { get { return Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand); } }
+        public static bool Command { get { return Input.GetKey(KeyCode.LeftCommand) || Input.GetKey(KeyCode.RightCommand); } }
 
-        public static bool ControlOrCommandDown { get { return ControlDown || CommandDown; } }
+        public static bool ControlOrCommand { get { return Control || Command; } }
         public enum SpecialKey { Escape, Tab}
         /// <summary>
         /// Static, so every active instance's Update dispatches presses; two active instances would

@@ -25,7 +25,7 @@ namespace Veldador.Tools
         /// GraphQL braces would make Format throw. {1} takes the optional date filter or nothing.
         /// </summary>
         private static readonly string DeleteLogsQuery = "mutation{delete_logs_users(where:{user_id:{_eq:\"{0}\"}{1}}){affected_rows}}";
-        private static readonly string DeleteLogsQuery_UpdatedAt = ",created_at:{_lte:\"{0}\"}";
+        private static readonly string DeleteLogsQuery_CreatedBefore = ",created_at:{_lte:\"{0}\"}";
 
         /// <summary>
         /// Runs once at startup. It uploads the previous session's player log for the current user,
@@ -84,7 +84,7 @@ namespace Veldador.Tools
             if (from != DateTime.MinValue)
             {
                 // Uses local time in round-trip ("o") format. Rows created at or before it match.
-                query = query.Replace("{1}", DeleteLogsQuery_UpdatedAt.Replace("{0}", from.ToString("o")));
+                query = query.Replace("{1}", DeleteLogsQuery_CreatedBefore.Replace("{0}", from.ToString("o")));
             }
             else
             {

@@ -145,10 +145,9 @@ namespace Veldador.Web
       };
 
       RestClient.Post(resParam)
-      .Then((signInResponse) =>
+      .Then((response) =>
       {
-        ParsedJson responseJson = new ParsedJson(signInResponse.Text);
-        promise.Resolve(responseJson);
+        promise.Resolve(new ParsedJson(response.Text));
       })
       .Catch((error) =>
       {
@@ -171,10 +170,9 @@ namespace Veldador.Web
       resParam.BodyString = "{\"uid\":\"" + resetToken + "\",\"newPassword\":\"" + password.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"}";
 
       RestClient.Put(resParam)
-      .Then((signInResponse) =>
+      .Then((response) =>
       {
-        ParsedJson responseJson = new ParsedJson(signInResponse.Text);
-        promise.Resolve(responseJson);
+        promise.Resolve(new ParsedJson(response.Text));
       })
       .Catch((error) =>
       {

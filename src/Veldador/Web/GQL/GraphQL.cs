@@ -404,8 +404,7 @@ namespace Veldador.Web.GQL
       string argsStr = "";
       if (args != null)
         argsStr = "(" + GraphQLArgs.ToString(args) + ")";
-      string subQueryStr = typeName + argsStr + "{" + ComplexBodyQuery(type, null, typeName, preset) + "}";
-      return subQueryStr;
+      return typeName + argsStr + "{" + ComplexBodyQuery(type, null, typeName, preset) + "}";
     }
 
     private static string ComplexBodyQuery(Type type, object args, string typeName, string preset)

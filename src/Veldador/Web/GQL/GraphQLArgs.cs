@@ -11,22 +11,22 @@ namespace Veldador.Web.GQL
 
     public static object WhereId(string id)
     {
-      return new { where = new { id = new { _eq = (string)id } } };
+      return new { where = new { id = new { _eq = id } } };
     }
 
     public static object WhereIdIn(string[] ids)
     {
-      return new { where = new { id = new { _in = (string[])ids } } };
+      return new { where = new { id = new { _in = ids } } };
     }
 
     public static object WhereUserId(string id)
     {
-      return new { where = new { user = new { id = new { _eq = (string)id } } } };
+      return new { where = new { user = new { id = new { _eq = id } } } };
     }
 
-    public static object WhereName(string id)
+    public static object WhereName(string name)
     {
-      return new { where = new { name = new { _eq = (string)id } } };
+      return new { where = new { name = new { _eq = name } } };
     }
 
     public static object OrderBy(string propertyName, string sortOrder)
