@@ -225,7 +225,6 @@ namespace IXMETEC
             // Wait until the asynchronous scene fully loads
             while (!asyncLoad.isDone)
             {
-                var progress = asyncLoad.progress; //value between 0f and 1f
                 // Waits one frame per check until the load finishes, then runs the callback.
                 yield return null;
             }
@@ -351,7 +350,6 @@ namespace IXMETEC
 
         public void UnloadScene(String name, Action callback = null)
         {
-            Scene scene = SceneManager.GetSceneByName(name);
 
             bool unloaded = false;
             LoadingScreen.Loading(new Action(() => StartCoroutine(UnloadSceneAsync(name, () =>
@@ -381,7 +379,6 @@ namespace IXMETEC
 
         public void UnloadSceneWithoutLoadingScreen(String name, Action callback = null)
         {
-            Scene scene = SceneManager.GetSceneByName(name);
             StartCoroutine(UnloadSceneAsync(name, () =>
             {
                 if (callback != null) callback();
@@ -405,7 +402,6 @@ namespace IXMETEC
                 while (asyncUnload != null && !asyncUnload.isDone)
                 {
                     // Wait until the asynchronous scene unload.
-                    var progress = asyncUnload.progress; //value between 0f and 1f
                     yield return null;
                 }
 

@@ -37,7 +37,7 @@ namespace IXMETEC
             if (player.frameCount>0)
             {
                 // Frame 150 of 600 puts the slider at 0.25.
-                slider.value = (float)((float)player.frame / (float)player.frameCount);
+                slider.value = (float)player.frame / (float)player.frameCount;
             }
         }
 

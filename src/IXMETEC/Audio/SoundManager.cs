@@ -92,14 +92,14 @@ namespace IXMETEC.Audio
         /// Play a sound effect
         /// </summary>
         /// <param name="soundName">sound name</param>
-        public static AudioSource PlaySound(string soundName, float audio = 1, Func<bool> prematureStop = null)
+        public static AudioSource PlaySound(string soundName, float volume = 1, Func<bool> prematureStop = null)
         {
             if (Instance != null)
-                return Instance.PlaySoundSelf(soundName, audio, prematureStop);
+                return Instance.PlaySoundSelf(soundName, volume, prematureStop);
             return null;
         }
 
-        private AudioSource PlaySoundSelf(string soundName, float audio = 1, Func<bool> prematureStop = null)
+        private AudioSource PlaySoundSelf(string soundName, float volume = 1, Func<bool> prematureStop = null)
         {
             if (playSounds)
             {
@@ -111,7 +111,7 @@ namespace IXMETEC.Audio
                     var source = audioSourceList.Last();
                     // On baisse un peu car trop fort x)
                     AdjustSongAudio(source, soundName);
-                    source.volume *= audio;
+                    source.volume *= volume;
                     source.PlayOneShot(audioList[soundName]);
                     StartCoroutine(AfterSoundStop(source, audioList[soundName], prematureStop));
                     return source;

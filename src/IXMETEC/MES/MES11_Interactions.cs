@@ -57,10 +57,10 @@ namespace IXMETEC.MES
 		public void ReloadSceneAndMoveGerald()
         {
 			bool animationTerminated = false;
-			// The loading screen stays until aux sets the flag, which happens after Gerald
+			// The loading screen stays until HideTrashAndShowGerald sets the flag, which happens after Gerald
 			// reappears.
 			LoadingScreen.Loading(() => {
-				aux(() => {
+				HideTrashAndShowGerald(() => {
 					animationTerminated = true;
 				});
 			}, () => {
@@ -68,7 +68,7 @@ namespace IXMETEC.MES
 			});
 		}
 
-		private void aux(Action callback)
+		private void HideTrashAndShowGerald(Action callback)
 		{
 			trashContainer.gameObject.SetActive(false);
 			// The mattress is destroyed here, so WaitGrabAndWalk must not run after this.

@@ -23,14 +23,14 @@ namespace IXMETEC.MES
 			var camTransform = Camera.main.transform;
 			// Y is set to 0 so the NPCs face the camera's ground point: (3, 1.7, 5) becomes (3, 0,
 			// 5).
-			var freeze = new Vector3(camTransform.position.x, 0f, camTransform.position.z);
+			var lookAtPoint = new Vector3(camTransform.position.x, 0f, camTransform.position.z);
 
 			Bao.GetComponent<Animator>().SetBool("Idle", true);
-			Bao.GetComponent<NPCLookAt>().LookAtTarget(freeze);
+			Bao.GetComponent<NPCLookAt>().LookAtTarget(lookAtPoint);
 			Farid.GetComponent<Animator>().SetBool("Idle", true);
-			Farid.GetComponent<NPCLookAt>().LookAtTarget(freeze);
+			Farid.GetComponent<NPCLookAt>().LookAtTarget(lookAtPoint);
 			Ludovic.GetComponent<Animator>().SetBool("Idle", true);
-			Ludovic.GetComponent<NPCLookAt>().LookAtTarget(freeze);
+			Ludovic.GetComponent<NPCLookAt>().LookAtTarget(lookAtPoint);
 
             VeldadorPlayer.Instance.SmoothLookAt(Bao.transform);
 		}

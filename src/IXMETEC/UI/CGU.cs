@@ -148,16 +148,16 @@ namespace IXMETEC.UI
 
             for (int i = 0; i < document.GetPageCount(); i++)
             {
-                RawImage image2;
+                RawImage pageImage;
                 // Page 0 uses the holder's existing first child. Later pages clone it, so that
                 // child must carry a RawImage.
                 if (i > 0)
                 {
-                    image2 = Instantiate(child0, ImageHolder, false).GetComponent<RawImage>();
+                    pageImage = Instantiate(child0, ImageHolder, false).GetComponent<RawImage>();
                 }
                 else
                 {
-                    image2 = child0.GetComponent<RawImage>();
+                    pageImage = child0.GetComponent<RawImage>();
                 }
 
                 if (pages[i] != null)
@@ -165,7 +165,7 @@ namespace IXMETEC.UI
                     var size = pages[i].GetPageSize(2);
                     // The texture takes the page size, truncated to whole pixels.
                     var tex = new PDFRenderer().RenderPageToTexture(pages[i], (int)size.x, (int)size.y);
-                    image2.texture = tex;
+                    pageImage.texture = tex;
                 }
             }
 
@@ -186,27 +186,27 @@ namespace IXMETEC.UI
                     RawImage image = child.GetComponent<RawImage>();
                     if (image)
                     {
-                        RectTransform rectT1 = child.GetComponent<RectTransform>();
+                        RectTransform pageRect = child.GetComponent<RectTransform>();
 
                         // Keeps the page aspect. For example, a 1240×1754 texture gives a ratio of
                         // about 1.4145, so in a 1000-wide holder the page is about 1414.5 high. An
                         // x of 0 leaves the width equal to the anchor span.
                         float ratio = (float)image.mainTexture.height / image.mainTexture.width;
 
-                        rectT1.sizeDelta = new Vector2(0, (parentRectT.rect.width * ratio));
+                        pageRect.sizeDelta = new Vector2(0, (parentRectT.rect.width * ratio));
                     }
                 }
             }
 
-            Transform ImageHolder1 = ImageList.parent.transform.GetChild(index);
+            Transform indexHolder = ImageList.parent.transform.GetChild(index);
             // Index 0 leaves its holder shown. Any higher index hides its holder.
             if (index > 0)
             {
-                ImageHolder1.gameObject.SetActive(false);
+                indexHolder.gameObject.SetActive(false);
             }
             else
             {
-                ImageHolder1.gameObject.SetActive(true);
+                indexHolder.gameObject.SetActive(true);
             }
         }
 

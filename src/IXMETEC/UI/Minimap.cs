@@ -56,7 +56,7 @@ public class Minimap : MonoBehaviour
     }
     private Vector3 point_position;
     private bool isFreezed = false;
-    private Transform minimap;
+    private Transform minimapCursor;
     CanvasGroup m_CanvasGroup;
     void Awake()
     {
@@ -88,7 +88,7 @@ public class Minimap : MonoBehaviour
         if (_instance == null)
         {
             // The new object registers itself as _instance in Awake.
-            GameObject go = Instantiate(Resources.Load<GameObject>("UI/Minimap"));
+            Instantiate(Resources.Load<GameObject>("UI/Minimap"));
         }
     }
     /// <summary>
@@ -97,22 +97,22 @@ public class Minimap : MonoBehaviour
     /// </summary>
     public void Freeze()
     {
-        minimap = VeldadorPlayer.Instance.MinimapCursor;
-        minimap.transform.parent = null;
-        minimap.transform.rotation = Quaternion.identity;
-        point_position = new Vector3(VeldadorPlayer.Instance.transform.position.x, minimap.transform.position.y, VeldadorPlayer.Instance.transform.position.z);
+        minimapCursor = VeldadorPlayer.Instance.MinimapCursor;
+        minimapCursor.transform.parent = null;
+        minimapCursor.transform.rotation = Quaternion.identity;
+        point_position = new Vector3(VeldadorPlayer.Instance.transform.position.x, minimapCursor.transform.position.y, VeldadorPlayer.Instance.transform.position.z);
         isFreezed = true;
     }
 
     /// <summary>
-    /// Must follow Freeze, since minimap is only assigned there. The cursor is reparented to the
+    /// Must follow Freeze, since minimapCursor is only assigned there. The cursor is reparented to the
     /// player and faces opposite the player's forward.
     /// </summary>
     public void Unfreeze()
     {
-        minimap.transform.parent = VeldadorPlayer.Instance.transform;
-        minimap.transform.forward = - VeldadorPlayer.Instance.transform.forward;
-        minimap.transform.localPosition = new Vector3(0, minimap.transform.position.y, 0);
+        minimapCursor.transform.parent = VeldadorPlayer.Instance.transform;
+        minimapCursor.transform.forward = - VeldadorPlayer.Instance.transform.forward;
+        minimapCursor.transform.localPosition = new Vector3(0, minimapCursor.transform.position.y, 0);
         isFreezed = false;
     }
 
@@ -120,7 +120,7 @@ public class Minimap : MonoBehaviour
     {
         if (isFreezed)
         {
-            minimap.transform.position = new Vector3(point_position.x, minimap.transform.position.y, point_position.z);
+            minimapCursor.transform.position = new Vector3(point_position.x, minimapCursor.transform.position.y, point_position.z);
         }
     }
 

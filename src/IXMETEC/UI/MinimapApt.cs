@@ -8,7 +8,7 @@ public class MinimapApt : MonoBehaviour
 {
     private Vector3 point_position;
     private bool isFreezed = false;
-    private Transform minimap;
+    private Transform minimapCursor;
     [SerializeField] private TextMeshProUGUI text;
     private string[] rooms;
     void Awake()
@@ -27,18 +27,18 @@ public class MinimapApt : MonoBehaviour
     /// </summary>
     public void Freeze()
     {
-        minimap = VeldadorPlayer.Instance.MinimapCursor;
-        minimap.transform.parent = null;
-        minimap.transform.rotation = Quaternion.identity;
-        point_position = new Vector3(VeldadorPlayer.Instance.transform.position.x, minimap.transform.position.y, VeldadorPlayer.Instance.transform.position.z);
+        minimapCursor = VeldadorPlayer.Instance.MinimapCursor;
+        minimapCursor.transform.parent = null;
+        minimapCursor.transform.rotation = Quaternion.identity;
+        point_position = new Vector3(VeldadorPlayer.Instance.transform.position.x, minimapCursor.transform.position.y, VeldadorPlayer.Instance.transform.position.z);
         isFreezed = true;
     }
 
     public void Unfreeze()
     {
-        minimap.transform.parent = VeldadorPlayer.Instance.transform;
-        minimap.transform.forward = - VeldadorPlayer.Instance.transform.forward;
-        minimap.transform.localPosition = new Vector3(0, minimap.transform.position.y, 0);
+        minimapCursor.transform.parent = VeldadorPlayer.Instance.transform;
+        minimapCursor.transform.forward = - VeldadorPlayer.Instance.transform.forward;
+        minimapCursor.transform.localPosition = new Vector3(0, minimapCursor.transform.position.y, 0);
         isFreezed = false;
     }
 
@@ -46,7 +46,7 @@ public class MinimapApt : MonoBehaviour
     {
         if (isFreezed)
         {
-            minimap.transform.position = new Vector3(point_position.x, minimap.transform.position.y, point_position.z);
+            minimapCursor.transform.position = new Vector3(point_position.x, minimapCursor.transform.position.y, point_position.z);
         }
     }
 

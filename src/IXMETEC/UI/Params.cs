@@ -117,14 +117,14 @@ namespace IXMETEC.UI
         {
             // Labels not in "WxH" form, or with a failed parse (left at 0), are ignored, and any
             // resolution already queued stays.
-            string[] tmp = Resolution.options[index].text.Split(ResolutionSeparator);
-            if (tmp == null || tmp.Length != 2)
+            string[] sizeParts = Resolution.options[index].text.Split(ResolutionSeparator);
+            if (sizeParts == null || sizeParts.Length != 2)
             {
                 return;
             }
             
-            int.TryParse(tmp[0], out var width);
-            int.TryParse(tmp[1], out var height);
+            int.TryParse(sizeParts[0], out var width);
+            int.TryParse(sizeParts[1], out var height);
             
             if (width <= 0 || height <= 0)
             {

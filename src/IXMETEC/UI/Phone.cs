@@ -475,11 +475,11 @@ namespace IXMETEC.UI
             if (isShow) 
             {
                 phoneCanvasGroup.blocksRaycasts = false;
-                PhoneScreen sceneBeforePlayingClose = currentScreen;
+                PhoneScreen screenBeforeClose = currentScreen;
                 RotatePhone(false);
                 if (null != OnClose)
                     OnClose();
-                if (sceneBeforePlayingClose == currentScreen)
+                if (screenBeforeClose == currentScreen)
                 {
                     showScreen(PhoneScreen.CLOSED);
                     OutsideImage.raycastTarget = false ;

@@ -267,10 +267,9 @@ namespace IXMETEC.UI
 
         IEnumerator WaitThenExec(Action onEnd)
         {
-            Action copy = onEnd;
             yield return new WaitForSeconds(1f);
-            if(copy != null)
-                copy();
+            if(onEnd != null)
+                onEnd();
         }
         /// <summary>
         /// Starting at -1 means the first FadeIn is never taken for a same-frame call.

@@ -340,15 +340,15 @@ namespace IXMETEC.UI.Toaster
                 return;
 
             bool first = false;
-            var LettersList = new System.Collections.Generic.List<Transform>();
+            var buttonsToDestroy = new System.Collections.Generic.List<Transform>();
             // Children are collected first and destroyed after, so the hierarchy is not changed
             // during iteration.
             foreach (Transform t in m_ButtonsField.transform)
             {
                 if (!first) { first = true; continue; }
-                LettersList.Add(t);
+                buttonsToDestroy.Add(t);
             }
-            foreach (var t in LettersList)
+            foreach (var t in buttonsToDestroy)
                 Destroy(t.gameObject);
         }
 
