@@ -68,7 +68,6 @@ namespace IXMETEC.MiniGame
                 }
                 Toggles[i].tag = question.Answers[i].IsCorrect ? CorrectTag : WrongTag;
             }
-            var rectTransform = QuestionText.GetComponent<RectTransform>();
             // Toggles with no answer are hidden.
             for (; i < Toggles.Length; i++)
             {

@@ -43,9 +43,9 @@ namespace IXMETEC.MiniGame
         private TextMeshProUGUI[] AnswerLabels;
 
         /// <summary>
-        /// Counts answer toggles for this question, not questions.
+        /// Counts answer toggles for this question.
         /// </summary>
-        public int NumberQuestion { get { return Toggles.Length; } }
+        public int NumberAnswers { get { return Toggles.Length; } }
 
         private Question Question;
 

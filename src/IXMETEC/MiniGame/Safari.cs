@@ -197,12 +197,12 @@ namespace IXMETEC.MiniGame
                         Notification notification = null;
 
 
-                        int value = GetPanelCount();
+                        int found = GetFoundCount();
 
                         Audio.SoundManager.PlaySound("PHOTO", 1f, null);
-                        if (value != safariObjects.Count)
+                        if (found != safariObjects.Count)
                         {
-                            float count = safariObjects.Count - value;
+                            float count = safariObjects.Count - found;
 
                             string t = ByTakingPhotos ? "photographier" : "identifier";
 
@@ -248,7 +248,7 @@ namespace IXMETEC.MiniGame
         /// <summary>
         /// Counts the objects already found.
         /// </summary>
-        private int GetPanelCount()
+        private int GetFoundCount()
         {
             int count = 0;
             foreach (var item in safariObjects)

@@ -252,8 +252,7 @@ namespace IXMETEC.Module
                 m_CanvasGroup.alpha = 0;
             }
 
-            var closeButton = transform.Find("Header/RightContainer/Close");
-            CloseButton = closeButton.GetComponent<Button>();
+            CloseButton = transform.Find("Header/RightContainer/Close").GetComponent<Button>();
             CloseButton.onClick.AddListener(Close);
 
             // DownloadButton comes from the Inspector, not from a path lookup.

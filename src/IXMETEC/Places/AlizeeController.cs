@@ -56,7 +56,6 @@ namespace IXMETEC.Places
             // already points into it.
             if (Instance && Instance.gameObject.scene != gameObject.scene)
             {
-                var sceneToUnload = Instance.gameObject.scene;
                 GameManager.Instance.UnloadSceneWithoutLoadingScreen(Instance.gameObject.scene.name);
             }
             AlizeeHallController.Unload();
@@ -89,7 +88,6 @@ namespace IXMETEC.Places
         {
             if (Instance != null)
             {
-                var sceneToUnload = Instance.gameObject.scene;
                 GameManager.Instance.UnloadSceneWithoutLoadingScreen(Instance.gameObject.scene.name);
             }
         }
@@ -215,7 +213,6 @@ namespace IXMETEC.Places
         {
             if (Instance != null)
             {
-                var sceneToUnload = Instance.gameObject.scene;
                 GameManager.Instance.UnloadSceneWithoutLoadingScreen(Instance.gameObject.scene.name);
             }
         }
@@ -271,7 +268,6 @@ namespace IXMETEC.Places
         {
             if (Instance != null)
             {
-                var sceneToUnload = Instance.gameObject.scene;
                 GameManager.Instance.UnloadSceneWithoutLoadingScreen(Instance.gameObject.scene.name);
             }
         }
@@ -307,7 +303,6 @@ namespace IXMETEC.Places
         {
             if (Instance != null)
             {
-                var sceneToUnload = Instance.gameObject.scene;
                 GameManager.Instance.UnloadSceneWithoutLoadingScreen(Instance.gameObject.scene.name);
             }
         }

@@ -334,29 +334,29 @@ namespace IXMETEC.Tools
         /// <summary>
         /// Coroutine pour gérer l'apparition / disparition fluide lentement d'une UI
         /// </summary>
-        private static IEnumerator ShowCanvas_Coroutine(CanvasGroup canvasGroup, float fadingTime, int aux = 1)
+        private static IEnumerator ShowCanvas_Coroutine(CanvasGroup canvasGroup, float fadingTime, int direction = 1)
         {
-            if (aux == 1)
+            if (direction == 1)
             {
                 // Raycasts are blocked from the first frame of a show and released only after a
                 // hide has reached 0.
                 canvasGroup.blocksRaycasts = true;
             }
-            // (1 + aux) / 2 is integer math: the target is 1 when showing and 0 when hiding.
-            // Multiplying by aux flips the test, so the loop runs while alpha < 1 or alpha > 0. A
+            // (1 + direction) / 2 is integer math: the target is 1 when showing and 0 when hiding.
+            // Multiplying by direction flips the test, so the loop runs while alpha < 1 or alpha > 0. A
             // full fade lasts fadingTime seconds and starts from the current alpha.
-            while (aux * canvasGroup.alpha < (1 + aux) / 2)
+            while (direction * canvasGroup.alpha < (1 + direction) / 2)
             {
-                canvasGroup.alpha += Time.deltaTime * aux / (fadingTime);
+                canvasGroup.alpha += Time.deltaTime * direction / (fadingTime);
 
                 //C'est un peu brut comme calcul mais ça fait très bien le truc
-                if (canvasGroup.alpha * aux > (1 + aux) / 2)
+                if (canvasGroup.alpha * direction > (1 + direction) / 2)
                 {
-                    canvasGroup.alpha = (1 + aux) / 2;
+                    canvasGroup.alpha = (1 + direction) / 2;
                 }
                 yield return 0;
             }
-            if (aux == -1)
+            if (direction == -1)
             {
                 canvasGroup.blocksRaycasts = false;
             }

@@ -10,7 +10,7 @@ namespace IXMETEC.Tools.Signal
     {
         [SerializeField] private List<string> m_SceneIds;
         [SerializeField] private List<string> SignalsToSendBeforeUnloading;
-        [SerializeField] private List<string> SignalsToSendAfterLoading;
+        [SerializeField] private List<string> SignalsToSendAfterUnloading;
         [SerializeField] private bool WithoutLoadingScreen;
 
 
@@ -24,7 +24,6 @@ namespace IXMETEC.Tools.Signal
             }
 
             // Actions and after-signals run once, when the last unload reports back.
-            // SignalsToSendAfterLoading is sent after unloading.
             int counter = 0;
             SendSignals();
             foreach (var sceneId in m_SceneIds)
@@ -67,7 +66,7 @@ namespace IXMETEC.Tools.Signal
         }
         private void SendAfterSignals()
         {
-            foreach (string action in SignalsToSendAfterLoading)
+            foreach (string action in SignalsToSendAfterUnloading)
             {
                 if (string.IsNullOrWhiteSpace(action))
                     continue;
