@@ -150,7 +150,7 @@ public class LabelManager : MonoBehaviour
         StartCoroutine(SlideLabel(transformDestination,Vector3.negativeInfinity));
     }
 
-    private IEnumerator SlideLabel(Transform transformDestination, Vector3 initialPosition)
+    private IEnumerator SlideLabel(Transform transformDestination, Vector3 targetPosition)
     {
         // Scroll views are frozen during the slide and re-enabled only in the move's onEnd.
         Tableau.DisableScrollRects();
@@ -172,11 +172,11 @@ public class LabelManager : MonoBehaviour
         LayoutRebuilder.ForceRebuildLayoutImmediate(rt);
         yield return null;
 
-        if (initialPosition.Equals(Vector3.negativeInfinity)) initialPosition = transform.position;
+        if (targetPosition.Equals(Vector3.negativeInfinity)) targetPosition = transform.position;
 
         // A 0.4 s ease-out: sin(x·π/2) at x = 0.5 is about 0.71, so most of the distance is
         // covered early.
-        phantom.GetComponent<Draggable>().SwitchHomeTransform(transformDestination, rt.sizeDelta, initialPosition, 0.4f, (float x) => Mathf.Sin(x * Mathf.PI / 2), () =>
+        phantom.GetComponent<Draggable>().SwitchHomeTransform(transformDestination, rt.sizeDelta, targetPosition, 0.4f, (float x) => Mathf.Sin(x * Mathf.PI / 2), () =>
         {
             // The real label reappears, and the clone is destroyed, only once the move ends.
             Show();

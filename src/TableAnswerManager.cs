@@ -158,7 +158,7 @@ public class TableAnswerManager : MonoBehaviour
 #region Check Answer methods
 
 /// <summary>
-/// Check ACategorie is correct with the functions mapped to its cell type
+/// Check TableAnswerManager is correct with the functions mapped to its cell type
 /// </summary>
 public void checkAnswer()
 {
@@ -193,7 +193,7 @@ private void DeactivateSiblings()
 }
 
 /// <summary>
-/// Retrieve every ACategorie in the grid which are not this current ACategorie
+/// Retrieve every TableAnswerManager in the grid which are not this current TableAnswerManager
 /// </summary>
 private void InitSiblings()
 {
@@ -208,13 +208,13 @@ private void InitSiblings()
         // Skips itself by index. Children without a TableAnswerManager are ignored.
         if (i == transform.GetSiblingIndex()) continue;
 
-        TableAnswerManager aCategorie = transform.parent.GetChild(i).GetComponent<TableAnswerManager>();
-        if (aCategorie != null) Siblings.Add(aCategorie);
+        TableAnswerManager sibling = transform.parent.GetChild(i).GetComponent<TableAnswerManager>();
+        if (sibling != null) Siblings.Add(sibling);
     }
 }
 
 /// <summary>
-/// Check correct for an inputfield with the correct answer stocked in the ACategorie class
+/// Check correct for an inputfield with the correct answer stocked in the TableAnswerManager class
 /// </summary>
 private bool CheckAnswerInputField()
 {

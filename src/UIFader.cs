@@ -37,9 +37,7 @@ public class UIFader : MonoBehaviour
         {
             _timeSinceStarted = Time.time - _timeStartedLerping;
             percentageComplete = _timeSinceStarted / lerpTime;
-            var currentValue = Mathf.Lerp(start, end, percentageComplete);
-
-            cg.alpha = currentValue;
+            cg.alpha = Mathf.Lerp(start, end, percentageComplete);
 
             if (percentageComplete >= 1) break;
 
