@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The account jobs from the sign-in form, against the back end stand-in.</summary>
+    /// <summary>The account actions from the sign-in form, against the back end stand-in.</summary>
     public class AccountTests
     {
 

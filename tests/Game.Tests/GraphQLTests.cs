@@ -36,15 +36,15 @@ namespace Game.Tests
             listener.Start();
             var host = Host.Boot(dataFolder: Path.Combine(Path.GetTempPath(), "veldador-tests"));
             PlayerPrefs.SetString("token", "jeton");
-            T rows = default;
+            T result = default;
             Exception error = null;
             bool settled = false;
             var answered = Task.Run(() => { var last = Answer(listener, status, reply); for (int n = 1; n < requests; n++) last = Answer(listener, status, reply); return last; });
-            send().Then(r => { rows = r; settled = true; }).Catch(e => { error = e; settled = true; });
+            send().Then(r => { result = r; settled = true; }).Catch(e => { error = e; settled = true; });
             for (int i = 0; i < 300 && !settled; i++) host.Frame();
             Assert.True(settled);
             var (body, auth) = answered.Result;
-            return (body, auth, rows, error);
+            return (body, auth, result, error);
         }
 
         static (string body, string auth, Log.LogType[] rows, Exception error) Query(int status, string reply) =>

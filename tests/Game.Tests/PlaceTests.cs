@@ -169,11 +169,11 @@ namespace Game.Tests
 
         /// <summary>
         /// The player starts at its walking speed; the elevator's outer button slows it and turns its
-        /// look to the buttons while it walks in, and gives both back once it is inside. The
-        /// buttons fade in to the end.
+        /// look to the buttons while it walks in; once it is inside, it walks at 4 and its look is
+        /// free. The buttons fade in to the end.
         /// </summary>
         [Fact]
-        public void TheElevatorGivesThePlayerBackItsSpeedAndLookOnceInside()
+        public void TheElevatorSpeedsThePlayerUpAndFreesItsLookOnceInside()
         {
             var host = GameRun.Empty();
             UnityStandIn.Host.Spawn("{\"name\":\"Player\",\"prefab\":\"Prefabs/Player\",\"components\":{\"NavMeshAgent\":{\"speed\":3.5}}}");

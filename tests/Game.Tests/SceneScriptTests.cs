@@ -215,8 +215,7 @@ namespace Game.Tests
             SignalManager.SendSignal("Start_Safari");
             run.Host.Settle();
             run.Do("click \"Panneau 0\"");
-            string screen = run.Screen();
-            Assert.Contains("Il reste un élément à identifier", screen);
+            Assert.Contains("Il reste un élément à identifier", run.Screen());
             run.Do("click \"Panneau 1\"");
             Assert.True(ended);
         }

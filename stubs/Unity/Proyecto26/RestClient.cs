@@ -12,12 +12,12 @@ namespace Proyecto26
     {
         public static IPromise<ResponseHelper> Post(RequestHelper options)
         {
-            return Request("POST", options);
+            return Request(UnityWebRequest.kHttpVerbPOST, options);
         }
 
         public static IPromise<ResponseHelper> Put(RequestHelper options)
         {
-            return Request("PUT", options);
+            return Request(UnityWebRequest.kHttpVerbPUT, options);
         }
 
         private static IPromise<ResponseHelper> Request(string method, RequestHelper options)

@@ -12,8 +12,6 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
-    public enum TextAlignmentOptions { Top = 258, Left = 513, Center = 514, Right = 516, Bottom = 1026 }
-    public enum TextOverflowModes { ScrollRect = 4, Page = 5, Linked = 6 }
 
     public struct TMP_LinkInfo
     {
@@ -78,7 +76,6 @@ namespace TMPro
     {
         public enum ContentType { Standard = 0, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard = 0, Password = 2 }
-        public enum CharacterValidation { None = 0, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }

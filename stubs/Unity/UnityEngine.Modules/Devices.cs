@@ -201,7 +201,6 @@ namespace UnityEngine.AI
         }
     }
 
-    public struct NavMeshHit { public Vector3 position; }
 }
 
 namespace UnityEngine.Playables

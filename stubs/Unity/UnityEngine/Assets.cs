@@ -226,10 +226,7 @@ namespace UnityEngine
             var af = new AssetFile("Scenes/" + name);
             JToken tok = JToken.Parse(File.ReadAllText(file));
             foreach (JObject o in (tok as JArray ?? (JArray)tok["roots"]).Children<JObject>())
-            {
-                var go = af.Build(o, false);
-                af.roots.Add(go);
-            }
+                af.roots.Add(af.Build(o, false));
             af.Finish();
             foreach (var r in af.roots) SceneData.AddRoot(r, scene);
             return af.roots;
@@ -496,7 +493,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => AssetFile.LoadAsset("Resources/" + path, typeof(Object));
         public static Object Load(string path, Type type) => AssetFile.LoadAsset("Resources/" + path, type);
         public static T Load<T>(string path) where T : Object => (T)AssetFile.LoadAsset("Resources/" + path, typeof(T));
         public static T[] LoadAll<T>(string path) where T : Object

@@ -19,15 +19,13 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        internal byte[] data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         internal Texture2D() { }
         public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "whiteTexture" };
 
-        /// <summary>Keeps the bytes and reads the size from a PNG or JPEG header.</summary>
+        /// <summary>Reads the size from a PNG or JPEG header.</summary>
         public bool LoadImage(byte[] bytes)
         {
-            data = bytes;
             var size = Art.ImageSize(bytes);
             if (size == null) return false;
             width = size.Value.w; height = size.Value.h;
@@ -38,7 +36,6 @@ namespace UnityEngine
     public sealed class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public static RenderTexture active { get; set; }
     }
 
     public sealed class Sprite : Object
@@ -62,11 +59,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword) { }
     }
 
-    public sealed class TextAsset : Object
-    {
-        internal byte[] data = new byte[0];
-    }
-
     public enum AudioType { UNKNOWN = 0, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
 
     public sealed class AudioClip : Object
@@ -83,11 +75,6 @@ namespace UnityEngine
             o.name = Path.GetFileName(path);
             if (o is AudioClip clip) clip.length = MediaLength(FindMedia(path)) ?? 1f;
             if (o is Video.VideoClip vclip) vclip.m_Length = MediaLength(FindMedia(path)) ?? 1f;
-            if (o is TextAsset ta)
-            {
-                string f = AssetFile.FindFile(path, ".txt") ?? AssetFile.FindFile(path, ".bytes");
-                if (f != null) ta.data = File.ReadAllBytes(f);
-            }
             if (o is Sprite sp) { sp.texture = new Texture2D(1, 1) { name = path }; sp.rect = new Rect(0, 0, 1, 1); }
             return o;
         }
@@ -175,7 +162,6 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string state;
         public float normalizedTime { get; internal set; }
         public float length => 1f;
     }
@@ -184,9 +170,7 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        string state = "";
         public bool applyRootMotion { get; set; }
-        public float speed { get; set; } = 1;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         /// <summary>Whether a bool parameter was set to false (not merely never set).</summary>
@@ -196,7 +180,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetTrigger(string name) => parameters[name] = true;
         public void ResetTrigger(string name) => parameters.Remove(name);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { state = state, normalizedTime = 1 };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { normalizedTime = 1 };
         public bool IsInTransition(int layer) => false;
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight, float eyesWeight, float clampWeight) { }
         public void SetLookAtPosition(Vector3 position) { }
@@ -266,13 +250,6 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 pos) => new Ray(transform.position, transform.forward);
     }
 
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1;
-        public float range = 10;
-    }
-
     public class Renderer : Component
     {
         [SerializeField] bool m_Enabled = true;
@@ -286,7 +263,6 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public class MeshRenderer : Renderer { }
-    public class SpriteRenderer : Renderer { public Sprite sprite; public Color color = Color.white; }
 
     // ---- physics: trigger zones only ----
 
@@ -330,11 +306,6 @@ namespace UnityEngine
         public Transform transform => collider?.transform;
     }
 
-    public struct LayerMask
-    {
-        public int value;
-    }
-
     /// <summary>
     /// No physics runs: rays hit nothing, bodies do not fall. Trigger zones work: each frame an
     /// enabled trigger collider whose bounds meet those of a collider with a Rigidbody or a
@@ -365,19 +336,12 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
     }
-
-    [Serializable]
-    public struct Keyframe
-    {
-        public float value;
-    }
 }
 
 namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public AudioMixerGroup[] FindMatchingGroups(string subPath) => new[] { new AudioMixerGroup { name = subPath } };
     }
     public class AudioMixerGroup : Object { }

@@ -35,13 +35,12 @@ namespace UnityEngine
     {
         static List<Coroutine> running = new List<Coroutine>();
         readonly MonoBehaviour owner;
-        readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         Func<bool> waiting;
         bool endOfFrame;
         internal bool done;
 
-        Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+        Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {

@@ -51,7 +51,7 @@ namespace UnityEngine
         /// <summary>The host's input for this frame, run after Input is read and before Start and Update.</summary>
         internal static List<Action> HostInput = new List<Action>();
 
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at; public float repeat; }
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float at; }
 
         internal static void Init()
         {
@@ -198,7 +198,6 @@ namespace UnityEngine
             if (Object.IsNull(obj)) return;
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted."); return; }
             lock (destroyQueue) destroyQueue.Add((obj, Time.time + t));
-            if (t <= 0) obj.destroyQueued = true;
         }
 
         internal static void DestroyNow(Object obj)
@@ -252,8 +251,8 @@ namespace UnityEngine
 
         // ---- invoke ----
 
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat) =>
-            invokes.Add(new InvokeEntry { owner = mb, method = method, at = Time.time + time, repeat = repeat });
+        internal static void AddInvoke(MonoBehaviour mb, string method, float time) =>
+            invokes.Add(new InvokeEntry { owner = mb, method = method, at = Time.time + time });
         internal static void CancelInvoke(MonoBehaviour mb, string method) =>
             invokes.RemoveAll(i => i.owner == (object)mb && (method == null || i.method == method));
 
@@ -297,7 +296,7 @@ namespace UnityEngine
             foreach (var inv in invokes.ToArray())
             {
                 if (inv.at > Time.time || !invokes.Contains(inv) || Object.IsNull(inv.owner)) continue;
-                if (inv.repeat > 0) inv.at += inv.repeat; else invokes.Remove(inv);
+                invokes.Remove(inv);
                 CallMethod(inv.owner, inv.method, null);
             }
 

@@ -26,7 +26,6 @@ namespace UnityEngine
         static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         static Dictionary<KeyCode, (int frame, float until)> release = new Dictionary<KeyCode, (int, float)>();
         static List<(KeyCode[] keys, float seconds)> queued = new List<(KeyCode[], float)>();
-        static Dictionary<string, float> axesOverride = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; } = new Vector3(960, 540, 0);
         public static Vector2 mouseScrollDelta { get; internal set; }
@@ -68,10 +67,9 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        /// <summary>Horizontal and Vertical follow the arrow and WASD keys; other axes are what the host sets.</summary>
+        /// <summary>Horizontal and Vertical follow the arrow and WASD keys, Mouse ScrollWheel the scroll delta; other axes are 0.</summary>
         public static float GetAxis(string axisName)
         {
-            if (axesOverride.TryGetValue(axisName, out float v)) return v;
             switch (axisName)
             {
                 case "Horizontal": return (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1 : 0) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1 : 0);

@@ -14,7 +14,6 @@ namespace UnityEngine
         static int nextId;
         readonly int instanceId = ++nextId;
         internal bool destroyed;
-        internal bool destroyQueued;
         string m_Name = "";
 
         public virtual string name { get => m_Name; set => m_Name = value; }
@@ -218,7 +217,7 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Coroutine.Stop(this, routine);
         public void StopAllCoroutines() => Coroutine.StopAll(this);
 
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1);
+        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
 
         public static void print(object message) => Debug.Log(message);

@@ -156,7 +156,6 @@ namespace UnityEngine
             get => (FullScreenMode)PlayerPrefs.GetInt("Screenmanager Fullscreen mode", (int)FullScreenMode.FullScreenWindow);
             set => PlayerPrefs.SetInt("Screenmanager Fullscreen mode", (int)value);
         }
-        public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
             PlayerPrefs.SetInt("Screenmanager Resolution Width", w);
