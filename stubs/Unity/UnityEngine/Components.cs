@@ -166,7 +166,7 @@ namespace UnityEngine
         public float length => 1f;
     }
 
-    /// <summary>Keeps its parameters and the state it was told to play; no animation runs.</summary>
+    /// <summary>Keeps its parameters; no animation runs.</summary>
     public class Animator : Behaviour
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
