@@ -98,24 +98,35 @@ namespace Game.Tests
 
         /// <summary>
         /// With subtitles on, the video shows the SRT line of its time, held while paused; closing
-        /// it logs its end after its start.
+        /// it logs its end after its start. A command lets the game settle for seconds while the
+        /// video plays on, so the clicks that start it run the frames up to a time of the video, and
+        /// the lines of the pauses are read once the screen has settled.
         /// </summary>
         [Fact]
         public void AVideoPlaysWithItsSubtitlesAndLogsItsStartAndEnd()
         {
             using var run = GameRun.SignedIn();
+            float settleTimeout = run.Host.SettleTimeout;
+            void PlayUntil(string click, double seconds)
+            {
+                run.Host.SettleTimeout = 0;
+                run.Do("click " + click);
+                run.Host.SettleTimeout = settleTimeout;
+                for (var end = DateTime.Now.AddSeconds(30); DateTime.Now < end
+                     && VideoPedagogique.Instance.GetComponentInChildren<UnityEngine.Video.VideoPlayer>().time < seconds; ) run.Host.Frame();
+            }
             run.Do("click Téléphone");
             run.Do("click Paramètres");
             run.Do("click Sous-titres");
             run.Do("click Valider");
             run.Do("click Bibliothèque");
-            run.Do("click \"Le métier de gardien\"");
-            Assert.Contains("Bienvenue dans le métier", run.Screen());
+            PlayUntil("\"Le métier de gardien\"", 1);
+            Assert.Contains("Bienvenue dans le métier", run.Host.Screen());
             run.Do("click \"Lecture / Pause\"");
             run.Do("wait 3");
             Assert.Contains("Bienvenue dans le métier", run.Screen());
+            PlayUntil("\"Lecture / Pause\"", 8.5);
             run.Do("click \"Lecture / Pause\"");
-            run.Do("wait 4");
             Assert.Contains("Votre journée commence à la loge.", run.Screen());
             run.Do("click \"Fermer la vidéo\"");
             Assert.Equal(2, run.Logs("video_start").Count(l => (string)l["data_key"] == Video));
