@@ -223,7 +223,7 @@ namespace UnityStandIn
         /// Loading, or input not yet taken. An async method still running counts while async
         /// methods keep starting or ending (one left waiting for the player for seconds does not).
         /// </summary>
-        static bool Busy => UnityWebRequest.Pending > 0 || SceneManager.Busy || Engine.Context.Pending > 0
+        static bool Busy => UnityWebRequest.Pending > 0 || SceneManager.Busy
                             || Engine.HostInput.Count > 0 || !Input.Idle
                             || Engine.Context.Operations > 0 && (DateTime.Now - Engine.Context.LastOperation).TotalSeconds < 3;
 
@@ -241,7 +241,10 @@ namespace UnityStandIn
                 double now = clock.Elapsed.TotalSeconds;
                 string signature = Signature();
                 if (Busy || signature != last) quietSince = now;
-                else if (now - quietSince >= QuietTime) return true;
+                // A continuation posted for the next frame holds the return but not the quiet time:
+                // a loop that polls every few milliseconds (subtitles following a video) posts one
+                // at nearly every frame.
+                else if (now - quietSince >= QuietTime && Engine.Context.Pending == 0) return true;
                 last = signature;
                 if (now - start > SettleTimeout) return false;
                 Frame();
